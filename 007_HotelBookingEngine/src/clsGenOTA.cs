@@ -1,0 +1,61 @@
+using System;
+using System.ServiceModel;
+using System.Xml;
+using System.Xml.Serialization;
+
+namespace HotelBookingEngine
+{
+    public class HotelFacilities
+    {
+        public string Type { get; set; }
+        public string Description { get; set; }
+        public string Value { get; set; }
+    }
+
+    public enum AmountPercentTypeBasisType
+    {
+        /// <remarks/>
+        FullStay,
+
+        /// <remarks/>
+        Nights,
+
+        /// <remarks/>
+        FirstLast,
+
+        /// <remarks/>
+        Amount,
+
+        /// <remarks/>
+        Percent,
+    }
+    public enum AvailabilityStatusType
+    {
+
+        /// <remarks/>
+        Available,
+
+        /// <remarks/>
+        OnRequest,
+    }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.0.30319.1")]
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType = true, Namespace = "http://www.opentravel.org/OTA/2003/05")]
+    public enum BookStatus
+    {
+
+        /// <remarks/>
+        Ignore,
+
+        /// <remarks/>
+        Book,
+
+        /// <remarks/>
+        Cancel,
+
+        /// <remarks/>
+        VerifyPrice,
+    }
+}
