@@ -183,6 +183,8 @@ namespace HotelBookingEngine
         /// </summary>
         public string Version {get;set;}
 
+        public string NationalityOfPax { get; set; }
+
         public string Address { get; set; }
 
         public int AgencyId { get; set; }

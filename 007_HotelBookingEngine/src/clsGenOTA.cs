@@ -28,6 +28,24 @@ namespace HotelBookingEngine
 
         /// <remarks/>
         Percent,
+
+        // Bases named by the handler, the coordinator and the supplier adapters.
+        FIXED,
+        PERCENT,
+        NIGHTS,
+        ChargeableRateInfo,
+        FixedAmount,
+        TotalStayValue,
+        NightsValue,
+        DeadlineBased,
+        Cancellation,
+        FullStayCost,
+        FlatValue,
+        Item3,
+        PercentOfRoomsRateOfStayDateRange,
+        AmountRequiredToGuaranteeReservation,
+        NightsAtRoomRateOfPartyRoomsPartyGuests,
+        FirstNightRoomAndTax,
     }
     public enum AvailabilityStatusType
     {

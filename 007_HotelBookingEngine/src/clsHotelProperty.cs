@@ -192,6 +192,17 @@ namespace HotelBookingEngine
             }
         }
         /// <summary>
+        /// Fills a room response from the city-wide hotel table: only the row whose supplier column
+        /// lists ",HotelCode," is used.
+        /// </summary>
+        public static void GetHotelData(ref HotelRoomRS response, System.Data.DataSet dsHotel, string HotelCode, string SupplierName, ref BasicAmenity RoomAmenities, ref string OtherAmenities)
+        {
+            System.Data.DataSet dsOneHotel = dsHotel.Clone();
+            foreach (System.Data.DataRow dr in dsHotel.Tables[0].Select(SupplierName + " LIKE '%," + HotelCode.Replace("'", "''") + ",%'"))
+                dsOneHotel.Tables[0].ImportRow(dr);
+            GetHotelData(ref response, dsOneHotel, ref RoomAmenities, ref OtherAmenities);
+        }
+        /// <summary>
         /// Finds the stored row for one search result, fills its property info, and adds its
         /// amenities, property types and rating to the shared search filters.
         /// </summary>

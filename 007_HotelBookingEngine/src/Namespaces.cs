@@ -1,0 +1,3 @@
+// Namespaces that the request and entity files import and that hold nothing of their own.
+namespace Technology.Data { }
+namespace HotelBookingEngine.Utilities { }
