@@ -8,7 +8,6 @@ using System.Net;
 using HotelBookingEngine;
 using System.Configuration;
 using Core;
-using Core.Extensions;
 using System.IO;
 using System.IO.Compression;
 using System.Text.RegularExpressions;
@@ -21,7 +20,7 @@ namespace HotelSources
         #region Variable Declaration
         public static string _userName = string.Empty;
         public static string _password = string.Empty;
-        public static string HotelActionURL = "http://xml1.asalondon.co.uk:8080/iComNXLive/servlet/conn";
+        public static string HotelActionURL = ConfigurationManager.AppSettings["ASAUrl"] ?? "http://xml1.asalondon.co.uk:8080/iComNXLive/servlet/conn";
         HotelSearchRQ _searchRequest = null;
         private string traceid = string.Empty;
         decimal ConversionRate = 1;

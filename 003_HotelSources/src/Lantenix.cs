@@ -1087,12 +1087,12 @@ namespace HotelSources
 
 
                 if (Method == "CheckAvailability_ViaPropertiesIds_WithFullResponseControl")
-                    HotelActionURL = "http://api.darinab2b.com/service_v4.asmx";
+                    HotelActionURL = (ConfigurationManager.AppSettings["LantenixUrl"] ?? "http://api.darinab2b.com") + "/service_v4.asmx";
 
                 if (Method == "CheckAvailabilityWithCancellation_NoCache_LiveCalculation" || Method == "SubmitBooking_Accomodation")
-                    HotelActionURL = "http://valuation.darinab2b.com/Service_V4_NoCache.asmx";
+                    HotelActionURL = (ConfigurationManager.AppSettings["LantenixValuationUrl"] ?? "http://valuation.darinab2b.com") + "/Service_V4_NoCache.asmx";
                 else
-                    HotelActionURL = "http://api.darinab2b.com/service_v4.asmx";
+                    HotelActionURL = (ConfigurationManager.AppSettings["LantenixUrl"] ?? "http://api.darinab2b.com") + "/service_v4.asmx";
 
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(HotelActionURL);
 

@@ -55,7 +55,7 @@ namespace HotelSources
         #endregion VirtualVariables
 
         #region VirtualUrl
-        public static string HotelActionURL = "https://us.dotwconnect.com/gatewayV4.dotw/";
+        public static string HotelActionURL = ConfigurationManager.AppSettings["DOTWUrl"] ?? "https://us.dotwconnect.com/gatewayV4.dotw/";
         #endregion VirtualUrl
 
         #region Hotel Search 
@@ -216,7 +216,7 @@ namespace HotelSources
                 }
                 catch (Exception ex)
                 {
-                    Audit.Add(traceid, EventType.Search.ToString(), "exception while applying mealtype filter: Exception- " + ex.Message, ex.ToString(), "DOTW", false, Serialize(_searchRequest));
+                    Audit.Add(traceid, EventType.Search.ToString(), "exception while applying mealtype filter: Exception- " + ex.Message, ex.ToString(), "DOTW", false, Common.Serialize(_searchRequest));
                 }
                 #endregion parse response
 
@@ -805,7 +805,7 @@ namespace HotelSources
                             rooms.GTCityId = _searchRequest.Request.HotelCity.GTCityId;
                             rooms.CountryCode = _searchRequest.Request.HotelCity.CountryCode;
                             rooms.RoomTypes = GetRoomCombination(node, hid[1], ref RoomAmenities, ref OtherAmenities, bid, rooms.SourceId).ToArray();
-                            root = Serialize(rooms);
+                            root = Common.Serialize(rooms);
                         }
                     }
                 }
@@ -851,7 +851,7 @@ namespace HotelSources
                         if (node.Attributes["id"].InnerText == pSearchRequest.Request.HotelCity.DOTWHC.ToString().TrimStart(',').TrimEnd(','))
                         {
                             rooms.RoomTypes = GetRoomCombination(node, pSearchRequest.Request.HotelCity.DOTWHC.ToString().TrimStart(',').TrimEnd(','), ref RoomAmenities, ref OtherAmenities, bid, rooms.SourceId).ToArray();
-                            root = Serialize(rooms);
+                            root = Common.Serialize(rooms);
                         }
                     }
                 }
@@ -1161,7 +1161,7 @@ namespace HotelSources
                                     CanPolicy.End = CanPolicy.End.AddDays(1);
                                 // Tags the policy with its room position. The merge below needs
                                 // one covering policy per room.
-                                CanPolicy.Room = roomno;
+                                CanPolicy.Room = roomno.ToString();
                                 cancelPolicy.Add(CanPolicy);
                                 DateTime fromdate = _searchRequest.Request.StayDateRange.Start;
                                 if (int.Parse(RBasis.CancellationRules.Count) > 0 && Rule.FromDate == null)
@@ -1657,7 +1657,7 @@ namespace HotelSources
                         Audit.Add(traceid, EventType.CheckRates.ToString(), ex.Message, ex.ToString(), "DOTW");
                     }
                 }
-                root = Serialize(objCheck);
+                root = Common.Serialize(objCheck);
             }
             catch (Exception ex)
             {
@@ -2016,7 +2016,7 @@ namespace HotelSources
                     }
                 }
 
-                root = Serialize(objbooking);
+                root = Common.Serialize(objbooking);
             }
             catch (Exception ex)
             {
@@ -2088,7 +2088,7 @@ namespace HotelSources
                                         cancel.ErrorMsg = xmldoc.SelectSingleNode("result/request/error/extraDetails").InnerText;
                                     }
                                 }
-                                root = Serialize(cancel);
+                                root = Common.Serialize(cancel);
                             }
                             catch (Exception ex)
                             {

@@ -274,64 +274,6 @@ namespace HotelCoordinator
                             Audit.Add(SearchRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Lanvano");
                         }
                         break;
-                    case "WHL":
-                        try
-                        {
-                            WHL WHL = new WHL();
-                            if (!string.IsNullOrEmpty(SearchRequest.Request.HotelCity.WhlCode))
-                                WHL.Search((HotelSearchRQ)item[1], ref response);
-                        }
-                        catch (Exception ex)
-                        {
-                            Audit.Add(SearchRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "WHL");
-
-                        }
-                        break;
-                    case "ABR":
-                        try
-                        {
-
-                            Abreu Abreu = new Abreu();
-                            if (!string.IsNullOrEmpty(SearchRequest.Request.HotelCity.AbreuCode))
-                                Abreu.Search((HotelSearchRQ)item[1], ref response);
-                        }
-                        catch (Exception ex)
-                        {
-                            Audit.Add(SearchRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Abreu");
-
-                        }
-                        break;
-
-                    case "HBS":
-                        try
-                        {
-                            Hotelbeds Hotelbeds = new Hotelbeds();
-                            // Same rule: check-in must be more than three days from today.
-                            if (SearchRequest.Request.StayDateRange.Start.AddDays(-3) > DateTime.Now.Date && !string.IsNullOrEmpty(SearchRequest.Request.HotelCity.HotelBedsCode))
-                                Hotelbeds.Search((HotelSearchRQ)item[1], ref response);
-                        }
-                        catch (Exception ex)
-                        {
-                            Audit.Add(SearchRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "HotelBeds");
-
-                        }
-                        break;
-
-                    case "LAN":
-                        try
-                        {
-                            Travellenda Travellenda = new Travellenda();
-                            // Same rule: check-in must be more than three days from today.
-                            if (SearchRequest.Request.StayDateRange.Start.AddDays(-3) > DateTime.Now.Date && !string.IsNullOrEmpty(SearchRequest.Request.HotelCity.TravellandaCode))
-                                Travellenda.Search((HotelSearchRQ)item[1], ref response);
-                        }
-                        catch (Exception ex)
-                        {
-                            Audit.Add(SearchRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "HotelBeds");
-
-                        }
-                        break;
-
                     case "DOW":
                         try
                         {
@@ -359,19 +301,6 @@ namespace HotelCoordinator
                         }
                         break;
 
-                    case "SER":
-                        try
-                        {
-                            SerhsTourism SerhsTourism = new SerhsTourism();
-                            if (!string.IsNullOrEmpty(SearchRequest.Request.HotelCity.SerhsTourismCode))
-                                SerhsTourism.Search((HotelSearchRQ)item[1], ref response);
-                        }
-                        catch (Exception ex)
-                        {
-                            Audit.Add(SearchRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Serhs");
-
-                        }
-                        break;
                     case "ASA":
                         try
                         {
@@ -387,19 +316,6 @@ namespace HotelCoordinator
                         break;
 
 
-                    case "W2M":
-                        try
-                        {
-                            W2M W2M = new W2M();
-                            if (!string.IsNullOrEmpty(SearchRequest.Request.HotelCity.W2MCode))
-                                W2M.Search((HotelSearchRQ)item[1], ref response);
-                        }
-                        catch (Exception ex)
-                        {
-                            Audit.Add(SearchRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "W2M");
-
-                        }
-                        break;
                     case "RHK":
                         try
                         {
@@ -426,19 +342,6 @@ namespace HotelCoordinator
 
                         }
                         break;
-                    case "PXM":
-                        try
-                        {
-                            Paximum Paximum = new Paximum();
-                            if (!string.IsNullOrEmpty(SearchRequest.Request.HotelCity.PaximumCode))
-                                Paximum.Search(SearchRequest, ref response);
-                        }
-                        catch (Exception ex)
-                        {
-                            Audit.Add(SearchRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Paximum");
-
-                        }
-                        break;
                     case "DRN":
                         try
                         {
@@ -451,33 +354,6 @@ namespace HotelCoordinator
                         catch (Exception ex)
                         {
                             Audit.Add(SearchRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Lantenix");
-
-                        }
-                        break;
-                    case "GGT":
-                        try
-                        {
-                            GoGlobalTravel GoglobalTravel = new GoGlobalTravel();
-                            // Skipped when the search targets a single hotel through HotelRef.
-                            if (!string.IsNullOrEmpty(SearchRequest.Request.HotelCity.GoglobalTravelCode) && SearchRequest.Request.HotelRef == null)
-                                GoglobalTravel.Search(SearchRequest, ref response);
-                        }
-                        catch (Exception ex)
-                        {
-                            Audit.Add(SearchRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "GoglobalTravel");
-
-                        }
-                        break;
-                    case "INF":
-                        try
-                        {
-                            Infinite Infinite = new Infinite();
-                            if (SearchRequest.Request.StayDateRange.Start.AddDays(-3) > DateTime.Now.Date && !string.IsNullOrEmpty(SearchRequest.Request.HotelCity.GoglobalTravelCode) && SearchRequest.Request.HotelRef == null)
-                                Infinite.Search(SearchRequest, ref response);
-                        }
-                        catch (Exception ex)
-                        {
-                            Audit.Add(SearchRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Infinite");
 
                         }
                         break;
@@ -498,7 +374,7 @@ namespace HotelCoordinator
                         try
                         {
                             WebbedsSunHotels WebbedsSunHotels = new WebbedsSunHotels();
-                            if (!string.IsNullOrEmpty(SearchRequest.Request.HotelCity.WebBedsCode))
+                            if (!string.IsNullOrEmpty(SearchRequest.Request.HotelCity.WebbedsSunHotelsCode))
                                 WebbedsSunHotels.Search(SearchRequest, ref response);
                         }
                         catch (Exception ex)
@@ -507,45 +383,42 @@ namespace HotelCoordinator
 
                         }
                         break;
-                    case "TRV":
+                    case "STU":
                         try
                         {
-                            Travco Travco = new Travco();
-                            if (!string.IsNullOrEmpty(SearchRequest.Request.HotelCity.TravcoCode))
-                                Travco.Search(SearchRequest, ref response);
+                            Stuba Stuba = new Stuba();
+                            if (!string.IsNullOrEmpty(SearchRequest.Request.HotelCity.StubaCode))
+                                Stuba.Search((HotelSearchRQ)item[1], ref response);
                         }
                         catch (Exception ex)
                         {
-                            Audit.Add(SearchRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Travco");
+                            Audit.Add(SearchRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Stuba");
 
                         }
                         break;
-                    case "RST":
+                    case "TBO":
                         try
                         {
-                            Restel Restel = new Restel();
-                            // Besides the more-than-three-days rule, this supplier is queried only
-                            // for city searches without a HotelRef.
-                            if (SearchRequest.Request.StayDateRange.Start.AddDays(-3) > DateTime.Now.Date && !string.IsNullOrEmpty(SearchRequest.Request.HotelCity.RestelCode) && SearchRequest.Request.HotelRef == null)
-                                Restel.Search(SearchRequest, ref response);
+                            TBO TBO = new TBO();
+                            if (!string.IsNullOrEmpty(SearchRequest.Request.HotelCity.TBOCode))
+                                TBO.Search((HotelSearchRQ)item[1], ref response);
                         }
                         catch (Exception ex)
                         {
-                            Audit.Add(SearchRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Restel");
+                            Audit.Add(SearchRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "TBO");
 
                         }
                         break;
-                    case "YAL":
+                    case "UTR":
                         try
                         {
-                            Yalago Yalago = new Yalago();
-                            // Skipped when the search targets a single hotel through HotelRef.
-                            if (!string.IsNullOrEmpty(SearchRequest.Request.HotelCity.YalagoCode) && SearchRequest.Request.HotelRef == null)
-                                Yalago.Search(SearchRequest, ref response);
+                            YouTravel YouTravel = new YouTravel();
+                            if (!string.IsNullOrEmpty(SearchRequest.Request.HotelCity.YouTravelCode))
+                                YouTravel.Search((HotelSearchRQ)item[1], ref response);
                         }
                         catch (Exception ex)
                         {
-                            Audit.Add(SearchRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Yalago");
+                            Audit.Add(SearchRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "YouTravel");
 
                         }
                         break;
@@ -598,95 +471,6 @@ namespace HotelCoordinator
 
                         }
                         break;
-                    case "WHL":
-                    case "4":
-                        WHL WHL = new WHL();
-                        try
-                        {
-                            if (!string.IsNullOrEmpty(item[3].ToString()))
-                                xmlResult = WHL.Price((HotelSearchRQ)item[1], item[3].ToString());
-                        }
-                        catch (Exception ex)
-                        {
-                            Audit.Add(SearchRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "WHL");
-
-                        }
-                        break;
-
-                    case "ABR":
-                    case "6":
-                        Abreu Abreu = new Abreu();
-                        try
-                        {
-                            if (!string.IsNullOrEmpty(item[3].ToString()))
-                                xmlResult = Abreu.Price((HotelSearchRQ)item[1], item[3].ToString());
-                        }
-                        catch (Exception ex)
-                        {
-                            Audit.Add(SearchRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Abreu");
-
-                        }
-                        break;
-                    case "TRV":
-                    case "7":
-                        Travco Travco = new Travco();
-                        try
-                        {
-                            if (!string.IsNullOrEmpty(item[3].ToString()))
-                                xmlResult = Travco.Price((HotelSearchRQ)item[1], item[3].ToString());
-                        }
-                        catch (Exception ex)
-                        {
-                            Audit.Add(SearchRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Travco");
-
-                        }
-                        break;
-                    case "HBS":
-                    case "8":
-                        Hotelbeds Hotelbeds = new Hotelbeds();
-                        try
-                        {
-                            if (!string.IsNullOrEmpty(item[3].ToString()))
-                                xmlResult = Hotelbeds.Price((HotelSearchRQ)item[1], item[3].ToString());
-                        }
-                        catch (Exception ex)
-                        {
-                            Audit.Add(SearchRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "HotelsBeds");
-
-                        }
-                        break;
-
-
-                    case "LAN":
-                    case "12":
-                        Travellenda Travellenda = new Travellenda();
-                        try
-                        {
-                            if (!string.IsNullOrEmpty(item[3].ToString()))
-                                xmlResult = Travellenda.Price((HotelSearchRQ)item[1], item[3].ToString());
-                        }
-                        catch (Exception ex)
-                        {
-                            Audit.Add(SearchRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Travellanda");
-
-                        }
-                        break;
-
-                    case "W2M":
-                    case "15":
-                        W2M W2M = new W2M();
-                        try
-                        {
-                            if (!string.IsNullOrEmpty(item[3].ToString()))
-                                xmlResult = W2M.Price((HotelSearchRQ)item[1], item[3].ToString());
-                        }
-                        catch (Exception ex)
-                        {
-                            Audit.Add(SearchRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "W2M");
-
-                        }
-                        break;
-
                     case "DOW":
                     case "16":
                         DOTW DOTW = new DOTW();
@@ -712,21 +496,6 @@ namespace HotelCoordinator
                         catch (Exception ex)
                         {
                             Audit.Add(SearchRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "TotalStay");
-
-                        }
-                        break;
-
-                    case "SER":
-                    case "40":
-                        SerhsTourism SerhsTourism = new SerhsTourism();
-                        try
-                        {
-                            if (!string.IsNullOrEmpty(item[3].ToString()))
-                                xmlResult = SerhsTourism.Price((HotelSearchRQ)item[1], item[3].ToString());
-                        }
-                        catch (Exception ex)
-                        {
-                            Audit.Add(SearchRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Serhs");
 
                         }
                         break;
@@ -788,20 +557,6 @@ namespace HotelCoordinator
 
                         }
                         break;
-                    case "PXM":
-                    case "84":
-                        try
-                        {
-                            Paximum Paximum = new Paximum();
-                            if (!string.IsNullOrEmpty(item[3].ToString()))
-                                xmlResult = Paximum.Price(SearchRequest, item[3].ToString());
-                        }
-                        catch (Exception ex)
-                        {
-                            Audit.Add(SearchRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Paximum");
-
-                        }
-                        break;
                     case "DRN":
                     case "93":
                         try
@@ -813,34 +568,6 @@ namespace HotelCoordinator
                         catch (Exception ex)
                         {
                             Audit.Add(SearchRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Lantenix");
-
-                        }
-                        break;
-                    case "GGT":
-                    case "83":
-                        try
-                        {
-                            GoGlobalTravel GoGlobalTravel = new GoGlobalTravel();
-                            if (!string.IsNullOrEmpty(item[3].ToString()))
-                                xmlResult = GoGlobalTravel.Price(SearchRequest, item[3].ToString());
-                        }
-                        catch (Exception ex)
-                        {
-                            Audit.Add(SearchRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "GoGlobalTravel");
-
-                        }
-                        break;
-                    case "INF":
-                    case "75":
-                        try
-                        {
-                            Infinite infinite = new Infinite();
-                            if (!string.IsNullOrEmpty(item[3].ToString()))
-                                xmlResult = infinite.Price(SearchRequest, item[3].ToString());
-                        }
-                        catch (Exception ex)
-                        {
-                            Audit.Add(SearchRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Infinite");
 
                         }
                         break;
@@ -858,35 +585,51 @@ namespace HotelCoordinator
 
                         }
                         break;
-                    case "RST":
-                    case "34":
-                        Restel Restel = new Restel();
+                    case "STU":
+                    case "49":
+                        Stuba Stuba = new Stuba();
                         try
                         {
+                            // Its Price takes the hotel from the request's HotelRef.
                             if (!string.IsNullOrEmpty(item[3].ToString()))
-                                xmlResult = Restel.Price((HotelSearchRQ)item[1], item[3].ToString());
+                                xmlResult = Stuba.Price((HotelSearchRQ)item[1]);
                         }
                         catch (Exception ex)
                         {
-                            Audit.Add(SearchRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Restel");
+                            Audit.Add(SearchRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Stuba");
 
                         }
                         break;
-                    case "YAL":
-                    case "89":
+                    case "TBO":
+                    case "48":
+                        TBO TBO = new TBO();
                         try
                         {
-                            Yalago Yalago = new Yalago();
+                            // Its Price takes the hotel from the request's HotelRef.
                             if (!string.IsNullOrEmpty(item[3].ToString()))
-                                Yalago.Price((HotelSearchRQ)item[1], item[3].ToString());
+                                xmlResult = TBO.Price((HotelSearchRQ)item[1]);
                         }
                         catch (Exception ex)
                         {
-                            Audit.Add(SearchRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Yalago");
+                            Audit.Add(SearchRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "TBO");
 
                         }
                         break;
+                    case "UTR":
+                    case "17":
+                        YouTravel YouTravel = new YouTravel();
+                        try
+                        {
+                            // Its Price takes the hotel from the request's HotelRef.
+                            if (!string.IsNullOrEmpty(item[3].ToString()))
+                                xmlResult = YouTravel.Price((HotelSearchRQ)item[1]);
+                        }
+                        catch (Exception ex)
+                        {
+                            Audit.Add(SearchRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "YouTravel");
 
+                        }
+                        break;
                     default:
                         Audit.Add(SearchRequest.TraceId, EventType.Exception.ToString(), "No Supplier Found " + item[0].ToString().ToUpper(), Common.Serialize<HotelSearchRQ>(SearchRequest));
                         break;
@@ -1057,44 +800,6 @@ namespace HotelCoordinator
             string xmlResult = string.Empty; ;
             switch (Convert.ToString(((HotelBookRQ)pRequest).Accommodation.SourceId.ToString()))
             {
-                case "7":
-                    Travco Travco = new Travco();
-                    try
-                    {
-                        xmlResult = Travco.CheckRates(pRequest);
-                    }
-                    catch (Exception ex)
-                    {
-                        Audit.Add(((HotelBookRQ)pRequest).TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Travco");
-
-                    }
-                    break;
-                case "12":
-                    Travellenda Travellenda = new Travellenda();
-                    try
-                    {
-                        xmlResult = Travellenda.CheckRates(pRequest);
-                    }
-                    catch (Exception ex)
-                    {
-                        Audit.Add(((HotelBookRQ)pRequest).TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Travellanda");
-
-                    }
-                    break;
-
-                case "15":
-                    W2M W2M = new W2M();
-                    try
-                    {
-                        xmlResult = W2M.CheckRates(pRequest);
-                    }
-                    catch (Exception ex)
-                    {
-                        Audit.Add(((HotelBookRQ)pRequest).TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "W2M");
-
-                    }
-                    break;
-
                 case "16":
                     DOTW DOTW = new DOTW();
                     try
@@ -1116,18 +821,6 @@ namespace HotelCoordinator
                     catch (Exception ex)
                     {
                         Audit.Add(((HotelBookRQ)pRequest).TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "TotalStay");
-
-                    }
-                    break;
-                case "40":
-                    SerhsTourism SerhsTourism = new SerhsTourism();
-                    try
-                    {
-                        xmlResult = SerhsTourism.CheckRates(pRequest);
-                    }
-                    catch (Exception ex)
-                    {
-                        Audit.Add(((HotelBookRQ)pRequest).TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Serhs");
 
                     }
                     break;
@@ -1155,87 +848,39 @@ namespace HotelCoordinator
 
                     }
                     break;
-                case "84":
-                    Paximum Paximum = new Paximum();
+                case "49":
+                    Stuba Stuba = new Stuba();
                     try
                     {
-                        xmlResult = Paximum.CheckRates(pRequest);
+                        xmlResult = Stuba.CheckRates(pRequest);
                     }
                     catch (Exception ex)
                     {
-                        Audit.Add(((HotelBookRQ)pRequest).TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Paximum");
+                        Audit.Add(((HotelBookRQ)pRequest).TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Stuba");
 
                     }
                     break;
-                case "83":
-                    GoGlobalTravel GoglobalTravel = new GoGlobalTravel();
+                case "48":
+                    TBO TBO = new TBO();
                     try
                     {
-                        xmlResult = GoglobalTravel.CheckRates(pRequest);
+                        xmlResult = TBO.CheckRates(pRequest);
                     }
                     catch (Exception ex)
                     {
-                        Audit.Add(((HotelBookRQ)pRequest).TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "GoGlobalTravel");
+                        Audit.Add(((HotelBookRQ)pRequest).TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "TBO");
 
                     }
                     break;
-                case "75":
-                    Infinite Infinite = new Infinite();
+                case "17":
+                    YouTravel YouTravel = new YouTravel();
                     try
                     {
-                        xmlResult = Infinite.CheckRates(pRequest);
+                        xmlResult = YouTravel.CheckRates(pRequest);
                     }
                     catch (Exception ex)
                     {
-                        Audit.Add(((HotelBookRQ)pRequest).TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Infinite");
-
-                    }
-                    break;
-                case "45":
-                    HotelsPro HotelsPro = new HotelsPro();
-                    try
-                    {
-                        xmlResult = HotelsPro.CheckRates(pRequest);
-                    }
-                    catch (Exception ex)
-                    {
-                        Audit.Add(((HotelBookRQ)pRequest).TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "HotelsPro");
-
-                    }
-                    break;
-                case "34":
-                    Restel Restel = new Restel();
-                    try
-                    {
-                        xmlResult = Restel.CheckRates(pRequest);
-                    }
-                    catch (Exception ex)
-                    {
-                        Audit.Add(((HotelBookRQ)pRequest).TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Restel");
-
-                    }
-                    break;
-                case "8":
-                    Hotelbeds Hotelbeds = new Hotelbeds();
-                    try
-                    {
-                        xmlResult = Hotelbeds.CheckRates(pRequest);
-                    }
-                    catch (Exception ex)
-                    {
-                        Audit.Add(((HotelBookRQ)pRequest).TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "HotelBeds");
-
-                    }
-                    break;
-                case "89":
-                    Yalago Yalago = new Yalago();
-                    try
-                    {
-                        xmlResult = Yalago.CheckRates(pRequest);
-                    }
-                    catch (Exception ex)
-                    {
-                        Audit.Add(((HotelBookRQ)pRequest).TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Yalago");
+                        Audit.Add(((HotelBookRQ)pRequest).TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "YouTravel");
 
                     }
                     break;
@@ -1305,18 +950,6 @@ namespace HotelCoordinator
 
                     }
                     break;
-                case "4":
-                    WHL WHL = new WHL();
-                    try
-                    {
-                        xmlResult = WHL.Book(pRequest);
-                    }
-                    catch (Exception ex)
-                    {
-                        Audit.Add(((HotelBookRQ)pRequest).TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "WHL");
-
-                    }
-                    break;
                 case "5":
                     ASA ASA = new ASA();
                     try
@@ -1329,70 +962,6 @@ namespace HotelCoordinator
 
                     }
                     break;
-                case "6":
-                    Abreu Abreu = new Abreu();
-                    try
-                    {
-                        xmlResult = Abreu.Book(pRequest);
-                    }
-                    catch (Exception ex)
-                    {
-                        Audit.Add(((HotelBookRQ)pRequest).TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Abreu");
-
-                    }
-                    break;
-                case "7": 
-                    Travco Travco = new Travco();
-                    try
-                    {
-                        xmlResult = Travco.Book(pRequest);
-                    }
-                    catch (Exception ex)
-                    {
-                        Audit.Add(((HotelBookRQ)pRequest).TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Travco");
-
-                    }
-                    break;
-                case "8":
-                    Hotelbeds Hotelbeds = new Hotelbeds();
-                    try
-                    {
-                        xmlResult = Hotelbeds.Book(pRequest);
-                    }
-                    catch (Exception ex)
-                    {
-                        Audit.Add(((HotelBookRQ)pRequest).TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "HotelBeds");
-
-                    }
-                    break;
-
-                case "12":
-
-                    Travellenda Travellenda = new Travellenda();
-                    try
-                    {
-                        xmlResult = Travellenda.Book(pRequest);
-                    }
-                    catch (Exception ex)
-                    {
-                        Audit.Add(((HotelBookRQ)pRequest).TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Travellanda");
-
-                    }
-                    break;
-
-                case "15":
-                    W2M W2M = new W2M();
-                    try
-                    {
-                        xmlResult = W2M.Book(pRequest);
-                    }
-                    catch (Exception ex)
-                    {
-                        Audit.Add(((HotelBookRQ)pRequest).TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "W2M");
-
-                    }
-                    break;
-
                 case "16":
                     DOTW DOTW = new DOTW();
                     try
@@ -1419,18 +988,6 @@ namespace HotelCoordinator
                     }
                     break;
 
-                case "40":
-                    SerhsTourism SerhsTourism = new SerhsTourism();
-                    try
-                    {
-                        xmlResult = SerhsTourism.Book(pRequest);
-                    }
-                    catch (Exception ex)
-                    {
-                        Audit.Add(((HotelBookRQ)pRequest).TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Serhs");
-
-                    }
-                    break;
                 case "27":
                     WebbedsSunHotels WebbedsSunHotels = new WebbedsSunHotels();
                     try
@@ -1467,18 +1024,6 @@ namespace HotelCoordinator
 
                     }
                     break;
-                case "84":
-                    Paximum Paximum = new Paximum();
-                    try
-                    {
-                        xmlResult = Paximum.Book(pRequest);
-                    }
-                    catch (Exception ex)
-                    {
-                        Audit.Add(((HotelBookRQ)pRequest).TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Paximum");
-
-                    }
-                    break;
                 case "93":
                     Lantenix Lantenix = new Lantenix();
                     try
@@ -1491,63 +1036,39 @@ namespace HotelCoordinator
 
                     }
                     break;
-                case "83":
-                    GoGlobalTravel GoglobalTravel = new GoGlobalTravel();
+                case "49":
+                    Stuba Stuba = new Stuba();
                     try
                     {
-                        xmlResult = GoglobalTravel.Book(pRequest);
+                        xmlResult = Stuba.Book(pRequest);
                     }
                     catch (Exception ex)
                     {
-                        Audit.Add(((HotelBookRQ)pRequest).TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "GoGlobalTravel");
+                        Audit.Add(pRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Stuba");
 
                     }
                     break;
-                case "75":
-                    Infinite Infinite = new Infinite();
+                case "48":
+                    TBO TBO = new TBO();
                     try
                     {
-                        xmlResult = Infinite.Book(pRequest);
+                        xmlResult = TBO.Book(pRequest);
                     }
                     catch (Exception ex)
                     {
-                        Audit.Add(((HotelBookRQ)pRequest).TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Infinite");
+                        Audit.Add(pRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "TBO");
 
                     }
                     break;
-                case "45":
-                    HotelsPro HotelsPro = new HotelsPro();
+                case "17":
+                    YouTravel YouTravel = new YouTravel();
                     try
                     {
-                        xmlResult = HotelsPro.Book(pRequest);
+                        xmlResult = YouTravel.Book(pRequest);
                     }
                     catch (Exception ex)
                     {
-                        Audit.Add(((HotelBookRQ)pRequest).TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "HotelsPro");
-
-                    }
-                    break;
-                case "34":
-                    Restel Restel = new Restel();
-                    try
-                    {
-                        xmlResult = Restel.Book(pRequest);
-                    }
-                    catch (Exception ex)
-                    {
-                        Audit.Add(((HotelBookRQ)pRequest).TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Restel");
-
-                    }
-                    break;
-                case "89":
-                    Yalago Yalago = new Yalago();
-                    try
-                    {
-                        xmlResult = Yalago.Book(pRequest);
-                    }
-                    catch (Exception ex)
-                    {
-                        Audit.Add(((HotelBookRQ)pRequest).TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Yalago");
+                        Audit.Add(pRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "YouTravel");
 
                     }
                     break;
@@ -1612,80 +1133,6 @@ namespace HotelCoordinator
 
                     }
                     break;
-                case "4":
-                    WHL WHL = new WHL();
-                    try
-                    {
-                        xmlResult = WHL.CancelBookingRQRS(CancelRequest);
-                    }
-                    catch (Exception ex)
-                    {
-                        Audit.Add(CancelRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "WHL");
-
-                    }
-                    break;
-
-                case "6":
-                    Abreu Abreu = new Abreu();
-                    try
-                    {
-                        xmlResult = Abreu.CancelBookingRQRS(CancelRequest);
-                    }
-                    catch (Exception ex)
-                    {
-                        Audit.Add(CancelRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Abreu");
-
-                    }
-                    break;
-                case "7":
-                    Travco Travco = new Travco();
-                    try
-                    {
-                        xmlResult = Travco.CancelBookingRQRS(CancelRequest);
-                    }
-                    catch (Exception ex)
-                    {
-                        Audit.Add(CancelRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Travco");
-
-                    }
-                    break;
-                case "8":
-                    Hotelbeds Hotelbeds = new Hotelbeds();
-                    try
-                    {
-                        xmlResult = Hotelbeds.CancelBookingRQRS(CancelRequest);
-                    }
-                    catch (Exception ex)
-                    {
-                        Audit.Add(CancelRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "HotelBeds");
-
-                    }
-                    break;
-
-                case "12":
-                    Travellenda Travellenda = new Travellenda();
-                    try
-                    {
-                        xmlResult = Travellenda.CancelBookingRQRS(CancelRequest);
-                    }
-                    catch (Exception ex)
-                    {
-                        Audit.Add(CancelRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Travellenda");
-
-                    }
-                    break;
-                case "15":
-                    W2M W2M = new W2M();
-                    try
-                    {
-                        xmlResult = W2M.CancelBookingRQRS(CancelRequest);
-                    }
-                    catch (Exception ex)
-                    {
-                        Audit.Add(CancelRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "W2M");
-
-                    }
-                    break;
                 case "16":
                     DOTW DOTW = new DOTW();
                     try
@@ -1711,18 +1158,6 @@ namespace HotelCoordinator
                     }
                     break;
 
-                case "40":
-                    SerhsTourism SerhsTourism = new SerhsTourism();
-                    try
-                    {
-                        xmlResult = SerhsTourism.CancelBookingRQRS(CancelRequest);
-                    }
-                    catch (Exception ex)
-                    {
-                        Audit.Add(CancelRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Serhs");
-
-                    }
-                    break;
                 case "5":
                     ASA ASA = new ASA();
                     try
@@ -1771,30 +1206,6 @@ namespace HotelCoordinator
 
                     }
                     break;
-                case "84":
-                    Paximum Paximum = new Paximum();
-                    try
-                    {
-                        xmlResult = Paximum.CancelBookingRQRS(CancelRequest);
-                    }
-                    catch (Exception ex)
-                    {
-                        Audit.Add(CancelRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Paximum");
-
-                    }
-                    break;
-                case "83":
-                    GoGlobalTravel GoglobalTravel = new GoGlobalTravel();
-                    try
-                    {
-                        xmlResult = GoglobalTravel.CancelBookingRQRS(CancelRequest);
-                    }
-                    catch (Exception ex)
-                    {
-                        Audit.Add(CancelRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "GoGlobalTravel");
-
-                    }
-                    break;
                 case "93":
                     Lantenix Lantenix = new Lantenix();
                     try
@@ -1807,51 +1218,39 @@ namespace HotelCoordinator
 
                     }
                     break;
-                case "75":
-                    Infinite Infinite = new Infinite();
+                case "49":
+                    Stuba Stuba = new Stuba();
                     try
                     {
-                        xmlResult = Infinite.CancelBookingRQRS(CancelRequest);
+                        xmlResult = Stuba.CancelBookingRQRS(CancelRequest);
                     }
                     catch (Exception ex)
                     {
-                        Audit.Add(CancelRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Infinite");
+                        Audit.Add(CancelRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Stuba");
 
                     }
                     break;
-                case "45":
-                    HotelsPro HotelsPro = new HotelsPro();
+                case "48":
+                    TBO TBO = new TBO();
                     try
                     {
-                        xmlResult = HotelsPro.CancelBookingRQRS(CancelRequest);
+                        xmlResult = TBO.CancelBookingRQRS(CancelRequest);
                     }
                     catch (Exception ex)
                     {
-                        Audit.Add(CancelRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "HotelsPro");
+                        Audit.Add(CancelRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "TBO");
 
                     }
                     break;
-                case "34":
-                    Restel Restel = new Restel();
+                case "17":
+                    YouTravel YouTravel = new YouTravel();
                     try
                     {
-                        xmlResult = Restel.CancelBookingRQRS(CancelRequest);
+                        xmlResult = YouTravel.CancelBookingRQRS(CancelRequest);
                     }
                     catch (Exception ex)
                     {
-                        Audit.Add(CancelRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Restel");
-
-                    }
-                    break;
-                case "89":
-                    Yalago Yalago = new Yalago();
-                    try
-                    {
-                        xmlResult = Yalago.CancelBookingRQRS(CancelRequest);
-                    }
-                    catch (Exception ex)
-                    {
-                        Audit.Add(CancelRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Yalago");
+                        Audit.Add(CancelRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "YouTravel");
 
                     }
                     break;

@@ -4,7 +4,6 @@ using System.Data;
 using Core;
 using System.Linq;
 using System.Xml;
-using Common;
 using HotelBookingEngine;
 using System.Xml.Serialization;
 

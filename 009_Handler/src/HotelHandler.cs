@@ -237,7 +237,7 @@ namespace Handler
             string data = string.Empty;
             try
             {
-                Core.Audit.Add(checkRequest.TraceId, Core.EventType.RateCheckRequest.ToString(), "CheckRateRequest", Core.Common.Serialize<CheckRatesRQ>(checkRequest), "", true, "", "", 0, 0);
+                Core.Audit.Add(checkRequest.TraceId, Core.EventType.CheckRateRequest.ToString(), "CheckRateRequest", Core.Common.Serialize<CheckRatesRQ>(checkRequest), "", true, "", "", 0, 0);
                 checkRequest.AgentSupplierMapping = Helper.GetAgentSupplierMapping(checkRequest.Agent.AgentId);
                 checkRequest.Markup = Helper.GetMarkup(checkRequest.Agent.MarkupLevel);
                 checkRequest.CurrencyConversion = Helper.GetConversionRate(checkRequest.GeneralInfo.RequestedCurrency);
@@ -250,7 +250,7 @@ namespace Handler
                 data = Helper.SerializeError(ex.Message, checkRequest.TraceId);
             }
 
-            Core.Audit.Add(checkRequest.TraceId, Core.EventType.RateCheckResponse.ToString(), "CheckRateResponse", data, "", true, "", "", 0, 0);
+            Core.Audit.Add(checkRequest.TraceId, Core.EventType.CheckRateResponse.ToString(), "CheckRateResponse", data, "", true, "", "", 0, 0);
 
             return data;
         }

@@ -23,7 +23,7 @@ namespace HotelSources
         public static string _userName = string.Empty;
         public static string _password = string.Empty;
         public static string _OlympiaContext = string.Empty;
-        public static string HotelActionURL = "http://parsys.olympia.it/NewAvailabilityServlet/";
+        public static string HotelActionURL = ConfigurationManager.AppSettings["OlympiaUrl"] ?? "http://parsys.olympia.it/NewAvailabilityServlet/";
         public static string HotelActionEndPoint = "/OTA2014Compact";
         private HotelSearchRQ _searchRequest = null;
         private string traceid = string.Empty;

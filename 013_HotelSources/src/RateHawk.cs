@@ -1230,9 +1230,9 @@ namespace HotelSources
                 // only to the hotel info method and every other method resets it to v2; concurrent
                 // searches share this field.
                 if (method == "hotel/info/?data=")
-                    HotelActionURL = @"https://api.worldota.net/api/b2b/v3/";
+                    HotelActionURL = (System.Configuration.ConfigurationManager.AppSettings["RateHawkUrl"] ?? @"https://api.worldota.net") + "/api/b2b/v3/";
                 else
-                    HotelActionURL = @"https://api.worldota.net/api/b2b/v2/";
+                    HotelActionURL = (System.Configuration.ConfigurationManager.AppSettings["RateHawkUrl"] ?? @"https://api.worldota.net") + "/api/b2b/v2/";
                 // Only "hotelpage" methods get the request text appended to the URL; other GET
                 // methods already carry their query in the method string, and POST methods send
                 // the request as the body.

@@ -10,12 +10,13 @@ using System.Collections.Generic;
 using System.IO.Compression;
 using HotelBookingEngine;
 using Core;
+using System.Configuration;
 
 namespace HotelSources
 {
     public class Stuba : IHotel
     {
-        public static string _userName = string.Empty, _password = string.Empty, _AgencyId = string.Empty, HotelActionURL = "http://apiconnect.stuba.com/RXLServices/ASMX/XmlService.asmx";
+        public static string _userName = string.Empty, _password = string.Empty, _AgencyId = string.Empty, HotelActionURL = ConfigurationManager.AppSettings["StubaUrl"] ?? "http://apiconnect.stuba.com/RXLServices/ASMX/XmlService.asmx";
         private string traceid = string.Empty; //ReservXmlLink
         private HotelSearchRQ _searchRequest = null;
         private decimal ConversionRate = 1;

@@ -102,7 +102,7 @@ namespace HotelSources
                     {
                         Audit.SaveXml("TBO/Cert/HotelRoomAvailabilityRQ_" + traceid, request);
                         response = GetRoomRS(priceRS, pSearchRequest.Request.HotelRef.HotelId, doc);
-                        Audit.SaveXml("Rooms/ParseRS_" + traceid + "_" + HotelSource.TBOHotel, response);
+                        Audit.SaveXml("Rooms/ParseRS_" + traceid + "_" + HotelSource.TBO, response);
                         Audit.Add(traceid, EventType.HotelAvailSearch.ToString(), "successfull supplier interation", "Request:- " + request + " Response:-" + priceRS, "TBO", true);
                     }
                     catch (Exception ex)
@@ -179,7 +179,7 @@ namespace HotelSources
                     foreach (XmlNode httpResults1 in xmldoc.SelectNodes("HotelSearchResponse/HotelResultList/HotelResult"))
                     {
                         HotelStay hotelResults = new HotelStay();
-                        hotelResults.SourceId = (int)HotelSource.TBOHotel;
+                        hotelResults.SourceId = (int)HotelSource.TBO;
                         key = string.Empty;
                         XmlNode basicPropertyInfo = httpResults1.SelectSingleNode("HotelInfo");
                         hotelResults.BasicPropertyInfo = new BasicPropertyInfoType();
@@ -275,7 +275,7 @@ namespace HotelSources
                 response.EchoToken = _searchRequest.EchoToken;
                 response.TransactionIdentifier = traceid;
                 response.TimeStamp = DateTime.Now;
-                response.SourceId = (int)HotelSource.TBOHotel;
+                response.SourceId = (int)HotelSource.TBO;
                 OtherParams = string.Empty;
                 Request Request = _searchRequest.Request;
                 string otherFacilities = string.Empty;
@@ -468,13 +468,13 @@ namespace HotelSources
                         else if (cnxData.Attributes["ChargeType"].InnerText == "Night")
                         {
                             panelty.AmountPercent.BasisType = AmountPercentTypeBasisType.NightsAtRoomRateOfPartyRoomsPartyGuests;
-                            panelty.AmountPercent.NmbrOfNights = cnxData.Attributes["CancellationCharge"].InnerText;
+                            panelty.AmountPercent.NmbrOfNights = Convert.ToInt32(Convert.ToDecimal(cnxData.Attributes["CancellationCharge"].InnerText));
                         }
                         CancelPolicy.getCancelPolicyDeadLine(ref panelty, _searchRequest.Agent, Convert.ToDateTime(cnxData.Attributes["FromDate"].Value), Convert.ToDateTime(cnxData.Attributes["ToDate"].Value), traceid, "TBO");
                         if (cancelPenalties == null || cancelPenalties.Count == 0 || (cancelPenalties != null && cancelPenalties.Count > 0 && !cancelPenalties.Exists(p => p.Start == panelty.Start && p.End == panelty.End && p.AmountPercent.Amount == panelty.AmountPercent.Amount && p.AmountPercent.NmbrOfNights == panelty.AmountPercent.NmbrOfNights && p.AmountPercent.Percent == panelty.AmountPercent.Percent)))
                             cancelPenalties.Add(panelty);
                         if (string.IsNullOrEmpty(supplierdeadline))
-                            supplierdeadline = panelty.Start;
+                            supplierdeadline = panelty.Start.ToString();
                     }
                 }
             }
@@ -523,13 +523,13 @@ namespace HotelSources
                         else if (cnxData.Attributes["ChargeType"].InnerText == "Night")
                         {
                             panelty.AmountPercent.BasisType = AmountPercentTypeBasisType.NightsAtRoomRateOfPartyRoomsPartyGuests;
-                            panelty.AmountPercent.NmbrOfNights = cnxData.Attributes["CancellationCharge"].InnerText;
+                            panelty.AmountPercent.NmbrOfNights = Convert.ToInt32(Convert.ToDecimal(cnxData.Attributes["CancellationCharge"].InnerText));
                         }
                         CancelPolicy.getCancelPolicyDeadLine(ref panelty, _searchRequest.Agent, Convert.ToDateTime(cnxData.Attributes["FromDate"].Value), Convert.ToDateTime(cnxData.Attributes["ToDate"].Value), traceid, "TBO");
                         if (cancelPenalties == null || cancelPenalties.Count == 0 || (cancelPenalties != null && cancelPenalties.Count > 0 && !cancelPenalties.Exists(p => p.Start == panelty.Start && p.End == panelty.End && p.AmountPercent.Amount == panelty.AmountPercent.Amount && p.AmountPercent.NmbrOfNights == panelty.AmountPercent.NmbrOfNights && p.AmountPercent.Percent == panelty.AmountPercent.Percent)))
                             cancelPenalties.Add(panelty);
                         if (string.IsNullOrEmpty(supplierdeadline))
-                            supplierdeadline = panelty.Start;
+                            supplierdeadline = panelty.Start.ToString();
                     }
                 }
                 cnxPolicyData = cnxPolicy.SelectNodes("NoShowPolicy");
@@ -552,7 +552,7 @@ namespace HotelSources
                         else if (cnxData.Attributes["ChargeType"].InnerText == "Night")
                         {
                             panelty.AmountPercent.BasisType = AmountPercentTypeBasisType.NightsAtRoomRateOfPartyRoomsPartyGuests;
-                            panelty.AmountPercent.NmbrOfNights = cnxData.Attributes["CancellationCharge"].InnerText;
+                            panelty.AmountPercent.NmbrOfNights = Convert.ToInt32(Convert.ToDecimal(cnxData.Attributes["CancellationCharge"].InnerText));
                         }
                         CancelPolicy.getCancelPolicyDeadLine(ref panelty, _searchRequest.Agent, Convert.ToDateTime(cnxData.Attributes["FromDate"].Value), Convert.ToDateTime(cnxData.Attributes["ToDate"].Value), traceid, "TBO");
                         if (cancelPenalties == null || cancelPenalties.Count == 0 || (cancelPenalties != null && cancelPenalties.Count > 0 && !cancelPenalties.Exists(p => p.Start == panelty.Start && p.End == panelty.End && p.AmountPercent.Amount == panelty.AmountPercent.Amount && p.AmountPercent.NmbrOfNights == panelty.AmountPercent.NmbrOfNights && p.AmountPercent.Percent == panelty.AmountPercent.Percent)))
@@ -579,7 +579,7 @@ namespace HotelSources
                         else if (cnxData.Attributes["ChargeType"].InnerText == "Night")
                         {
                             panelty.AmountPercent.BasisType = AmountPercentTypeBasisType.NightsAtRoomRateOfPartyRoomsPartyGuests;
-                            panelty.AmountPercent.NmbrOfNights = cnxData.Attributes["CancellationCharge"].InnerText;
+                            panelty.AmountPercent.NmbrOfNights = Convert.ToInt32(Convert.ToDecimal(cnxData.Attributes["CancellationCharge"].InnerText));
                         }
                         CancelPolicy.getCancelPolicyDeadLine(ref panelty, _searchRequest.Agent, Convert.ToDateTime(cnxData.Attributes["FromDate"].Value), Convert.ToDateTime(cnxData.Attributes["ToDate"].Value), traceid, "TBO");
                         if (cancelPenalties == null || cancelPenalties.Count == 0 || (cancelPenalties != null && cancelPenalties.Count > 0 && !cancelPenalties.Exists(p => p.Start == panelty.Start && p.End == panelty.End && p.AmountPercent.Amount == panelty.AmountPercent.Amount && p.AmountPercent.NmbrOfNights == panelty.AmountPercent.NmbrOfNights && p.AmountPercent.Percent == panelty.AmountPercent.Percent)))
@@ -733,7 +733,7 @@ namespace HotelSources
                                     else if (cnxData.Attributes["ChargeType"].InnerText == "Night")
                                     {
                                         panelty.AmountPercent.BasisType = AmountPercentTypeBasisType.NightsAtRoomRateOfPartyRoomsPartyGuests;
-                                        panelty.AmountPercent.NmbrOfNights = cnxData.Attributes["CancellationCharge"].InnerText;
+                                        panelty.AmountPercent.NmbrOfNights = Convert.ToInt32(Convert.ToDecimal(cnxData.Attributes["CancellationCharge"].InnerText));
                                     }
                                     CancelPolicy.getCancelPolicyDeadLine(ref panelty, CheckRatesRequest.Agent, Convert.ToDateTime(cnxData.Attributes["FromDate"].Value), Convert.ToDateTime(cnxData.Attributes["ToDate"].Value), traceid, "TBO");
                                     if (cancelPenalties == null || cancelPenalties.Count == 0 || (cancelPenalties != null && cancelPenalties.Count > 0 && !cancelPenalties.Exists(p => p.Start == panelty.Start && p.End == panelty.End && p.AmountPercent.Amount == panelty.AmountPercent.Amount && p.AmountPercent.NmbrOfNights == panelty.AmountPercent.NmbrOfNights && p.AmountPercent.Percent == panelty.AmountPercent.Percent)))
@@ -761,7 +761,7 @@ namespace HotelSources
                                     else if (cnxData.Attributes["ChargeType"].InnerText == "Night")
                                     {
                                         panelty.AmountPercent.BasisType = AmountPercentTypeBasisType.NightsAtRoomRateOfPartyRoomsPartyGuests;
-                                        panelty.AmountPercent.NmbrOfNights = cnxData.Attributes["CancellationCharge"].InnerText;
+                                        panelty.AmountPercent.NmbrOfNights = Convert.ToInt32(Convert.ToDecimal(cnxData.Attributes["CancellationCharge"].InnerText));
                                     }
                                     CancelPolicy.getCancelPolicyDeadLine(ref panelty, CheckRatesRequest.Agent, Convert.ToDateTime(cnxData.Attributes["FromDate"].Value), Convert.ToDateTime(cnxData.Attributes["ToDate"].Value), traceid, "TBO");
                                     if (cancelPenalties == null || cancelPenalties.Count == 0 || (cancelPenalties != null && cancelPenalties.Count > 0 && !cancelPenalties.Exists(p => p.Start == panelty.Start && p.End == panelty.End && p.AmountPercent.Amount == panelty.AmountPercent.Amount && p.AmountPercent.NmbrOfNights == panelty.AmountPercent.NmbrOfNights && p.AmountPercent.Percent == panelty.AmountPercent.Percent)))
@@ -919,7 +919,7 @@ namespace HotelSources
                                     else if (cnxData.Attributes["ChargeType"].InnerText == "Night")
                                     {
                                         panelty.AmountPercent.BasisType = AmountPercentTypeBasisType.NightsAtRoomRateOfPartyRoomsPartyGuests;
-                                        panelty.AmountPercent.NmbrOfNights = cnxData.Attributes["CancellationCharge"].InnerText;
+                                        panelty.AmountPercent.NmbrOfNights = Convert.ToInt32(Convert.ToDecimal(cnxData.Attributes["CancellationCharge"].InnerText));
                                     }
                                     CancelPolicy.getCancelPolicyDeadLine(ref panelty, BookingRQ.Agent, Convert.ToDateTime(cnxData.Attributes["FromDate"].Value), Convert.ToDateTime(cnxData.Attributes["ToDate"].Value), traceid, "TBO");
                                     if (cancelPenalties == null || cancelPenalties.Count == 0 || (cancelPenalties != null && cancelPenalties.Count > 0 && !cancelPenalties.Exists(p => p.Start == panelty.Start && p.End == panelty.End && p.AmountPercent.Amount == panelty.AmountPercent.Amount && p.AmountPercent.NmbrOfNights == panelty.AmountPercent.NmbrOfNights && p.AmountPercent.Percent == panelty.AmountPercent.Percent)))
@@ -948,7 +948,7 @@ namespace HotelSources
                                     else if (cnxData.Attributes["ChargeType"].InnerText == "Night")
                                     {
                                         panelty.AmountPercent.BasisType = AmountPercentTypeBasisType.NightsAtRoomRateOfPartyRoomsPartyGuests;
-                                        panelty.AmountPercent.NmbrOfNights = cnxData.Attributes["CancellationCharge"].InnerText;
+                                        panelty.AmountPercent.NmbrOfNights = Convert.ToInt32(Convert.ToDecimal(cnxData.Attributes["CancellationCharge"].InnerText));
                                     }
                                     CancelPolicy.getCancelPolicyDeadLine(ref panelty, BookingRQ.Agent, Convert.ToDateTime(cnxData.Attributes["FromDate"].Value), Convert.ToDateTime(cnxData.Attributes["ToDate"].Value), traceid, "TBO");
                                     if (cancelPenalties == null || cancelPenalties.Count == 0 || (cancelPenalties != null && cancelPenalties.Count > 0 && !cancelPenalties.Exists(p => p.Start == panelty.Start && p.End == panelty.End && p.AmountPercent.Amount == panelty.AmountPercent.Amount && p.AmountPercent.NmbrOfNights == panelty.AmountPercent.NmbrOfNights && p.AmountPercent.Percent == panelty.AmountPercent.Percent)))
@@ -1198,7 +1198,7 @@ namespace HotelSources
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 string h_content_type = "application/soap+xml; charset=UTF-8";
 
-                HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create("https://api.tbotechnology.in/hotelapi_v7/hotelservice.svc");
+                HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create((System.Configuration.ConfigurationManager.AppSettings["TBOUrl"] ?? "https://api.tbotechnology.in") + "/hotelapi_v7/hotelservice.svc");
 
                 httpWebRequest.ContentType = h_content_type;
                 httpWebRequest.Method = "POST";

@@ -9,6 +9,7 @@ using HotelBookingEngine;
 using Core;
 using System.Threading.Tasks;
 using System.Linq;
+using System.Configuration;
 
 namespace HotelSources
 {
@@ -18,7 +19,7 @@ namespace HotelSources
         private string traceid = string.Empty;
         public static string _userName = string.Empty;
         public static string _password = string.Empty;
-        public static string HotelActionURL = "http://clientapi.jactravel.com/xml/book.aspx?";
+        public static string HotelActionURL = ConfigurationManager.AppSettings["TotalStayUrl"] ?? "http://clientapi.jactravel.com/xml/book.aspx?";
         decimal ConversionRate = decimal.One;
 
         #region HotelMethods

@@ -21,7 +21,7 @@ namespace HotelSources
         private string traceid = string.Empty;
         public static string _userName = string.Empty;
         public static string _password = string.Empty;
-        public static string HotelActionURL = "http://search.fitruums.com/1/PostGet/NonStaticXMLAPI.asmx/";
+        public static string HotelActionURL = ConfigurationManager.AppSettings["WebbedsSunHotelsUrl"] ?? "http://search.fitruums.com/1/PostGet/NonStaticXMLAPI.asmx/";
 
         public WebbedsSunHotels()
         {
@@ -541,7 +541,7 @@ namespace HotelSources
                     {
                         Audit.Add(traceid, EventType.CheckRates.ToString(), "error while generating book request: Exception - " + ex.Message, ex.ToString(), "WebbedsSunHotels", false, "", "", 0, 0);
                     }
-                    string actionUrl = "http://book.fitruums.com/1/PostGet/Booking.asmx/";
+                    string actionUrl = ConfigurationManager.AppSettings["WebbedsSunHotelsBookUrl"] ?? "http://book.fitruums.com/1/PostGet/Booking.asmx/";
                     if (GetSupplierRS(preBookingRQ, actionUrl, ref prebookingRS))
                     {
                         try
@@ -743,7 +743,7 @@ namespace HotelSources
                 {
                     Audit.HotelBookingLog(traceid, EventType.Book.ToString(), "WebbedsSunHotels Book:- error while generating book request: Exception- " + ex.Message, "", "", false);
                 }
-                string actionUrl = "http://book.fitruums.com/1/PostGet/Booking.asmx/";
+                string actionUrl = ConfigurationManager.AppSettings["WebbedsSunHotelsBookUrl"] ?? "http://book.fitruums.com/1/PostGet/Booking.asmx/";
                 if (bookRQ != string.Empty && Convert.ToString(ConfigurationManager.AppSettings["IsBookingLive"]) == "1" && GetSupplierRS(bookRQ, actionUrl, ref bookRS))
                 {
                     try
@@ -941,7 +941,7 @@ namespace HotelSources
                                       "&password=" + _password +
                                       "&bookingID=" + CancelRequest.SupplierRef + "&language=en ";
                     Audit.SaveXml("WebbedsSunHotels/Cancel/RQ_" + traceid, HidePassword(cancelRQ.ToString()), "");
-                    string action_Url = "http://book.fitruums.com/1/PostGet/Booking.asmx/";
+                    string action_Url = ConfigurationManager.AppSettings["WebbedsSunHotelsBookUrl"] ?? "http://book.fitruums.com/1/PostGet/Booking.asmx/";
                     if (GetSupplierRS(cancelRQ.ToString(), action_Url, ref response))
                     {
                         try
@@ -1077,7 +1077,7 @@ namespace HotelSources
         private string GetRoomType()
         {
             string response = string.Empty;
-            string roomType = "http://search.fitruums.com/1/PostGet/NonStaticXMLAPI.asmx/GetRoomTypes?userName=" + _userName +
+            string roomType = HotelActionURL + "GetRoomTypes?userName=" + _userName +
                         "&password=" + _password +
                         "&language=en ";
             if (GetSupplierRS(roomType, string.Empty, ref response))

@@ -14,7 +14,7 @@ namespace HotelSources
     {
         public static string _userName = "";
         public static string _password = "";
-        public static string HotelActionURL = "http://xmlapi.youtravel.com/webservices/";
+        public static string HotelActionURL = System.Configuration.ConfigurationManager.AppSettings["YouTravelUrl"] ?? "http://xmlapi.youtravel.com/webservices/";
         private HotelSearchRQ _searchRequest;
         private string traceid = string.Empty;
         private decimal ConversionRate = 1;
@@ -510,7 +510,7 @@ namespace HotelSources
                                 listPanelity.Add(panelty);
 
                             if (string.IsNullOrEmpty(supplierdeadline))
-                                supplierdeadline = panelty.Start; 
+                                supplierdeadline = panelty.Start.ToString(); 
                         }
                     }
                 }
@@ -785,7 +785,7 @@ namespace HotelSources
 
                     Audit.SaveXml("YouTravel/Cancel/RQ_" + traceid, HidePassword(cancelURL.ToString()));
 
-                    if (GetSupplierRS("http://book.youtravel.com/webservices/cancel.asp?" + cancelURL.ToString(), out cancelRS))
+                    if (GetSupplierRS((System.Configuration.ConfigurationManager.AppSettings["YouTravelBookUrl"] ?? "http://book.youtravel.com/webservices/") + "cancel.asp?" + cancelURL.ToString(), out cancelRS))
                     {
                         try
                         {

@@ -28,7 +28,7 @@ namespace HotelSources
         /// overwrites them on each call, and request builders read whatever was written last.
         /// </summary>
         public static string clientCode = string.Empty, _password = string.Empty;
-        public static string HotelActionURL = "https://www.mikinet.co.uk/interfaceWL/ws/7.0/MSIv7.wsdl";
+        public static string HotelActionURL = ConfigurationManager.AppSettings["LanvanoUrl"] ?? "https://www.mikinet.co.uk/interfaceWL/ws/7.0/MSIv7.wsdl";
         private HotelSearchRQ _searchRequest;
         Random rnd = new Random();
         string traceid = string.Empty;

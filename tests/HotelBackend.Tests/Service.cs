@@ -1,0 +1,52 @@
+using System;
+using System.Net;
+using System.Text;
+using System.Xml;
+using System.Xml.Linq;
+
+namespace HotelBackend.Tests
+{
+    /// <summary>
+    /// The running service (scripts/start.sh): a request is POSTed as a user would post it.
+    /// </summary>
+    public static class Service
+    {
+        public const string Url = "http://127.0.0.1:8740/Service1.svc/GetData";
+
+        /// <summary>
+        /// The handler's answer: the text of GetDataResponse/GetDataResult.
+        /// </summary>
+        public static string Post(string request)
+        {
+            using (WebClient client = new WebClient { Encoding = Encoding.UTF8 })
+            {
+                client.Headers[HttpRequestHeader.ContentType] = "text/xml";
+                return XDocument.Parse(client.UploadString(Url, request)).Root.Value;
+            }
+        }
+
+        /// <summary>
+        /// The answer loaded as XML.
+        /// </summary>
+        public static XmlDocument PostXml(string request)
+        {
+            XmlDocument answer = new XmlDocument();
+            answer.LoadXml(Post(request));
+            return answer;
+        }
+
+        /// <summary>
+        /// A search (or, with a hotel, a price) of the city for two adults, checking in some days
+        /// from today.
+        /// </summary>
+        public static string SearchRequest(string userName, string password, int gtCityId, int daysAhead = 30, int nights = 2, string echoToken = "Search", string hotelId = null, string traceId = null)
+        {
+            DateTime start = DateTime.Now.Date.AddDays(daysAhead);
+            return "<HotelSearchRQ EchoToken=\"" + echoToken + "\"" + (traceId == null ? "" : " TraceId=\"" + traceId + "\"") + "><Request><HotelCity GTCityId=\"" + gtCityId + "\" />"
+                + "<Rooms><Room><GuestCounts><GuestCount PaxCode=\"ADT\" Count=\"2\" /></GuestCounts></Room></Rooms>"
+                + "<StayDateRange Start=\"" + start.ToString("yyyy-MM-dd") + "\" End=\"" + start.AddDays(nights).ToString("yyyy-MM-dd") + "\" />"
+                + (hotelId == null ? "" : "<HotelRef HotelId=\"" + hotelId + "\" />")
+                + "</Request><GeneralInfo UserName=\"" + userName + "\" Password=\"" + password + "\" RequestedCurrency=\"GBP\" /></HotelSearchRQ>";
+        }
+    }
+}
