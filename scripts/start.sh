@@ -1,7 +1,7 @@
 #!/bin/bash
 # Builds the solution and starts the service at http://127.0.0.1:8740/Service1.svc/GetData
 # (nginx -> FastCGI 127.0.0.1:9740 -> fastcgi-mono-server4), with the HSD database (MariaDB) and the
-# back-office stand-in beside it.
+# back-office and supplier stand-ins beside it.
 # The site and every log live in the run folder (.run). Stop with scripts/stop.sh.
 set -euo pipefail
 HERE=$(cd "$(dirname "$0")/.." && pwd)
@@ -10,8 +10,10 @@ mkdir -p "$RUN"
 dotnet build "$HERE/HotelBackend.sln" -nologo -v q
 source "$HERE/stubs/hsd.sh"
 source "$HERE/stubs/MyHubService/hub.sh"
+source "$HERE/stubs/suppliers/suppliers.sh"
 db_start "$RUN"
 hub_start "$RUN"
+suppliers_start "$RUN"
 SITE=$RUN/site
 rm -rf "$SITE" && mkdir -p "$SITE/bin"
 cp "$HERE/005_HotelService/Service1.svc" "$HERE/005_HotelService/Web.config" "$SITE/"
