@@ -26,7 +26,8 @@ for d in Audit ErrorFiles BookingLog HotelXml/AllSupplier HotelXml/Rooms HotelXm
   mkdir -p "$SITE/StaticData/Temp/$d"
 done
 sed -e "s#@ROOT@#$SITE#g" -e "s#@RUN@#$RUN#g" "$HERE/scripts/nginx.conf" > "$RUN/nginx.conf"
-fastcgi-mono-server4 /applications=/:"$SITE" /socket=tcp:127.0.0.1:9740 > "$RUN/fastcgi.log" 2>&1 &
+# From the run folder: logs written off the request thread, where Mono's MapPath is null, land there.
+(cd "$RUN" && exec fastcgi-mono-server4 /applications=/:"$SITE" /socket=tcp:127.0.0.1:9740 > "$RUN/fastcgi.log" 2>&1) &
 echo $! > "$RUN/fastcgi.pid"
 nginx -c "$RUN/nginx.conf" > "$RUN/nginx.out" 2>&1 &
 echo $! > "$RUN/nginx.master.pid"
