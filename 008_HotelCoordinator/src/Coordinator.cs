@@ -234,7 +234,7 @@ namespace HotelCoordinator
 
                 // File cleanup runs on its own thread so the response does not wait for it.
                 // IsBackground is set after Start, so the thread is briefly a foreground thread.
-                Thread t = new Thread(new ThreadStart(HotelBookingEngine.DeleteFile.DeleteFiles));
+                Thread t = new Thread(() => { HttpContext.Current = SearchRequest.context; HotelBookingEngine.DeleteFile.DeleteFiles(); });
                 t.Start();
                 t.IsBackground = true;
             }

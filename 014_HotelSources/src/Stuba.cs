@@ -97,7 +97,7 @@ namespace HotelSources
                 {
                     try
                     {
-                        response = GetRoomRS(pResponse, pSearchRequest.Request.HotelRef.HotelId);
+                        response = GetRoomRS(pResponse, pSearchRequest.Request.HotelRef.HotelId.Split('|')[1]);
                         Audit.SaveXml("Rooms/ParseRS_" + traceid + "_" + HotelBookingEngine.HotelSource.Stuba, response);
                         Audit.Add(traceid, EventType.HotelPrice.ToString(), "successfull supplier interation", "Request:- " + request + " Response:-" + pResponse, "Stuba",true);
                     }
@@ -349,7 +349,7 @@ namespace HotelSources
                                 room.BoardBasis = HotelRoomsInfo.GetHotelRoomInfo(mealList);
                                 HotelFacilityCodes = string.Empty;
                                 HotelFacilityCodes = roomAvail.Attributes["id"].InnerText;
-                                room.RoomTypeCode += (string.IsNullOrEmpty(room.RoomTypeCode) ? "" : "^") + HotelFacilityCodes + "|" + GetInfo(room.TotalPrice, priceResponse.SelectSingleNode("AvailabilitySearchResult/Currency").InnerText, DateTime.Now.ToString());
+                                room.RoomTypeCode += (string.IsNullOrEmpty(room.RoomTypeCode) ? "" : "^") + HotelFacilityCodes + "|" + roomRS.SourceId + "|" + GetInfo(room.TotalPrice, priceResponse.SelectSingleNode("AvailabilitySearchResult/Currency").InnerText, DateTime.Now.ToString());
                                 room.RoomAmenities = ObjBasicAmenity;
                                 room.OtherFacilities = otherFacilities;
                                 rooms.Add(room);
@@ -429,6 +429,8 @@ namespace HotelSources
                 traceid = BookRequest.TraceId;
                 try
                 {
+                    request = GetBookingRQ(BookRequest);
+                    if (Convert.ToString(ConfigurationManager.AppSettings["IsBookingLive"]) == "1") GetSupplierRS(request, ref BookingRS);
                     supplierResponse = GetBookingRS(BookingRS, BookRequest, ref hotelStatus);
                     Audit.InsertBookingDetail(BookRequest.FileBookingId, BookRequest.TraceId, "Stuba", BookRequest.Agent.UserName, hotelStatus.ToString(), request, BookingRS, Common.Serialize(BookRequest), supplierResponse, "Stuba");               
                 }
@@ -720,7 +722,7 @@ namespace HotelSources
                     request.Append("<TestDebug>false</TestDebug>");
                     request.Append("<Version>1.28</Version>");
                     request.Append("</Authority>");
-                    request.Append("<BookingId>" + XmlEscape(CancelRequest.FileBookingId) + "</BookingId>");
+                    request.Append("<BookingId>" + XmlEscape(CancelRequest.SupplierRef) + "</BookingId>");
                     request.Append("<CommitLevel>confirm</CommitLevel>");
                     request.Append("</BookingCancel>");
                     Audit.SaveXml("Stuba/Cancel/RQ_" + traceid, request.ToString());

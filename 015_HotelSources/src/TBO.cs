@@ -101,7 +101,7 @@ namespace HotelSources
                     try
                     {
                         Audit.SaveXml("TBO/Cert/HotelRoomAvailabilityRQ_" + traceid, request);
-                        response = GetRoomRS(priceRS, pSearchRequest.Request.HotelRef.HotelId, doc);
+                        response = GetRoomRS(priceRS, pSearchRequest.Request.HotelRef.HotelId.Split('|').Last(), doc);
                         Audit.SaveXml("Rooms/ParseRS_" + traceid + "_" + HotelSource.TBO, response);
                         Audit.Add(traceid, EventType.HotelAvailSearch.ToString(), "successfull supplier interation", "Request:- " + request + " Response:-" + priceRS, "TBO", true);
                     }
@@ -252,7 +252,7 @@ namespace HotelSources
             sXML.Append("<hot:HotelRoomAvailabilityRequest>");
             sXML.Append("<hot:SessionId>" + SessionId + "</hot:SessionId>");
             sXML.Append("<hot:ResultIndex>" + _searchRequest.Request.HotelRef.HotelId.Split('a')[1] + "</hot:ResultIndex>");
-            sXML.Append("<hot:HotelCode>" + _searchRequest.Request.HotelRef.HotelId.Split('a')[0] + "</hot:HotelCode>");
+            sXML.Append("<hot:HotelCode>" + _searchRequest.Request.HotelRef.HotelId.Split('|').Last().Split('a')[0] + "</hot:HotelCode>");
             sXML.Append("<hot:IsCancellationPolicyRequired>true</hot:IsCancellationPolicyRequired>");
             sXML.Append("</hot:HotelRoomAvailabilityRequest>");
             return sXML.ToString();
@@ -372,7 +372,7 @@ namespace HotelSources
 
                             roomfinals.RoomAmenities = Amenities;
                             roomfinals.OtherFacilities = otherFacilities;
-                            roomfinals.RoomTypeCode = roomfinals.RoomTypeCode.Replace("GETINFO", GetInfo(roomfinals.TotalPrice, (_searchRequest.GeneralInfo.RequestedCurrency.ToUpper() == "USD" ? offer.Attributes["Currency"].Value : offer.Attributes["PrefCurrency"].Value), roomfinals.CancelPolicies.CancelPenalties[0]));
+                            roomfinals.RoomTypeCode = roomfinals.RoomTypeCode.Replace("|GETINFO", "") + "|" + (int)HotelSource.TBO + "|" + GetInfo(roomfinals.TotalPrice, (_searchRequest.GeneralInfo.RequestedCurrency.ToUpper() == "USD" ? offer.Attributes["Currency"].Value : offer.Attributes["PrefCurrency"].Value), roomfinals.CancelPolicies.CancelPenalties[0]);
                             roomfinals.RoomType = HotelRoomsInfo.GetHotelRoomInfo(roomInfo);
 
                             if (boardBasicList != null && boardBasicList.Count > 0)
@@ -1136,7 +1136,7 @@ namespace HotelSources
                 {
                     StringBuilder sXML = new StringBuilder();
                     sXML.Append("<hot:HotelCancelRequest>");
-                    sXML.Append("<hot:ConfirmationNo>" + CancelRequest.FileBookingId + "</hot:ConfirmationNo>");
+                    sXML.Append("<hot:ConfirmationNo>" + CancelRequest.SupplierRef + "</hot:ConfirmationNo>");
                     sXML.Append("<hot:RequestType>HotelCancel</hot:RequestType>");
                     sXML.Append("<hot:Remarks>cancel</hot:Remarks>");
                     sXML.Append("</hot:HotelCancelRequest>");

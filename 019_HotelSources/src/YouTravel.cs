@@ -101,7 +101,7 @@ namespace HotelSources
                 {
                     try
                     {
-                        roomRS = GetRoomRS(searchRS, pSearchRequest.Request.HotelRef.HotelId);
+                        roomRS = GetRoomRS(searchRS, pSearchRequest.Request.HotelRef.HotelId.Split('|')[1]);
                         Audit.SaveXml("Rooms/ParseRS_" + traceid + "_" + HotelSource.YouTravel, roomRS);
                         Audit.Add(traceid, EventType.Room.ToString(), "successfull supplier interation", "Request:- " + HidePassword(request) + " Response:-" + searchRS, "YouTravel", true);
                     }
@@ -408,7 +408,7 @@ namespace HotelSources
                         roomType.RoomType = HotelRoomsInfo.GetHotelRoomInfo(roomtype);
                         roomType.BoardBasis = HotelRoomsInfo.GetHotelRoomInfo(boardBasis);
                         roomType.RoomTypeCode = sessionID.Split('|')[0] + "|" + RoomId + "|" + RoomPrice + "|" + CancelTokenId
-                            +"|"+ GetInfo(roomType.TotalPrice.ToString(), sessionID.Split('|')[1]);
+                            + "|" + (int)HotelSource.YouTravel + "|" + GetInfo(roomType.TotalPrice.ToString(), sessionID.Split('|')[1]);
 
                         listRoomType.Add(roomType);
                     }
@@ -663,6 +663,10 @@ namespace HotelSources
 
                 try
                 {
+                    bookingURL = (System.Configuration.ConfigurationManager.AppSettings["YouTravelBookUrl"] ?? "http://book.youtravel.com/webservices/") + "bookings.asp?" + GetBookingRQ(BookRequest);
+                    if (Convert.ToString(System.Configuration.ConfigurationManager.AppSettings["IsBookingLive"]) == "1")
+                        GetSupplierRS(bookingURL, out bookingRS);
+                    bookingURL = HidePassword(bookingURL);
                     bookResult = GetBookingRS(bookingRS, BookRequest, ref status);
                     Audit.InsertBookingDetail(BookRequest.FileBookingId, BookRequest.TraceId, "YouTravel", BookRequest.Agent.UserName, status.ToString(), bookingURL, bookingRS, Common.Serialize(BookRequest), bookResult, "YouTravel");
 
@@ -781,7 +785,7 @@ namespace HotelSources
                 if (getCredentials(CancelRequest.AgentSupplierMapping))
                 {
                     StringBuilder cancelURL = new StringBuilder();
-                    cancelURL.Append("Booking_ref=" + QueryValue(CancelRequest.FileBookingId) + "&Username=" + _userName + "&Password=" + _password);
+                    cancelURL.Append("Booking_ref=" + QueryValue(CancelRequest.SupplierRef) + "&Username=" + _userName + "&Password=" + _password);
 
                     Audit.SaveXml("YouTravel/Cancel/RQ_" + traceid, HidePassword(cancelURL.ToString()));
 

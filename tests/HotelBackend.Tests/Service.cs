@@ -4,6 +4,9 @@ using System.Text;
 using System.Xml;
 using System.Xml.Linq;
 
+// One request at a time, as one user: the service runs a pool thread per supplier for each search.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace HotelBackend.Tests
 {
     /// <summary>

@@ -1,0 +1,53 @@
+"""Stand-in for the HotelsPro (code PRO) JSON API, read by 010_HotelSources/src/HotelsProSupplier.cs
+(wire shape: /work/notes/hotelspro-wire.md).
+
+One operation: GET /hotelspro/search/?pax=..&checkin=..&checkout=..&{hotel_code=|destination_code=}..
+with Basic authentication, answered {"currency", "hotels": [{"hotel_code", "rooms": [...]}]}; each room
+price is the total of the stay for one room (the server passes on only the first pax parameter, so
+the number of rooms is not seen). A wrong user or password answers {"error": ...}.
+"""
+import base64
+import json
+
+import common
+
+PATH = 'hotelspro'
+CODE = 'PRO'
+
+
+def answer(obj, status=200):
+    return status, 'application/json', json.dumps(obj)
+
+
+def authorized(headers):
+    auth = headers.get('Authorization') or ''
+    try:
+        user, _, password = base64.b64decode(auth.split(' ', 1)[1]).decode('utf-8').partition(':')
+    except (IndexError, ValueError):
+        return False
+    return common.credentials_ok(CODE, user, password)
+
+
+def search(q, rooms):
+    check_in = common.parse_date(q['checkin'])
+    nights = (common.parse_date(q['checkout']) - check_in).days
+    if q.get('hotel_code'):
+        hotels = [common.hotel(c) for c in q['hotel_code'].split(',')]
+    else:
+        hotels = common.hotels_in(q.get('destination_code', ''))
+    return answer({'currency': common.INVENTORY['currency'], 'hotels': [
+        {'hotel_code': common.code_of(h), 'rooms': [
+            {'room_code': '%s-%s' % (o['RoomCode'], o['MealCode']), 'room_name': o['RoomName'], 'meal': o['MealCode'],
+             'price': o['Total'], 'free_cancellation_before': o['FreeUntil'].isoformat()}
+            for o in common.offers(CODE, h, check_in, nights, rooms)]}
+        for h in hotels if h]})
+
+
+def handle(req):
+    if not authorized(req.headers):
+        return answer({'error': 'Invalid credentials'}, 401)
+    if req.path.rstrip('/').endswith('/search'):
+        # One pax parameter per room, but the server passes on only the first value of each key:
+        # the stand-in prices one room.
+        return search(req.query, 1)
+    return answer({'error': 'unknown operation ' + req.path}, 404)

@@ -1,0 +1,124 @@
+"""Stand-in for TBO's SOAP 1.2 hotel API (hotelapi_v7/hotelservice.svc), as read by
+015_HotelSources/src/TBO.cs: HotelSearch, AvailableHotelRooms, AvailabilityAndPricing, HotelBook,
+HotelCancel and HotelBookingDetail, chosen by the WS-Addressing Action, credentials in the
+hot:Credentials header. Every answer carries Status/StatusCode, 01 meaning success."""
+import itertools
+import threading
+import xml.etree.ElementTree as ET
+from datetime import timedelta
+
+import common
+
+PATH = 'tbo'
+CODE = 'TBO'
+HOT = '{http://TekTravel/HotelBookingApi}'
+SESSIONS = {}
+_sessions = itertools.count(1)
+_lock = threading.Lock()
+
+
+def answer(method, root, body, code='01', text='Successful'):
+    return 200, 'application/soap+xml; charset=utf-8', (
+        '<s:Envelope xmlns:s="http://www.w3.org/2003/05/soap-envelope" xmlns:a="http://www.w3.org/2005/08/addressing"><s:Header>'
+        '<a:Action s:mustUnderstand="1">http://TekTravel/HotelBookingApi/IHotelService/%sResponse</a:Action></s:Header>'
+        '<s:Body xmlns:xsi="http://www.w3.org/2001/XMLSchema-instance" xmlns:xsd="http://www.w3.org/2001/XMLSchema">'
+        '<%s xmlns="http://TekTravel/HotelBookingApi"><Status><StatusCode>%s</StatusCode><Description>%s</Description></Status>%s</%s>'
+        '</s:Body></s:Envelope>' % (method, root, code, text, body, root))
+
+
+def rooms_of(session):
+    """Per requested room, the hotel's offers, each with its RoomIndex (unique in the session)."""
+    offers = common.offers(CODE, session['hotel'], session['check_in'], session['nights'])
+    return [[(r * len(offers) + k + 1, o) for k, o in enumerate(offers)] for r in range(session['rooms'])]
+
+
+def policy(session, o):
+    return ('<CancelPolicies PolicyFormat="Nodes"><CancelPolicy RoomTypeName="%s" FromDate="%sT00:00:00" ToDate="%sT23:59:59" '
+            'ChargeType="Percentage" CancellationCharge="100" Currency="GBP" PrefCancellationCharge="100" PrefCurrency="GBP" />'
+            '<DefaultPolicy>Cancellations after the free period are charged in full.</DefaultPolicy></CancelPolicies>'
+            % (o['RoomName'], o['FreeUntil'] + timedelta(days=1), session['check_in']))
+
+
+def hotel_rooms(session):
+    return ''.join('<HotelRoom><RoomIndex>%d</RoomIndex><RoomTypeName>%s</RoomTypeName><Inclusion>%s</Inclusion><RoomTypeCode>%s</RoomTypeCode>'
+                   '<RatePlanCode>%s-%s</RatePlanCode><RoomRate AgentMarkUp="0.00" Currency="GBP" RoomFare="%.2f" RoomTax="0.00" '
+                   'TotalFare="%.2f" PrefPrice="%.2f" PrefCurrency="GBP" />%s</HotelRoom>'
+                   % (i, o['RoomName'], o['MealName'], o['RoomCode'], o['RoomCode'], o['MealCode'], o['Total'], o['Total'], o['Total'],
+                      policy(session, o)) for room in rooms_of(session) for i, o in room)
+
+
+def search(op):
+    check_in, check_out = common.parse_date(op.findtext(HOT + 'CheckInDate')), common.parse_date(op.findtext(HOT + 'CheckOutDate'))
+    rooms = int(op.findtext(HOT + 'NoOfRooms'))
+    with _lock:
+        session_id = 'TBOSESSION%06d' % next(_sessions)
+    results = ''
+    for index, h in enumerate(common.hotels_in(op.findtext(HOT + 'CityId')), 1):
+        SESSIONS[(session_id, str(index))] = {'hotel': h, 'check_in': check_in, 'nights': (check_out - check_in).days, 'rooms': rooms}
+        offers = common.offers(CODE, h, check_in, (check_out - check_in).days, rooms)
+        results += ('<HotelResult><ResultIndex>%d</ResultIndex><HotelInfo><HotelCode>%s</HotelCode><HotelName>%s</HotelName>'
+                    '<HotelPicture /><HotelAddress>%s</HotelAddress><Rating>%s</Rating></HotelInfo><MinHotelPrice Currency="GBP" '
+                    'OriginalPrice="%.2f" PrefPrice="%.2f" PrefCurrency="GBP" /><RoomDetails>%s</RoomDetails></HotelResult>'
+                    % (index, common.code_of(h), h['HotelName'], h['Address'], ['OneStar', 'TwoStar', 'ThreeStar', 'FourStar', 'FiveStar'][int(h['StarRating']) - 1],
+                       min(o['Total'] for o in offers), min(o['Total'] for o in offers), ''.join('<Room RoomType="%s" />' % o['RoomName'] for o in offers)))
+    if not results:
+        return answer('HotelSearch', 'HotelSearchResponse', '', '02', 'No hotels found')
+    return answer('HotelSearch', 'HotelSearchResponse', '<SessionId>%s</SessionId><HotelResultList>%s</HotelResultList>' % (session_id, results))
+
+
+def session_of(op):
+    session = SESSIONS.get((op.findtext(HOT + 'SessionId'), op.findtext(HOT + 'ResultIndex')))
+    return session if session and op.findtext(HOT + 'HotelCode') in (None, common.code_of(session['hotel'])) else None
+
+
+def rooms(op):
+    session = session_of(op)
+    if session is None:
+        return answer('AvailableHotelRooms', 'HotelRoomAvailabilityResponse', '', '02', 'Session expired')
+    combinations = ''.join('<RoomCombination>%s</RoomCombination>' % ''.join('<RoomIndex>%d</RoomIndex>' % room[k][0] for room in rooms_of(session))
+                           for k in range(len(common.INVENTORY['rooms'])))
+    return answer('AvailableHotelRooms', 'HotelRoomAvailabilityResponse', '<ResultIndex>%s</ResultIndex><HotelRooms>%s</HotelRooms>'
+                  '<OptionsForBooking><FixedFormat>false</FixedFormat>%s</OptionsForBooking>'
+                  % (op.findtext(HOT + 'ResultIndex'), hotel_rooms(session), combinations))
+
+
+def pricing(op):
+    session = session_of(op)
+    chosen = dict(i for room in rooms_of(session) for i in room) if session else {}
+    indexes = [int(i.text) for i in op.iter(HOT + 'RoomIndex')]
+    if session is None or not indexes or any(i not in chosen for i in indexes):
+        return answer('AvailabilityAndPricing', 'AvailabilityAndPricingResponse', '', '02', 'Rooms no longer available')
+    return answer('AvailabilityAndPricing', 'AvailabilityAndPricingResponse', '<ResultIndex>%s</ResultIndex>'
+                  '<PriceVerification Status="Successful" PriceChanged="false" AvailableOnNewPrice="false" />'
+                  '<HotelCancellationPolicies><HotelNorms>Check-in from 14:00.</HotelNorms>%s</HotelCancellationPolicies>'
+                  % (op.findtext(HOT + 'ResultIndex'), policy(session, chosen[indexes[0]])))
+
+
+def book(op):
+    session = session_of(op)
+    if session is None:
+        return answer('HotelBook', 'HotelBookResponse', '', '02', 'Session expired')
+    reference = common.book(CODE, {'hotel': common.code_of(session['hotel']), 'client': op.findtext(HOT + 'ClientReferenceNumber'),
+                                   'rooms': [i.text for i in op.iter(HOT + 'RoomIndex')]})
+    return answer('HotelBook', 'HotelBookResponse', '<VoucherStatus>false</VoucherStatus><BookingStatus>Confirmed</BookingStatus>'
+                  '<ConfirmationNo>%s</ConfirmationNo><BookingId>%s</BookingId><PriceChange Status="false" />' % (reference, reference[4:]))
+
+
+def cancel(op):
+    if not common.cancel(CODE, op.findtext(HOT + 'ConfirmationNo')):
+        return answer('HotelCancel', 'HotelCancelResponse', '<RequestStatus>Rejected</RequestStatus>', '02', 'Booking not found or already cancelled')
+    return answer('HotelCancel', 'HotelCancelResponse', '<ChangeRequestId>1</ChangeRequestId><RequestStatus>Processed</RequestStatus>')
+
+
+def handle(req):
+    root = ET.fromstring(req.body.encode('utf-8'))
+    header = root.find('{http://www.w3.org/2003/05/soap-envelope}Header')
+    method = header.findtext('{http://www.w3.org/2005/08/addressing}Action').rsplit('/', 1)[-1]
+    credentials = header.find(HOT + 'Credentials')
+    op = next(iter(root.find('{http://www.w3.org/2003/05/soap-envelope}Body')))
+    if not common.credentials_ok(CODE, credentials.get('UserName'), credentials.get('Password')):
+        return answer(method, method + 'Response', '', '02', 'Login Failed')
+    handlers = {'HotelSearch': search, 'AvailableHotelRooms': rooms, 'AvailabilityAndPricing': pricing, 'HotelBook': book, 'HotelCancel': cancel}
+    if method not in handlers:
+        return answer(method, method + 'Response', '')
+    return handlers[method](op)
