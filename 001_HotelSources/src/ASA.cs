@@ -397,22 +397,22 @@ namespace HotelSources
                                         }
                                         if (propStay.BasicPropertyInfo.Meals == null || !propStay.BasicPropertyInfo.Meals.Contains(boardType))
                                             propStay.BasicPropertyInfo.Meals += (!string.IsNullOrEmpty(propStay.BasicPropertyInfo.Meals) ? "," : "") + boardType;
-                                        if (Hotel.SelectSingleNode("OptStayResults/TotalPrice") != null)
+                                        if (hotelData.ParentNode.SelectSingleNode("OptStayResults/TotalPrice") != null)
                                         {
                                             string TP = string.Empty;
-                                            if (Hotel.SelectSingleNode("OptStayResults/TotalPrice") != null && Convert.ToDecimal(Hotel.SelectSingleNode("OptStayResults/TotalPrice").InnerText) > Convert.ToDecimal(Hotel.SelectSingleNode("OptStayResults/AgentPrice").InnerText))
-                                                TP = Hotel.SelectSingleNode("OptStayResults/TotalPrice").InnerText;
+                                            if (hotelData.ParentNode.SelectSingleNode("OptStayResults/TotalPrice") != null && Convert.ToDecimal(hotelData.ParentNode.SelectSingleNode("OptStayResults/TotalPrice").InnerText) > Convert.ToDecimal(hotelData.ParentNode.SelectSingleNode("OptStayResults/AgentPrice").InnerText))
+                                                TP = hotelData.ParentNode.SelectSingleNode("OptStayResults/TotalPrice").InnerText;
                                             else
-                                                TP = Hotel.SelectSingleNode("OptStayResults/AgentPrice").InnerText;
+                                                TP = hotelData.ParentNode.SelectSingleNode("OptStayResults/AgentPrice").InnerText;
                                             if (CurrentPrice == 0 || CurrentPrice > Convert.ToDecimal(TP) / 100)
                                             {
-                                                if (Hotel.SelectSingleNode("OptStayResults/CancelPolicies/CancelPenalty/Deadline/DeadlineDateTime") != null)
-                                                    CxlDate = Convert.ToDateTime(Hotel.SelectSingleNode("OptStayResults/CancelPolicies/CancelPenalty/Deadline/DeadlineDateTime").InnerText);
+                                                if (hotelData.ParentNode.SelectSingleNode("OptStayResults/CancelPolicies/CancelPenalty/Deadline/DeadlineDateTime") != null)
+                                                    CxlDate = Convert.ToDateTime(hotelData.ParentNode.SelectSingleNode("OptStayResults/CancelPolicies/CancelPenalty/Deadline/DeadlineDateTime").InnerText);
                                                 else
                                                     CxlDate = DateTime.Now;
                                                 bedType = bedType = MapHotelBoardBasis.GetMappedBoardBasis(hotelData.SelectSingleNode("Description").InnerText);
                                                 CurrentPrice = Math.Round(Convert.ToDecimal(TP) / 100, 2);
-                                                isProperty[roomCount - 1] = true;
+                                                isProperty[(roomCount - 1) % isProperty.Length] = true;
                                             }
                                         }    
                                     }

@@ -1114,6 +1114,7 @@ namespace HotelSources
                 //reading the response
 
                 pSearchRS = reader.ReadToEnd().Replace(" xmlns=\"\"", "").Replace("<?xml version=\"1.0\" encoding=\"ISO-8859-1\"?>", "").Replace(@"<!DOCTYPE respuesta SYSTEM ""http://xml.hotelresb2b.com/xml/dtd/res_disponibilidad_110.dtd"">", "");
+                response.Close();
                 if (pSearchRS.Contains("Check-in date cannot be earlier than the current date.") || pSearchRS.Contains("Internal Error"))
                     return false;
             }

@@ -193,10 +193,15 @@ namespace HotelBookingEngine
         }
         /// <summary>
         /// Fills a room response from the city-wide hotel table: only the row whose supplier column
-        /// lists ",HotelCode," is used.
+        /// lists ",HotelCode," is used. One hotel's data (no supplier column) is used as it is.
         /// </summary>
         public static void GetHotelData(ref HotelRoomRS response, System.Data.DataSet dsHotel, string HotelCode, string SupplierName, ref BasicAmenity RoomAmenities, ref string OtherAmenities)
         {
+            if (!dsHotel.Tables[0].Columns.Contains(SupplierName))
+            {
+                GetHotelData(ref response, dsHotel, ref RoomAmenities, ref OtherAmenities);
+                return;
+            }
             System.Data.DataSet dsOneHotel = dsHotel.Clone();
             foreach (System.Data.DataRow dr in dsHotel.Tables[0].Select(SupplierName + " LIKE '%," + HotelCode.Replace("'", "''") + ",%'"))
                 dsOneHotel.Tables[0].ImportRow(dr);

@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using System.Xml;
 using Xunit;
@@ -16,29 +15,28 @@ namespace HotelBackend.Tests
         public void SearchKeepsTheCheaperOfferPerHotelOrBothAndFiltersTheMealOfTheSavedSearch()
         {
             // The cheaper supplier per hotel name, marked up on TotalAmount.
-            string traceId = Guid.NewGuid().ToString();
-            SupplierChain.AssertDubaiSearch(SupplierChain.Search("agent_dow_tot", "pw_dow_tot", traceId), 16, 1.04m);
+            SupplierChain chain = new SupplierChain("dow_tot");
+            chain.AssertSearch(chain.Search(), "dow");
 
             // With AllSupplier both offers of every hotel, each marked up.
-            XmlDocument all = SupplierChain.Search("agent_dow_tot", "pw_dow_tot", Guid.NewGuid().ToString(), "<AllSupplier>true</AllSupplier>");
-            Assert.Equal(6, all.SelectNodes("HotelSearchRS/HotelStays/HotelStay").Count);
-            foreach (var hotel in SupplierChain.DubaiHotels)
+            XmlDocument all = new SupplierChain("dow_tot").Search("<AllSupplier>true</AllSupplier>");
+            Assert.Equal(6, SupplierChain.Stays(all).Length);
+            foreach (var hotel in SupplierChain.Hotels.Where(h => h.City == 1))
             {
-                XmlNodeList stays = all.SelectNodes("HotelSearchRS/HotelStays/HotelStay[BasicPropertyInfo/@HotelName='" + hotel.Value.Key + "']");
-                Assert.Equal(new[] { "16", "39" }, stays.Cast<XmlNode>().Select(s => s.Attributes["SourceId"].Value).OrderBy(s => s));
-                Assert.Equal(new[] { 1.04m, 1.09m }.Select(f => SupplierChain.WithMarkup(SupplierChain.SupplierTotal(hotel.Value.Value, 1.0m, f))),
-                    stays.Cast<XmlNode>().Select(s => SupplierChain.Amount(s, "TotalAmount")).OrderBy(a => a));
+                XmlNode[] stays = SupplierChain.Stays(all).Where(s => s.SelectSingleNode("BasicPropertyInfo/@HotelName").Value == hotel.Name).ToArray();
+                Assert.Equal(new[] { "16", "39" }, stays.Select(s => s.Attributes["SourceId"].Value).OrderBy(s => s));
+                Assert.Equal(new[] { "dow", "tot" }.Select(s => SupplierChain.Price(s, hotel.Rate, 1.0m)), stays.Select(s => SupplierChain.Amount(s.Attributes["TotalAmount"])).OrderBy(a => a));
             }
 
             // A meal type re-filters the first search: the cheapest bed-and-breakfast room per hotel.
-            XmlDocument breakfast = SupplierChain.Search("agent_dow_tot", "pw_dow_tot", traceId, "<MealType>BED &amp; BREAKFAST</MealType>");
-            Assert.Equal(3, breakfast.SelectNodes("HotelSearchRS/HotelStays/HotelStay").Count);
-            foreach (var hotel in SupplierChain.DubaiHotels)
+            XmlDocument breakfast = chain.Search("<MealType>BED &amp; BREAKFAST</MealType>");
+            Assert.Equal(3, SupplierChain.Stays(breakfast).Length);
+            foreach (var hotel in SupplierChain.Hotels.Where(h => h.City == 1))
             {
-                XmlNode stay = breakfast.SelectSingleNode("HotelSearchRS/HotelStays/HotelStay[BasicPropertyInfo/@HotelName='" + hotel.Value.Key + "']");
+                XmlNode stay = SupplierChain.Stays(breakfast).Single(s => s.SelectSingleNode("BasicPropertyInfo/@HotelName").Value == hotel.Name);
                 Assert.Equal("16", stay.Attributes["SourceId"].Value);
-                Assert.Equal(hotel.Key + "|" + hotel.Key + "|BED & BREAKFAST", stay.SelectSingleNode("BasicPropertyInfo/@HotelCode").Value);
-                Assert.Equal(SupplierChain.WithMarkup(SupplierChain.SupplierTotal(hotel.Value.Value, 1.4m, 1.04m)), SupplierChain.Amount(stay, "TotalAmount"));
+                Assert.Equal(hotel.Id + "|" + hotel.Id + "|BED & BREAKFAST", stay.SelectSingleNode("BasicPropertyInfo/@HotelCode").Value);
+                Assert.Equal(SupplierChain.Price("dow", hotel.Rate, 1.4m), SupplierChain.Amount(stay.Attributes["TotalAmount"]));
             }
         }
     }

@@ -1,4 +1,3 @@
-using System;
 using System.Xml;
 using Xunit;
 
@@ -13,29 +12,22 @@ namespace HotelBackend.Tests
         [Fact]
         public void SearchPriceCheckRatesBookAndCancelAtDOTW()
         {
-            string traceId = Guid.NewGuid().ToString();
-            SupplierChain.AssertDubaiSearch(SupplierChain.Search("agent_dow", "pw_dow", traceId), 16, 1.04m);
-
-            XmlNode room = SupplierChain.AssertPalmShoreRooms(SupplierChain.Price("agent_dow", "pw_dow", traceId), 16, 1.04m);
+            SupplierChain chain = new SupplierChain("dow");
+            XmlNode room = chain.AssertSearchAndPrice("Palm Shore Hotel");
             Assert.StartsWith("0|0|STD|", room.Attributes["RoomTypeCode"].Value);
             Assert.Equal("Free CXL until " + SupplierChain.CheckIn.AddDays(-5).ToString("dd/MM/yyyy"), room.Attributes["CnxPolicy"].Value);
 
-            XmlNode rates = SupplierChain.CheckRates("agent_dow", "pw_dow", traceId, room).SelectSingleNode("CheckRatesRS");
-            Assert.Equal("Success", rates["Status"].InnerText);
-            Assert.Equal(SupplierChain.WithMarkup(SupplierChain.SupplierTotal(120m, 1.0m, 1.04m)), decimal.Parse(rates["TotalAmount"].InnerText, System.Globalization.CultureInfo.InvariantCulture));
+            Assert.Equal(SupplierChain.Price("dow", 120m, 1.0m), SupplierChain.Amount(chain.CheckRates(room)["TotalAmount"]));
 
-            XmlNode booking = SupplierChain.Book("agent_dow", "pw_dow", traceId, room).SelectSingleNode("HotelBookRS");
-            Assert.Equal("Success", booking["Status"].InnerText);
+            XmlNode booking = chain.Book(room);
             Assert.Matches("^DOW-[0-9]{6}$", booking["SupplierRef"].InnerText);
-            Assert.Matches("^[0-9]+$", booking["FileBookingId"].InnerText);
-
-            Assert.Equal("Success", SupplierChain.Cancel("agent_dow", "pw_dow", booking["FileBookingId"].InnerText).SelectSingleNode("HotelCancelRQRS/CancelStatus").InnerText);
+            chain.Cancel(booking);
         }
 
         [Fact]
         public void SearchCheckingInYesterdayIsRefused()
         {
-            XmlDocument search = SupplierChain.Search("agent_dow", "pw_dow", Guid.NewGuid().ToString(), checkIn: DateTime.Now.Date.AddDays(-1));
+            XmlDocument search = new SupplierChain("dow").Search(daysAhead: -1);
             Assert.Equal("Invalid Request. Check in date must be greater then today.", search.SelectSingleNode("HotelSearchRS/Error/Error/Error/@ShortText").Value);
             Assert.Null(search.SelectSingleNode("HotelSearchRS/HotelStays"));
         }

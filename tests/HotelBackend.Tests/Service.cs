@@ -39,17 +39,17 @@ namespace HotelBackend.Tests
         }
 
         /// <summary>
-        /// A search (or, with a hotel, a price) of the city for two adults, checking in some days
-        /// from today.
+        /// A search (or, with a hotel, a price) of the city for two adults (PaxCode 10) of Great
+        /// Britain, star ratings 1 to 5, checking in some days from today; extra is added to Request.
         /// </summary>
-        public static string SearchRequest(string userName, string password, int gtCityId, int daysAhead = 30, int nights = 2, string echoToken = "Search", string hotelId = null, string traceId = null)
+        public static string SearchRequest(string userName, string password, int gtCityId, int daysAhead = 30, int nights = 2, string echoToken = "Search", string hotelId = null, string traceId = null, string extra = "")
         {
             DateTime start = DateTime.Now.Date.AddDays(daysAhead);
             return "<HotelSearchRQ EchoToken=\"" + echoToken + "\"" + (traceId == null ? "" : " TraceId=\"" + traceId + "\"") + "><Request><HotelCity GTCityId=\"" + gtCityId + "\" />"
-                + "<Rooms><Room><GuestCounts><GuestCount PaxCode=\"ADT\" Count=\"2\" /></GuestCounts></Room></Rooms>"
+                + "<Rooms><Room><GuestCounts><GuestCount PaxCode=\"10\" Count=\"2\" /></GuestCounts></Room></Rooms>"
                 + "<StayDateRange Start=\"" + start.ToString("yyyy-MM-dd") + "\" End=\"" + start.AddDays(nights).ToString("yyyy-MM-dd") + "\" />"
-                + (hotelId == null ? "" : "<HotelRef HotelId=\"" + hotelId + "\" />")
-                + "</Request><GeneralInfo UserName=\"" + userName + "\" Password=\"" + password + "\" RequestedCurrency=\"GBP\" /></HotelSearchRQ>";
+                + "<Rating MinRating=\"1\" MaxRating=\"5\" />" + (hotelId == null ? "" : "<HotelRef HotelId=\"" + System.Security.SecurityElement.Escape(hotelId) + "\" />") + extra
+                + "</Request><GeneralInfo UserName=\"" + userName + "\" Password=\"" + password + "\" ClientNationality=\"GB\" ClientCountry=\"GB\" RequestedCurrency=\"GBP\" /></HotelSearchRQ>";
         }
     }
 }

@@ -1,5 +1,3 @@
-using System;
-using System.Globalization;
 using System.Xml;
 using Xunit;
 
@@ -13,22 +11,15 @@ namespace HotelBackend.Tests
         [Fact]
         public void SearchPriceCheckRatesBookAndCancelAtStuba()
         {
-            string traceId = Guid.NewGuid().ToString();
-            SupplierChain.AssertDubaiSearch(SupplierChain.Search("agent_stu", "pw_stu", traceId), 49, 1.05m);
-
-            XmlNode room = SupplierChain.AssertPalmShoreRooms(SupplierChain.Price("agent_stu", "pw_stu", traceId), 49, 1.05m);
+            SupplierChain chain = new SupplierChain("stu");
+            XmlNode room = chain.AssertSearchAndPrice("Palm Shore Hotel");
             Assert.StartsWith("1001-STD-" + SupplierChain.CheckIn.ToString("yyyyMMdd") + "-2-1|49|", room.Attributes["RoomTypeCode"].Value);
 
-            XmlNode rates = SupplierChain.CheckRates("agent_stu", "pw_stu", traceId, room).SelectSingleNode("CheckRatesRS");
-            Assert.Equal("Success", rates["Status"].InnerText);
-            Assert.Equal(SupplierChain.WithMarkup(SupplierChain.SupplierTotal(120m, 1.0m, 1.05m)), decimal.Parse(rates["TotalAmount"].InnerText, CultureInfo.InvariantCulture));
+            Assert.Equal(SupplierChain.Price("stu", 120m, 1.0m), SupplierChain.Amount(chain.CheckRates(room)["TotalAmount"]));
 
-            XmlNode booking = SupplierChain.Book("agent_stu", "pw_stu", traceId, room).SelectSingleNode("HotelBookRS");
-            Assert.Equal("Success", booking["Status"].InnerText);
+            XmlNode booking = chain.Book(room);
             Assert.Matches("^STU-[0-9]{6}$", booking["SupplierRef"].InnerText);
-            Assert.Matches("^[0-9]+$", booking["FileBookingId"].InnerText);
-
-            Assert.Equal("Success", SupplierChain.Cancel("agent_stu", "pw_stu", booking["FileBookingId"].InnerText).SelectSingleNode("HotelCancelRQRS/CancelStatus").InnerText);
+            chain.Cancel(booking);
         }
     }
 }

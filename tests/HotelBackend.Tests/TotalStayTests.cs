@@ -1,5 +1,3 @@
-using System;
-using System.Globalization;
 using System.Xml;
 using Xunit;
 
@@ -14,22 +12,15 @@ namespace HotelBackend.Tests
         [Fact]
         public void SearchPriceCheckRatesBookAndCancelAtTotalStay()
         {
-            string traceId = Guid.NewGuid().ToString();
-            SupplierChain.AssertDubaiSearch(SupplierChain.Search("agent_tot", "pw_tot", traceId), 39, 1.09m);
-
-            XmlNode room = SupplierChain.AssertPalmShoreRooms(SupplierChain.Price("agent_tot", "pw_tot", traceId), 39, 1.09m);
+            SupplierChain chain = new SupplierChain("tot");
+            XmlNode room = chain.AssertSearchAndPrice("Palm Shore Hotel");
             Assert.StartsWith("100101|", room.Attributes["RoomTypeCode"].Value);
 
-            XmlNode rates = SupplierChain.CheckRates("agent_tot", "pw_tot", traceId, room).SelectSingleNode("CheckRatesRS");
-            Assert.Equal("Success", rates["Status"].InnerText);
-            Assert.Equal(SupplierChain.WithMarkup(SupplierChain.SupplierTotal(120m, 1.0m, 1.09m)), decimal.Parse(rates["TotalAmount"].InnerText, CultureInfo.InvariantCulture));
+            Assert.Equal(SupplierChain.Price("tot", 120m, 1.0m), SupplierChain.Amount(chain.CheckRates(room)["TotalAmount"]));
 
-            XmlNode booking = SupplierChain.Book("agent_tot", "pw_tot", traceId, room).SelectSingleNode("HotelBookRS");
-            Assert.Equal("Success", booking["Status"].InnerText);
+            XmlNode booking = chain.Book(room);
             Assert.Matches("^TOT-[0-9]{6}$", booking["SupplierRef"].InnerText);
-            Assert.Matches("^[0-9]+$", booking["FileBookingId"].InnerText);
-
-            Assert.Equal("Success", SupplierChain.Cancel("agent_tot", "pw_tot", booking["FileBookingId"].InnerText).SelectSingleNode("HotelCancelRQRS/CancelStatus").InnerText);
+            chain.Cancel(booking);
         }
     }
 }
