@@ -1,5 +1,6 @@
 """Shared part of the supplier stand-ins (stubs/suppliers/server.py): the inventory, credentials,
 prices and bookings every supplier module answers from."""
+import base64
 import itertools
 import json
 import os
@@ -17,6 +18,16 @@ def credentials_ok(code, user, password):
     """True when user and password are the back office's credentials of supplier code (e.g. 'DOW')."""
     supplier = BACKOFFICE['suppliers'][code]
     return supplier['UserName'] == user and supplier['Password'] == password
+
+
+def basic_auth_ok(code, headers):
+    """True when the request's Basic Authorization header holds supplier code's credentials."""
+    auth = headers.get('Authorization') or ''
+    try:
+        user, _, password = base64.b64decode(auth.split(' ', 1)[1]).decode('utf-8').partition(':')
+    except (IndexError, ValueError):
+        return False
+    return credentials_ok(code, user, password)
 
 
 def misc_field(code):

@@ -6,7 +6,6 @@ with Basic authentication, answered {"currency", "hotels": [{"hotel_code", "room
 price is the total of the stay for one room (the server passes on only the first pax parameter, so
 the number of rooms is not seen). A wrong user or password answers {"error": ...}.
 """
-import base64
 import json
 
 import common
@@ -17,15 +16,6 @@ CODE = 'PRO'
 
 def answer(obj, status=200):
     return status, 'application/json', json.dumps(obj)
-
-
-def authorized(headers):
-    auth = headers.get('Authorization') or ''
-    try:
-        user, _, password = base64.b64decode(auth.split(' ', 1)[1]).decode('utf-8').partition(':')
-    except (IndexError, ValueError):
-        return False
-    return common.credentials_ok(CODE, user, password)
 
 
 def search(q, rooms):
@@ -44,7 +34,7 @@ def search(q, rooms):
 
 
 def handle(req):
-    if not authorized(req.headers):
+    if not common.basic_auth_ok(CODE, req.headers):
         return answer({'error': 'Invalid credentials'}, 401)
     if req.path.rstrip('/').endswith('/search'):
         # One pax parameter per room, but the server passes on only the first value of each key:

@@ -6,7 +6,6 @@ GET v2/hotelpage/<hotel id>?data= (rates of one hotel), POST v3/hotel/info/ (ima
 POST v2/order/reserve, GET v2/order/status?data= (answers "ok" at once), GET v2/order/cancel?data=.
 A wrong user or password answers 401 with an "errors" key, which the adapter treats as a failure.
 """
-import base64
 import json
 import threading
 from datetime import timedelta
@@ -21,15 +20,6 @@ _lock = threading.Lock()
 
 def answer(obj, status=200):
     return status, 'application/json', json.dumps(obj, separators=(',', ':'))
-
-
-def authorized(headers):
-    auth = headers.get('Authorization') or ''
-    try:
-        user, _, password = base64.b64decode(auth.split(' ', 1)[1]).decode('utf-8').partition(':')
-    except (IndexError, ValueError):
-        return False
-    return common.credentials_ok(CODE, user, password)
 
 
 def stay(data):
@@ -119,7 +109,7 @@ def cancel(data):
 
 
 def handle(req):
-    if not authorized(req.headers):
+    if not common.basic_auth_ok(CODE, req.headers):
         return answer({'status': 'error', 'errors': 'invalid_auth'}, 401)
     method = req.path.split('/api/b2b/', 1)[-1].split('/', 1)[-1].strip('/')
     data = json.loads(req.body if req.method == 'POST' else (req.query.get('data') or '{}'))
