@@ -11,11 +11,12 @@ namespace HotelBookingEngine
     public static class CancelPolicy
     {
         /// <summary>
-        /// Policy text of a result whose earliest supplier deadline is given.
+        /// Policy text of a result whose earliest supplier deadline is given (one not after today,
+        /// DateTime.MinValue included, is non refundable).
         /// </summary>
         public static string getCnxPolicy(DateTime deadline, int prePaymentDeadline)
         {
-            return getCnxPolicyText(deadline.AddDays(-prePaymentDeadline).Date);
+            return getCnxPolicyText(deadline <= DateTime.Now.Date ? deadline : deadline.AddDays(-prePaymentDeadline).Date);
         }
 
         /// <summary>

@@ -441,6 +441,21 @@ namespace HotelCoordinator
         }
 
         /// <summary>
+        /// A copy of the request whose HotelRef is the supplier's own hotel code, for the adapters
+        /// whose Price reads the hotel from the request; the other suppliers' threads keep reading
+        /// the request as it is.
+        /// </summary>
+        static HotelSearchRQ OwnHotelRequest(HotelSearchRQ request, string hotelCode)
+        {
+            System.Reflection.MethodInfo clone = typeof(object).GetMethod("MemberwiseClone", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            HotelSearchRQ own = (HotelSearchRQ)clone.Invoke(request, null);
+            own.Request = (Request)clone.Invoke(request.Request, null);
+            own.Request.HotelRef = (HotelRefType)clone.Invoke(request.Request.HotelRef, null);
+            own.Request.HotelRef.HotelId = hotelCode;
+            return own;
+        }
+
+        /// <summary>
         /// Prices one hotel at one supplier and merges the result into the shared response. State
         /// is read from the array built in ThreadSearch.
         /// </summary>
@@ -590,9 +605,9 @@ namespace HotelCoordinator
                         Stuba Stuba = new Stuba();
                         try
                         {
-                            // Its Price takes the hotel from the request's HotelRef.
+                            // Its Price takes the hotel from the HotelRef of its own copy of the request.
                             if (!string.IsNullOrEmpty(item[3].ToString()))
-                                xmlResult = Stuba.Price((HotelSearchRQ)item[1]);
+                                xmlResult = Stuba.Price(OwnHotelRequest((HotelSearchRQ)item[1], item[3].ToString()));
                         }
                         catch (Exception ex)
                         {
@@ -605,9 +620,9 @@ namespace HotelCoordinator
                         TBO TBO = new TBO();
                         try
                         {
-                            // Its Price takes the hotel from the request's HotelRef.
+                            // Its Price takes the hotel from the HotelRef of its own copy of the request.
                             if (!string.IsNullOrEmpty(item[3].ToString()))
-                                xmlResult = TBO.Price((HotelSearchRQ)item[1]);
+                                xmlResult = TBO.Price(OwnHotelRequest((HotelSearchRQ)item[1], item[3].ToString()));
                         }
                         catch (Exception ex)
                         {
@@ -620,9 +635,9 @@ namespace HotelCoordinator
                         YouTravel YouTravel = new YouTravel();
                         try
                         {
-                            // Its Price takes the hotel from the request's HotelRef.
+                            // Its Price takes the hotel from the HotelRef of its own copy of the request.
                             if (!string.IsNullOrEmpty(item[3].ToString()))
-                                xmlResult = YouTravel.Price((HotelSearchRQ)item[1]);
+                                xmlResult = YouTravel.Price(OwnHotelRequest((HotelSearchRQ)item[1], item[3].ToString()));
                         }
                         catch (Exception ex)
                         {

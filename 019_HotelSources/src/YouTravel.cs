@@ -561,13 +561,15 @@ namespace HotelSources
                 CancelPenaltiesType cnxPanelty = new CancelPenaltiesType();
                 List<CancelPenaltyType> listPanelity= new List<CancelPenaltyType>();
 
-                string[] token = CheckRatesRequest.Accommodation.RoomTypeCode.Split('^');
+                // The rooms' cancel tokens: the '|' parts between the room prices and the source id.
+                string[] code = CheckRatesRequest.Accommodation.RoomTypeCode.Split('|');
+                string[] token = code.Skip(3).Take(code.Length - 5).ToArray();
                 for (int i = 0; i < token.Length; i++)
                 {
-                    if (token[i].Split('|')[3] != "")
+                    if (token[i] != "")
                     {
-                        string canxURL = HotelActionURL + "get_canx_policy.asp?token=" + token[i].Split('|')[3];
-                        Audit.SaveXml("YouTravel/Search/CheckRates_RQ__" + token[i].Split('|')[3] + "_" + traceid, canxURL);
+                        string canxURL = HotelActionURL + "get_canx_policy.asp?token=" + token[i];
+                        Audit.SaveXml("YouTravel/Search/CheckRates_RQ__" + token[i] + "_" + traceid, canxURL);
 
                         string canRS = string.Empty;
 
@@ -624,7 +626,7 @@ namespace HotelSources
                         {
                             var xmlFile = Audit.FetchHotelXml("Rooms/ParseRS_" + traceid + "_" + HotelSource.YouTravel);
                             var hotelRoomResponse = Common.Deserialize<HotelRoomRS>(xmlFile);
-                            hotelRoomResponse.RoomTypes = hotelRoomResponse.RoomTypes.Select(c => { c.RoomTypeCode = c.RoomTypeCode.Replace(c.RoomTypeCode.Split('^')[0].Split('|')[c.RoomTypeCode.Split('^')[0].Split('|').Length - 1], EncryptDecryptData.Encode(EncryptDecryptData.Decode(c.RoomTypeCode.Split('^')[0].Split('|')[c.RoomTypeCode.Split('^')[0].Split('|').Length - 1]).Replace("supplierdeadline", supplierdeadline)));  return c; }).ToArray();
+                            hotelRoomResponse.RoomTypes = hotelRoomResponse.RoomTypes.Select(c => { c.RoomTypeCode = c.RoomTypeCode.Replace(c.RoomTypeCode.Split('|')[c.RoomTypeCode.Split('|').Length - 1], EncryptDecryptData.Encode(EncryptDecryptData.Decode(c.RoomTypeCode.Split('|')[c.RoomTypeCode.Split('|').Length - 1]).Replace("supplierdeadline", supplierdeadline)));  return c; }).ToArray();
                             Audit.SaveXml("Rooms/ParseRS_" + traceid + "_" + HotelSource.YouTravel, Common.Serialize<HotelRoomRS>(hotelRoomResponse)); 
                         }
                         catch (Exception ex)

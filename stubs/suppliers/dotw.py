@@ -54,8 +54,13 @@ def allocation(h, o, check_in, nights):
     return 'A%s%s%s%d' % (common.code_of(h), o['RoomCode'], check_in.strftime('%Y%m%d'), nights)
 
 
-def hotel_rooms(h, check_in, nights, rooms, adults):
-    """The <rooms> of a hotel: every requested room offers every room type, each with one rate basis."""
+def occupancy(details):
+    """(adults, children) of each requested room."""
+    return [(r.findtext('adultsCode'), r.find('children').get('no')) for r in details.findall('rooms/room')]
+
+
+def hotel_rooms(h, check_in, nights, rooms, guests):
+    """The <rooms> of a hotel: every requested room, at its occupancy, offers every room type, each with one rate basis."""
     out = []
     for n in range(rooms):
         types = ''.join(
@@ -66,18 +71,17 @@ def hotel_rooms(h, check_in, nights, rooms, adults):
             % (i, o['RoomCode'], escape(o['RoomName']), MEALS[o['MealCode']][0], MEALS[o['MealCode']][1],
                o['Total'], allocation(h, o, check_in, nights), rules(o, o['Total']))
             for i, o in enumerate(common.offers(CODE, h, check_in, nights, 1)))
-        out.append('<room runno="%d" adults="%s" children="0" extrabeds="0">%s</room>' % (n, adults[n], types))
+        out.append('<room runno="%d" adults="%s" children="%s" extrabeds="0">%s</room>' % ((n,) + guests[n] + (types,)))
     return '<rooms no="%d">%s</rooms>' % (rooms, ''.join(out))
 
 
 def searchhotels(request):
     details = request.find('bookingDetails')
     check_in, nights, rooms = stay(details)
-    adults = [r.findtext('adultsCode') for r in details.findall('rooms/room')]
     ids = [v.text for v in request.iter() if v.tag == 'fieldValue']
     hotels = [common.hotel(i) for i in ids] if ids else common.hotels_in(request.findtext('return/filters/city', ''))
     return ok('<hotels count="%d">%s</hotels>' % (len(hotels), ''.join(
-        '<hotel hotelid="%s">%s</hotel>' % (common.code_of(h), hotel_rooms(h, check_in, nights, rooms, adults))
+        '<hotel hotelid="%s">%s</hotel>' % (common.code_of(h), hotel_rooms(h, check_in, nights, rooms, occupancy(details)))
         for h in hotels if h)))
 
 
@@ -87,9 +91,8 @@ def getrooms(request):
     h = common.hotel(details.findtext('productId'))
     if h is None:
         return fail('Unknown productId ' + details.findtext('productId', ''))
-    adults = [r.findtext('adultsCode') for r in details.findall('rooms/room')]
     return ok('<hotel id="%s" name="%s">%s</hotel>' % (common.code_of(h), escape(h['HotelName']),
-                                                      hotel_rooms(h, check_in, nights, rooms, adults)))
+                                                      hotel_rooms(h, check_in, nights, rooms, occupancy(details))))
 
 
 def savebooking(request):

@@ -1,10 +1,9 @@
 """Stand-in for the HotelsPro (code PRO) JSON API, read by 010_HotelSources/src/HotelsProSupplier.cs
-(wire shape: /work/notes/hotelspro-wire.md).
 
 One operation: GET /hotelspro/search/?pax=..&checkin=..&checkout=..&{hotel_code=|destination_code=}..
 with Basic authentication, answered {"currency", "hotels": [{"hotel_code", "rooms": [...]}]}; each room
-price is the total of the stay for one room (the server passes on only the first pax parameter, so
-the number of rooms is not seen). A wrong user or password answers {"error": ...}.
+price is the total of the stay for every room asked for (one pax parameter per room). A wrong user
+or password answers {"error": ...}.
 """
 import json
 
@@ -37,7 +36,5 @@ def handle(req):
     if not common.basic_auth_ok(CODE, req.headers):
         return answer({'error': 'Invalid credentials'}, 401)
     if req.path.rstrip('/').endswith('/search'):
-        # One pax parameter per room, but the server passes on only the first value of each key:
-        # the stand-in prices one room.
-        return search(req.query, 1)
+        return search(req.query, len(req.queries['pax']))
     return answer({'error': 'unknown operation ' + req.path}, 404)

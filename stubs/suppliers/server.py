@@ -27,13 +27,15 @@ for name in sorted(os.listdir(HERE)):
 
 
 class Request:
-    """What a supplier module gets: method, path, query (first value of each key), headers and body."""
+    """What a supplier module gets: method, path, query (first value of each key), queries (every value
+    of each key), headers and body."""
 
     def __init__(self, handler, body):
         parts = urlsplit(handler.path)
         self.method = handler.command
         self.path = parts.path
-        self.query = {k: v[0] for k, v in parse_qs(parts.query, keep_blank_values=True).items()}
+        self.queries = parse_qs(parts.query, keep_blank_values=True)
+        self.query = {k: v[0] for k, v in self.queries.items()}
         self.headers = handler.headers
         self.body = body
 

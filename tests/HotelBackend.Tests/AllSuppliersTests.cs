@@ -31,11 +31,11 @@ namespace HotelBackend.Tests
             // The Price asks every supplier that offered the hotel's name, then keeps the cheapest
             // room per RoomType and CnxPolicy (Coordinator.ThreadSearch). So the rooms of DOTW and
             // HotelsPro give way to ASA's ("Free CXL until" the same day), those of RateHawk, Olympia
-            // and Lanvano to WebbedsSunHotels', and YouTravel's to TotalStay's (no policy); TBO's
-            // Price fails, as it prices the request's HotelRef (ASA's code) and not its own code.
+            // and Lanvano to WebbedsSunHotels', and those of TotalStay and YouTravel to TBO's (no
+            // policy), which prices its own code of the hotel, not the request's (ASA's).
             XmlDocument price = chain.Price(search, "Palm Shore Hotel", "<AllSupplier>true</AllSupplier>");
             Assert.Equal("Palm Shore Hotel", price.SelectSingleNode("HotelRoomRS/@HotelName").Value);
-            Assert.Equal(new[] { "27", "39", "49", "5", "93" }, SupplierChain.Rooms(price).Select(SupplierChain.SourceId).Distinct().OrderBy(s => s));
+            Assert.Equal(new[] { "27", "48", "49", "5", "93" }, SupplierChain.Rooms(price).Select(SupplierChain.SourceId).Distinct().OrderBy(s => s));
             Assert.All(SupplierChain.Rooms(price), r => Assert.Contains(SupplierChain.Amount(r.Attributes["TotalPrice"]),
                 new[] { 1.0m, 1.4m }.Select(f => SupplierChain.Price(SupplierChain.Supplier(SupplierChain.SourceId(r)), 120m, f))));
         }

@@ -24,6 +24,7 @@ namespace HotelBackend.Tests
             Assert.Same(penalty, Assert.Single(list));
             Assert.Equal("Free CXL until " + DateTime.Now.Date.AddDays(8).ToString("dd/MM/yyyy"), CancelPolicy.getCnxPolicy(DateTime.Now.Date.AddDays(10), 2));
             Assert.Equal("Non Refundable", CancelPolicy.getCnxPolicy(DateTime.Now.Date.AddDays(2), 2));
+            Assert.Equal("Non Refundable", CancelPolicy.getCnxPolicy(DateTime.MinValue, 2));
             Assert.Equal("Non Refundable", CancelPolicy.getCnxPolicy(list.ToArray()));
         }
 

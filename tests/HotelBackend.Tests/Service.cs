@@ -40,13 +40,15 @@ namespace HotelBackend.Tests
 
         /// <summary>
         /// A search (or, with a hotel, a price) of the city for two adults (PaxCode 10) of Great
-        /// Britain, star ratings 1 to 5, checking in some days from today; extra is added to Request.
+        /// Britain, and with two rooms an adult and a child of 9 (PaxCode 8) in the second, star
+        /// ratings 1 to 5, checking in some days from today; extra is added to Request.
         /// </summary>
-        public static string SearchRequest(string userName, string password, int gtCityId, int daysAhead = 30, int nights = 2, string echoToken = "Search", string hotelId = null, string traceId = null, string extra = "")
+        public static string SearchRequest(string userName, string password, int gtCityId, int daysAhead = 30, int nights = 2, string echoToken = "Search", string hotelId = null, string traceId = null, string extra = "", int rooms = 1)
         {
             DateTime start = DateTime.Now.Date.AddDays(daysAhead);
             return "<HotelSearchRQ EchoToken=\"" + echoToken + "\"" + (traceId == null ? "" : " TraceId=\"" + traceId + "\"") + "><Request><HotelCity GTCityId=\"" + gtCityId + "\" />"
-                + "<Rooms><Room><GuestCounts><GuestCount PaxCode=\"10\" Count=\"2\" /></GuestCounts></Room></Rooms>"
+                + "<Rooms><Room><GuestCounts><GuestCount PaxCode=\"10\" Count=\"2\" /></GuestCounts></Room>"
+                + (rooms > 1 ? "<Room><GuestCounts><GuestCount PaxCode=\"10\" Count=\"1\" /><GuestCount PaxCode=\"8\" Count=\"1\" Age=\"9\" /></GuestCounts></Room>" : "") + "</Rooms>"
                 + "<StayDateRange Start=\"" + start.ToString("yyyy-MM-dd") + "\" End=\"" + start.AddDays(nights).ToString("yyyy-MM-dd") + "\" />"
                 + "<Rating MinRating=\"1\" MaxRating=\"5\" />" + (hotelId == null ? "" : "<HotelRef HotelId=\"" + System.Security.SecurityElement.Escape(hotelId) + "\" />") + extra
                 + "</Request><GeneralInfo UserName=\"" + userName + "\" Password=\"" + password + "\" ClientNationality=\"GB\" ClientCountry=\"GB\" RequestedCurrency=\"GBP\" /></HotelSearchRQ>";

@@ -10,7 +10,7 @@ namespace HotelBackend.Tests
 {
     /// <summary>
     /// A user's chain as agent_X / pw_X of stubs/backoffice.json: a search of a city (two adults in
-    /// one room, 30 days ahead, two nights), the price of one hotel under the search's trace id, the
+    /// one room, or a second room of an adult and a child of 9, 30 days ahead, two nights), the price of one hotel under the search's trace id, the
     /// check of a room's rate, its booking and the booking's cancel. Expected prices are those of
     /// stubs/inventory.json: a supplier's nightly rate is the hotel's rate times the room's factor
     /// times the supplier's factor (to the penny), times the nights, and the agents' markup is 10 %.
@@ -47,6 +47,7 @@ namespace HotelBackend.Tests
 
         readonly string agent;
         readonly int city;
+        readonly int rooms;
         public readonly string TraceId = Guid.NewGuid().ToString();
         /// <summary>
         /// The HotelCode of the hotel last priced, which CheckRates and Book send.
@@ -54,23 +55,24 @@ namespace HotelBackend.Tests
         public string HotelId;
         public XmlDocument PriceRS;
 
-        public SupplierChain(string agent, int city = 1)
+        public SupplierChain(string agent, int city = 1, int rooms = 1)
         {
             this.agent = agent;
             this.city = city;
+            this.rooms = rooms;
         }
 
         /// <summary>
-        /// What the supplier charges for the stay, and what the service answers with the markup.
+        /// What the supplier charges for the stay of the rooms, and what the service answers with the markup.
         /// </summary>
-        public static decimal SupplierTotal(string supplier, decimal rate, decimal roomFactor)
+        public static decimal SupplierTotal(string supplier, decimal rate, decimal roomFactor, int rooms = 1)
         {
-            return Math.Round(rate * roomFactor * Suppliers[supplier].Factor, 2) * Nights;
+            return Math.Round(rate * roomFactor * Suppliers[supplier].Factor, 2) * Nights * rooms;
         }
 
-        public static decimal Price(string supplier, decimal rate, decimal roomFactor)
+        public static decimal Price(string supplier, decimal rate, decimal roomFactor, int rooms = 1)
         {
-            decimal total = SupplierTotal(supplier, rate, roomFactor);
+            decimal total = SupplierTotal(supplier, rate, roomFactor, rooms);
             return Math.Round(total + total * 10 / 100, 2);
         }
 
@@ -109,7 +111,7 @@ namespace HotelBackend.Tests
 
         public XmlDocument Search(string extra = "", int daysAhead = 30)
         {
-            return Service.PostXml(Service.SearchRequest("agent_" + agent, "pw_" + agent, city, daysAhead, Nights, "Search", null, TraceId, extra));
+            return Service.PostXml(Service.SearchRequest("agent_" + agent, "pw_" + agent, city, daysAhead, Nights, "Search", null, TraceId, extra, rooms));
         }
 
         /// <summary>
@@ -125,8 +127,8 @@ namespace HotelBackend.Tests
             {
                 XmlNode stay = Assert.Single(Stays(search), s => s.SelectSingleNode("BasicPropertyInfo/@HotelName").Value == hotel.Name);
                 Assert.Equal(Suppliers[supplier].SourceId.ToString(), stay.Attributes["SourceId"].Value);
-                Assert.Equal(SupplierTotal(supplier, hotel.Rate, 1.0m), Amount(stay.Attributes["OriginalAmount"]));
-                Assert.Equal(Price(supplier, hotel.Rate, 1.0m), Amount(stay.Attributes["TotalAmount"]));
+                Assert.Equal(SupplierTotal(supplier, hotel.Rate, 1.0m, rooms), Amount(stay.Attributes["OriginalAmount"]));
+                Assert.Equal(Price(supplier, hotel.Rate, 1.0m, rooms), Amount(stay.Attributes["TotalAmount"]));
             }
             return search;
         }
@@ -137,7 +139,7 @@ namespace HotelBackend.Tests
         public XmlDocument Price(XmlDocument search, string hotelName, string extra = "")
         {
             HotelId = Stays(search).First(s => s.SelectSingleNode("BasicPropertyInfo/@HotelName").Value == hotelName).SelectSingleNode("BasicPropertyInfo/@HotelCode").Value;
-            return Service.PostXml(Service.SearchRequest("agent_" + agent, "pw_" + agent, city, 30, Nights, "Price", HotelId, TraceId, extra));
+            return Service.PostXml(Service.SearchRequest("agent_" + agent, "pw_" + agent, city, 30, Nights, "Price", HotelId, TraceId, extra, rooms));
         }
 
         /// <summary>
@@ -164,12 +166,14 @@ namespace HotelBackend.Tests
         }
 
         /// <summary>
-        /// Two adults in one room for the stay, the agent, and the priced room of HotelId.
+        /// The guests of the rooms for the stay, the agent, and the priced room of HotelId.
         /// </summary>
         string Stay(XmlNode room, string attributes)
         {
             return "<Rooms><Room TotalAdult=\"2\" TotalChild=\"0\"><Adults><Adult Title=\"Mr\" FirstName=\"John\" LastName=\"Smith\" Age=\"40\" />"
-                + "<Adult Title=\"Mrs\" FirstName=\"Jane\" LastName=\"Smith\" Age=\"38\" /></Adults><Childs /></Room></Rooms>"
+                + "<Adult Title=\"Mrs\" FirstName=\"Jane\" LastName=\"Smith\" Age=\"38\" /></Adults><Childs /></Room>"
+                + (rooms > 1 ? "<Room TotalAdult=\"1\" TotalChild=\"1\"><Adults><Adult Title=\"Mr\" FirstName=\"Tom\" LastName=\"Brown\" Age=\"45\" /></Adults>"
+                    + "<Childs><Child Title=\"Mstr\" FirstName=\"Tim\" LastName=\"Brown\" Age=\"9\" /></Childs></Room>" : "") + "</Rooms>"
                 + "<StayDateRange Start=\"" + CheckIn.ToString("yyyy-MM-dd") + "\" End=\"" + CheckIn.AddDays(Nights).ToString("yyyy-MM-dd") + "\" />"
                 + "<GeneralInfo UserName=\"agent_" + agent + "\" Password=\"pw_" + agent + "\" RequestedCurrency=\"GBP\" ClientNationality=\"GB\" ClientCountry=\"GB\" />"
                 + "<Accommodation HotelId=\"" + SecurityElement.Escape(HotelId) + "\" RoomTypeCode=\"" + SecurityElement.Escape(room.Attributes["RoomTypeCode"].Value)

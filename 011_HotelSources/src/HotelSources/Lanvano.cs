@@ -1194,9 +1194,9 @@ namespace HotelSources
             // itemNumber reuses the first room's room type code.
             sb.Append("<item itemNumber='" + SecurityElement.Escape(BookRequest.Accommodation.RoomTypeCode.Split('^')[0].Split('|')[0]) + "'>");
             sb.Append("<immediateConfirmationRequired>0</immediateConfirmationRequired>");
-            // productCode is the third-from-last '|' part of the first '^' segment. That position
-            // is the hotel code only when the tail from GetRoomRS sits on this segment.
-            sb.Append("<productCode>" + SecurityElement.Escape(BookRequest.Accommodation.RoomTypeCode.Split('^')[0].Split('|')[BookRequest.Accommodation.RoomTypeCode.Split('^')[0].Split('|').Length - 3]) + "</productCode>");
+            // productCode is the third-from-last '|' part of the last '^' segment, where GetRoomRS
+            // puts the hotel code.
+            sb.Append("<productCode>" + SecurityElement.Escape(BookRequest.Accommodation.RoomTypeCode.Split('^').Last().Split('|')[BookRequest.Accommodation.RoomTypeCode.Split('^').Last().Split('|').Length - 3]) + "</productCode>");
 
             sb.Append("<leadPaxName>");
             // The lead passenger is always the first adult of the first room, so that room needs
