@@ -3,7 +3,7 @@
 # stops what it started, and ends with the line "N passed, N failed".
 set -uo pipefail
 HERE=$(cd "$(dirname "$0")/.." && pwd)
-RUN=${RUN:-$HERE/.run}
+export RUN=${RUN:-$HERE/.run}
 export DOTNET_CLI_TELEMETRY_OPTOUT=1 DOTNET_NOLOGO=1
 trap '"$HERE/scripts/stop.sh"' EXIT
 "$HERE/scripts/start.sh" || { echo "0 passed, 1 failed"; exit 1; }

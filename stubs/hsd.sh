@@ -1,35 +1,25 @@
-# Stand-in for the HSD database server (SQL Server): a private MariaDB on 127.0.0.1:3306 holding
-# 006_Core/sql/HSD.sql and the sample rows of stubs/hsd_sample.sql. Installs nothing.
+# Stand-in for the HSD database server (SQL Server): a private MariaDB on 127.0.0.1:8743, its data,
+# socket, log and pid file under RUN, holding 006_Core/sql/HSD.sql and the sample rows of
+# stubs/hsd_sample.sql. Installs nothing and touches no other server.
 # Source this file, then: db_start RUN / db_stop RUN (RUN: a writable folder for this run).
-# Connection string: Server=127.0.0.1;Port=3306;Database=HSD;User ID=hsd;Password=hsd
+# Connection string: Server=127.0.0.1;Port=8743;Database=HSD;User ID=hsd;Password=hsd
 
 HSD_ROOT="$(cd "$(dirname "${BASH_SOURCE[0]}")/.." && pwd)"
 
-# Starts MariaDB with its data, socket, log and pid file under RUN, unless something already
-# answers on 127.0.0.1:3306; then (re)creates database HSD and user hsd/hsd and loads the data.
+# Starts the private MariaDB of RUN unless it already runs, then (re)creates database HSD and user
+# hsd/hsd there and loads the data.
 db_start() {
     local run="$1" client
     mkdir -p "$run" && run="$(cd "$run" && pwd)"
-    if (exec 3<>/dev/tcp/127.0.0.1/3306) 2>/dev/null; then
-        if [ -S "$run/mariadb.sock" ]; then
-            client=(mariadb --no-defaults --socket="$run/mariadb.sock" -u "$(id -un)")
-        elif mariadb -u root -e "SELECT 1" >/dev/null 2>&1; then
-            client=(mariadb -u root)
-        elif mariadb --no-defaults -h 127.0.0.1 -P 3306 -u hsd -phsd HSD -e "SELECT 1" >/dev/null 2>&1; then
-            echo "db_start: a server on 127.0.0.1:3306 already holds HSD; left as it is"
-            return 0
-        else
-            echo "db_start: something else answers on 127.0.0.1:3306; HSD not loaded" >&2
-            return 1
-        fi
-    else
+    client=(mariadb --no-defaults --socket="$run/mariadb.sock" -u "$(id -un)")
+    if ! mariadb-admin --no-defaults --socket="$run/mariadb.sock" -u "$(id -un)" ping >/dev/null 2>&1; then
         if [ ! -d "$run/mariadb-data/mysql" ]; then
             mariadb-install-db --no-defaults --user="$(id -un)" --datadir="$run/mariadb-data" \
                 --skip-test-db >"$run/mariadb-install.log" 2>&1 \
                 || { echo "db_start: mariadb-install-db failed, see $run/mariadb-install.log" >&2; return 1; }
         fi
         mariadbd --no-defaults --user="$(id -un)" --datadir="$run/mariadb-data" \
-            --bind-address=127.0.0.1 --port=3306 --socket="$run/mariadb.sock" \
+            --bind-address=127.0.0.1 --port=8743 --socket="$run/mariadb.sock" \
             --pid-file="$run/mariadb.pid" --log-error="$run/mariadb.log" </dev/null >/dev/null 2>&1 &
         local pid=$! i
         for i in $(seq 60); do
@@ -38,7 +28,6 @@ db_start() {
                 || { echo "db_start: MariaDB did not start, see $run/mariadb.log" >&2; return 1; }
             sleep 1
         done
-        client=(mariadb --no-defaults --socket="$run/mariadb.sock" -u "$(id -un)")
     fi
     "${client[@]}" -e "DROP DATABASE IF EXISTS HSD; CREATE DATABASE HSD CHARACTER SET utf8mb4;
         CREATE USER IF NOT EXISTS 'hsd'@'localhost' IDENTIFIED BY 'hsd';

@@ -17,14 +17,13 @@ INSERT INTO Supplier (SourceId, SupplierCode, SupplierName) VALUES
     (27, 'WBS', 'WebbedsSunHotels'),
     (17, 'UTR', 'YouTravel');
 
--- Suppliers without an adapter in the tree (Whl, Abreu, HotelBeds, ...) get no city code.
 INSERT INTO City (GTCityId, DestinationId, CityName, CountryCode, CountryName, Latitude, Longitude,
     ASACode, LantenixCode, DOTWCode, HotelsProCode, LanvanoCode, OlympiaCode, RateHawkCode,
-    StubaCode, TBOCode, TotalStayCode, WebbedsSunHotelsCode, WebBedsCode, YouTravelCode) VALUES
+    StubaCode, TBOCode, TotalStayCode, WebbedsSunHotelsCode, YouTravelCode) VALUES
     (1, 0, 'Dubai', 'AE', 'United Arab Emirates', '25.2048', '55.2708',
-     '11', '11', '11', '11', '11', '11', '11', '11', '11', '11', '11', '11', '11'),
+     '11', '11', '11', '11', '11', '11', '11', '11', '11', '11', '11', '11'),
     (2, 0, 'London', 'GB', 'United Kingdom', '51.5074', '-0.1278',
-     '12', '12', '12', '12', '12', '12', '12', '12', '12', '12', '12', '12', '12');
+     '12', '12', '12', '12', '12', '12', '12', '12', '12', '12', '12', '12');
 
 INSERT INTO Hotel (GTHotelId, GTCityId, HotelName, HotelAddress, PostCode, HotelPhone, HotelFax,
     HotelEmail, CheckInTime, CheckOutTime, Latitude, Longitude, StarRating, HotelPicture,

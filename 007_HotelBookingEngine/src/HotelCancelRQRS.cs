@@ -19,10 +19,6 @@ namespace HotelBookingEngine
 
         public int HoldBookingId { get; set; }
 
-        public string BookingId { get; set; }
-
-        public string UserId { get; set; }
-
         public string IsHoldBooking { get; set; }
 
         public string SupplierRef { get; set; }

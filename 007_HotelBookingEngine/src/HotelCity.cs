@@ -42,31 +42,13 @@ namespace HotelBookingEngine
         public string LanvanoCode { get; set; }
 
         [System.Xml.Serialization.XmlAttribute]
-        public string WhlCode { get; set; }
-
-        [System.Xml.Serialization.XmlAttribute]
-        public string AbreuCode { get; set; }
-
-        [System.Xml.Serialization.XmlAttribute]
-        public string HotelBedsCode { get; set; }
-
-        [System.Xml.Serialization.XmlAttribute]
-        public string TravellandaCode { get; set; }
-
-        [System.Xml.Serialization.XmlAttribute]
         public string DOTWCode { get; set; }
 
         [System.Xml.Serialization.XmlAttribute]
         public string TotalStayCode { get; set; }
 
         [System.Xml.Serialization.XmlAttribute]
-        public string SerhsTourismCode { get; set; }
-
-        [System.Xml.Serialization.XmlAttribute]
         public string ASACode { get; set; }
-
-        [System.Xml.Serialization.XmlAttribute]
-        public string W2MCode { get; set; }
 
         [System.Xml.Serialization.XmlAttribute]
         public string RateHawkCode { get; set; }
@@ -75,28 +57,10 @@ namespace HotelBookingEngine
         public string OlympiaCode { get; set; }
 
         [System.Xml.Serialization.XmlAttribute]
-        public string PaximumCode { get; set; }
-
-        [System.Xml.Serialization.XmlAttribute]
         public string LantenixCode { get; set; }
 
         [System.Xml.Serialization.XmlAttribute]
-        public string GoglobalTravelCode { get; set; }
-
-        [System.Xml.Serialization.XmlAttribute]
         public string HotelsProCode { get; set; }
-
-        [System.Xml.Serialization.XmlAttribute]
-        public string WebBedsCode { get; set; }
-
-        [System.Xml.Serialization.XmlAttribute]
-        public string TravcoCode { get; set; }
-
-        [System.Xml.Serialization.XmlAttribute]
-        public string RestelCode { get; set; }
-
-        [System.Xml.Serialization.XmlAttribute]
-        public string YalagoCode { get; set; }
 
         [System.Xml.Serialization.XmlAttribute]
         public string StubaCode { get; set; }

@@ -92,6 +92,8 @@ namespace MyHubService
         public DataSet GetDMCAgents(string UserName, string Password)
         {
             CheckAccount(UserName, Password);
+            // Each call is logged, so that a test sees when the service asks for the agents again.
+            Console.WriteLine("GetDMCAgents");
             DataSet ds = Table(new DataColumn("Title"), new DataColumn("FirstName"), new DataColumn("LastName"), new DataColumn("UserName"),
                 new DataColumn("Email"), new DataColumn("OpsEmail"), new DataColumn("Password"), new DataColumn("AgentId", typeof(long)),
                 new DataColumn("AgencyId", typeof(int)), new DataColumn("AgencyName"), new DataColumn("ViewPriceCurrency"),

@@ -1,3 +1,4 @@
+using System;
 using System.Xml;
 using Xunit;
 
@@ -15,7 +16,7 @@ namespace HotelBackend.Tests
             SupplierChain chain = new SupplierChain("dow");
             XmlNode room = chain.AssertSearchAndPrice("Palm Shore Hotel");
             Assert.StartsWith("0|0|STD|", room.Attributes["RoomTypeCode"].Value);
-            Assert.Equal("Free CXL until " + SupplierChain.CheckIn.AddDays(-5).ToString("dd/MM/yyyy"), room.Attributes["CnxPolicy"].Value);
+            Assert.Equal("Free CXL until " + chain.CheckIn.AddDays(-5).ToString("dd/MM/yyyy"), room.Attributes["CnxPolicy"].Value);
 
             Assert.Equal(SupplierChain.Price("dow", 120m, 1.0m), SupplierChain.Amount(chain.CheckRates(room)["TotalAmount"]));
 
@@ -27,7 +28,7 @@ namespace HotelBackend.Tests
         [Fact]
         public void SearchCheckingInYesterdayIsRefused()
         {
-            XmlDocument search = new SupplierChain("dow").Search(daysAhead: -1);
+            XmlDocument search = new SupplierChain("dow").Search(checkIn: DateTime.Now.Date.AddDays(-1));
             Assert.Equal("Invalid Request. Check in date must be greater then today.", search.SelectSingleNode("HotelSearchRS/Error/Error/Error/@ShortText").Value);
             Assert.Null(search.SelectSingleNode("HotelSearchRS/HotelStays"));
         }

@@ -1,9 +1,11 @@
+using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace HotelBackend.Tests
 {
     /// <summary>
-    /// Requests the handler answers without the back office or the database.
+    /// Requests the handler answers without the suppliers or the database.
     /// </summary>
     public class HandlerTests
     {
@@ -20,9 +22,19 @@ namespace HotelBackend.Tests
         }
 
         [Fact]
-        public void DeleteClearsTheCachedAgents()
+        public void DeleteMakesTheNextRequestAskTheBackOfficeForTheAgentsAgain()
         {
+            // The back-office stand-in logs each GetDMCAgents call.
+            string log = Path.Combine(Service.RunFolder, "myhubservice.log");
+            string request = Service.SearchRequest("agent_all", "wrong", 1);
+            Service.Post(request);
+            int calls = File.ReadLines(log).Count(l => l == "GetDMCAgents");
+            Service.Post(request);
+            Assert.Equal(calls, File.ReadLines(log).Count(l => l == "GetDMCAgents"));
+
             Assert.Equal("File Deleted", Service.Post("<Delete><Type>agent</Type></Delete>"));
+            Service.Post(request);
+            Assert.Equal(calls + 1, File.ReadLines(log).Count(l => l == "GetDMCAgents"));
         }
     }
 }

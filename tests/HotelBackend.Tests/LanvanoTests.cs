@@ -1,3 +1,4 @@
+using System;
 using System.Xml;
 using Xunit;
 
@@ -23,7 +24,7 @@ namespace HotelBackend.Tests
         [Fact]
         public void ACheckInThreeDaysAwayIsNotSearched()
         {
-            XmlDocument answer = new SupplierChain("mik", 2).Search(daysAhead: 3);
+            XmlDocument answer = new SupplierChain("mik", 2).Search(checkIn: DateTime.Now.Date.AddDays(3));
             Assert.Equal("No Record Found!", answer.SelectSingleNode("ErrorRS/Error/ShortText").InnerText);
         }
     }

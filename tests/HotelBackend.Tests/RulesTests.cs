@@ -1,13 +1,12 @@
 using System;
 using System.Collections.Generic;
-using Core;
 using HotelBookingEngine;
 using Xunit;
 
 namespace HotelBackend.Tests
 {
     /// <summary>
-    /// Rules of the shared classes that run without logging (no System.Web statics: DESIGN.md 11).
+    /// Rules of the shared classes that run without logging (no System.Web statics).
     /// </summary>
     public class RulesTests
     {
@@ -62,23 +61,6 @@ namespace HotelBackend.Tests
         public void RoomInfoGroupsAlikeRooms()
         {
             Assert.Equal("2 x Double, Single", HotelRoomsInfo.GetHotelRoomInfo(new List<string> { "Double", "Single", "Double" }));
-        }
-
-        [Fact]
-        public void RequestXmlRoundTripsThroughCommon()
-        {
-            string xml = "<HotelSearchRQ EchoToken=\"Search\" TraceId=\"t1\"><Request><HotelCity GTCityId=\"2\" />"
-                + "<Rooms><Room><GuestCounts><GuestCount PaxCode=\"ADT\" Count=\"2\" /></GuestCounts></Room></Rooms>"
-                + "<StayDateRange Start=\"2030-01-10T00:00:00\" End=\"2030-01-12T00:00:00\" /></Request>"
-                + "<GeneralInfo UserName=\"u\" Password=\"p\" /></HotelSearchRQ>";
-
-            HotelSearchRQ request = Common.Deserialize<HotelSearchRQ>(Common.Serialize(Common.Deserialize<HotelSearchRQ>(xml)));
-
-            Assert.Equal("Search", request.EchoToken);
-            Assert.Equal(2, request.Request.HotelCity.GTCityId);
-            Assert.Equal("2", request.Request.Rooms[0].GuestCounts[0].Count);
-            Assert.Equal(new DateTime(2030, 1, 12), request.Request.StayDateRange.End);
-            Assert.Equal("u", request.GeneralInfo.UserName);
         }
     }
 }

@@ -13,7 +13,7 @@ namespace HotelBackend.Tests
         {
             SupplierChain chain = new SupplierChain("stu");
             XmlNode room = chain.AssertSearchAndPrice("Palm Shore Hotel");
-            Assert.StartsWith("1001-STD-" + SupplierChain.CheckIn.ToString("yyyyMMdd") + "-2-1|49|", room.Attributes["RoomTypeCode"].Value);
+            Assert.StartsWith("1001-STD-" + chain.CheckIn.ToString("yyyyMMdd") + "-2-1|49|", room.Attributes["RoomTypeCode"].Value);
 
             Assert.Equal(SupplierChain.Price("stu", 120m, 1.0m), SupplierChain.Amount(chain.CheckRates(room)["TotalAmount"]));
 

@@ -18,7 +18,6 @@ namespace HotelBackend.Tests
     internal class SupplierChain
     {
         public const int Nights = 2;
-        public static readonly DateTime CheckIn = DateTime.Now.Date.AddDays(30);
 
         /// <summary>
         /// The inventory hotels: GTHotelId, city, name and nightly rate.
@@ -49,6 +48,10 @@ namespace HotelBackend.Tests
         readonly int city;
         readonly int rooms;
         public readonly string TraceId = Guid.NewGuid().ToString();
+        /// <summary>
+        /// The check-in of every step of the chain.
+        /// </summary>
+        public readonly DateTime CheckIn = DateTime.Now.Date.AddDays(30);
         /// <summary>
         /// The HotelCode of the hotel last priced, which CheckRates and Book send.
         /// </summary>
@@ -109,9 +112,9 @@ namespace HotelBackend.Tests
             return code[code.Length - 2];
         }
 
-        public XmlDocument Search(string extra = "", int daysAhead = 30)
+        public XmlDocument Search(string extra = "", DateTime? checkIn = null)
         {
-            return Service.PostXml(Service.SearchRequest("agent_" + agent, "pw_" + agent, city, daysAhead, Nights, "Search", null, TraceId, extra, rooms));
+            return Service.PostXml(Service.SearchRequest("agent_" + agent, "pw_" + agent, city, checkIn ?? CheckIn, Nights, "Search", null, TraceId, extra, rooms));
         }
 
         /// <summary>
@@ -139,7 +142,7 @@ namespace HotelBackend.Tests
         public XmlDocument Price(XmlDocument search, string hotelName, string extra = "")
         {
             HotelId = Stays(search).First(s => s.SelectSingleNode("BasicPropertyInfo/@HotelName").Value == hotelName).SelectSingleNode("BasicPropertyInfo/@HotelCode").Value;
-            return Service.PostXml(Service.SearchRequest("agent_" + agent, "pw_" + agent, city, 30, Nights, "Price", HotelId, TraceId, extra, rooms));
+            return Service.PostXml(Service.SearchRequest("agent_" + agent, "pw_" + agent, city, CheckIn, Nights, "Price", HotelId, TraceId, extra, rooms));
         }
 
         /// <summary>
