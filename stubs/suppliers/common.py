@@ -98,6 +98,13 @@ def book(code, details):
         return reference
 
 
+def charge(reference):
+    """What cancelling a kept booking costs today: its total from its charged_from day on, else (or
+    for an unknown reference) nothing."""
+    booking = BOOKINGS.get(reference)
+    return booking['total'] if booking and date.today() >= booking.get('charged_from', date.max) else 0.0
+
+
 def cancel(code, reference):
     """True the first time a booking of supplier code is cancelled; False if unknown or cancelled."""
     with _lock:

@@ -11,6 +11,7 @@ import itertools
 import re
 import threading
 import xml.etree.ElementTree as ET
+from datetime import timedelta
 from xml.sax.saxutils import escape
 
 import common
@@ -118,7 +119,8 @@ def products(code, saved):
 
 def booked(saved, bookings):
     reference = common.book(CODE, {'hotel': common.code_of(saved['hotel']), 'rooms': [o['RoomCode'] for o in saved['offers']],
-                                   'total': sum(o['Total'] for o in saved['offers'])})
+                                   'total': sum(o['Total'] for o in saved['offers']),
+                                   'charged_from': saved['offers'][0]['FreeUntil'] + timedelta(days=1)})
     bookings.append(reference)
     return ok('<bookings><booking><bookingCode>%s</bookingCode><bookingReferenceNumber>%s</bookingReferenceNumber>'
               '<bookingStatus>2</bookingStatus></booking></bookings><confirmationText>Booking %s confirmed</confirmationText>'
@@ -157,12 +159,15 @@ def cancelbooking(request):
     booking = common.BOOKINGS.get(reference)
     if booking is None or booking['supplier'] != CODE or booking['status'] != 'Confirmed':
         return fail('Booking %s cannot be cancelled' % reference)
+    charge = '%.2f' % common.charge(reference)
     if details.findtext('confirm') != 'yes':
-        return ok('<services><service code="%s"><cancellationPenalty><charge>0<formatted>0.00</formatted></charge>'
-                  '</cancellationPenalty></service></services>' % escape(reference))
+        return ok('<services><service code="%s"><cancellationPenalty><charge>%s<formatted>%s</formatted></charge>'
+                  '</cancellationPenalty></service></services>' % (escape(reference), charge, charge))
+    if details.findtext('testPricesAndAllocation/service/penaltyApplied') != charge:
+        return fail('The penalty applied is not the cancellation charge %s' % charge)
     common.cancel(CODE, reference)
-    return ok('<services><service code="%s"><cancellationPenalty><penaltyApplied>0</penaltyApplied></cancellationPenalty>'
-              '</service></services>' % escape(reference))
+    return ok('<services><service code="%s"><cancellationPenalty><penaltyApplied>%s</penaltyApplied></cancellationPenalty>'
+              '</service></services>' % (escape(reference), charge))
 
 
 COMMANDS = {'searchhotels': searchhotels, 'getrooms': getrooms, 'savebooking': savebooking,

@@ -78,8 +78,14 @@ def price(op):
 
 
 def submit(op):
+    """Books the priced rooms (serials) of the hotel for the stay; None when any was not offered."""
     check_in, nights, rooms = stay(op)
-    serial = op.find('{%s}Passengers/{%s}PassInfo/{%s}Acc_Serial' % (TC, TC, DT)).text
+    h = common.hotel(op.findtext('{%s}RequestID' % TC))
+    offered = ['%s%d' % (common.code_of(h), i + 1) for i in range(len(common.INVENTORY['rooms']))] if h else []
+    serials = [s.text for s in op.iter('{%s}Acc_Serial' % DT)]
+    if not serials or any(s not in offered for s in serials) or check_in < date.today() or nights < 1:
+        return None
+    serial = serials[0]
     reference = common.book(CODE, {'hotel': op.findtext('{%s}RequestID' % TC), 'serial': serial, 'check_in': str(check_in),
                                    'nights': nights, 'agent_ref': op.findtext('{%s}AgentRef' % TC)})
     return '<Booking_Accommodation_Result><FileID>%s</FileID></Booking_Accommodation_Result>' % reference
@@ -100,6 +106,8 @@ def handle(req):
         result = price(op)
     elif method == 'SubmitBooking_Accomodation':
         result = submit(op)
+        if result is None:
+            return fault('hotel, room or dates not available')
     elif method == 'GetHotelsConfirmationDetails_ViaFileID':
         result = '<File><D><IsConfirmed>%d</IsConfirmed></D></File>' % (booking is not None and booking['status'] == 'Confirmed')
     elif method == 'GetFileDetails' and booking is not None:

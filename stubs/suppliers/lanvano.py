@@ -2,7 +2,7 @@
 011_HotelSources/src/HotelSources/Lanvano.cs: hotelSearchRequest, hotelBookingRequest and
 cancellationRequest, answered un-namespaced inside the SOAP envelope, errors in <errors>."""
 import xml.etree.ElementTree as ET
-from datetime import timedelta
+from datetime import date, timedelta
 
 import common
 
@@ -54,8 +54,16 @@ def booking(op):
     stay = item.find('hotel/stayPeriod')
     rooms = [{'roomTypeCode': r.get('roomTypeCode'), 'rateIdentifier': r.findtext('rateIdentifier')}
              for r in item.findall('hotel/rooms/room')]
-    if common.hotel(item.findtext('productCode')) is None:
+    h = common.hotel(item.findtext('productCode'))
+    if h is None:
         return error('hotelBookingResponse', 'unknown product')
+    # Each room must be an option of the hotel for the stay, at its price.
+    check_in, nights = common.parse_date(stay.findtext('checkinDate')), int(stay.findtext('numberOfNights'))
+    offered = [('%s-%s-%s' % (common.code_of(h), o['RoomCode'], o['MealCode']), o['RoomCode'], '%.2f' % o['Total'])
+               for o in common.offers(CODE, h, check_in, nights)]
+    given = [(r.findtext('rateIdentifier'), r.get('roomTypeCode'), r.findtext('roomTotalPrice')) for r in item.findall('hotel/rooms/room')]
+    if not given or check_in < date.today() or nights < 1 or any(g not in offered for g in given):
+        return error('hotelBookingResponse', 'room option not available for that stay and price')
     reference = common.book(CODE, {'hotel': item.findtext('productCode'), 'check_in': stay.findtext('checkinDate'),
                                    'nights': stay.findtext('numberOfNights'), 'rooms': rooms})
     return envelope('<hotelBookingResponse><booking bookingReference="%s" currencyCode="%s"><status>OK</status></booking>'

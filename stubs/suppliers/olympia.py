@@ -3,6 +3,7 @@ by 012_HotelSources/src/Olympia.cs: hotelavail (OTA_HotelAvailRQ), hotelres (OTA
 Transaction: PreBooking checks the rate, Booking books) and hotelcancel (OTA_CancelRQ). Requests come
 in a SOAP 1.1 envelope with a wsse:Security header; answers are bare OTA roots."""
 import xml.etree.ElementTree as ET
+from datetime import timedelta
 
 import common
 
@@ -71,10 +72,11 @@ def res(op):
     if op.get('Transaction') == 'PreBooking':
         return answer('OTA_BookingInfoRS', '<Success>Successful operation</Success>')
     h, _, check_in, nights = offers[0]
-    reference = common.book(CODE, {'codes': codes, 'client': op.find('{%s}UniqueID' % NS).get('ID')})
+    total = sum(o['Total'] for _, o, _c, _n in offers)
+    reference = common.book(CODE, {'codes': codes, 'client': op.find('{%s}UniqueID' % NS).get('ID'), 'total': total,
+                                   'charged_from': offers[0][1]['FreeUntil'] + timedelta(days=1)})
     rooms = ''.join('<Room><RoomType Name="%s"><Special>%s</Special></RoomType><RoomRate BookingCode="%s">%s</RoomRate></Room>'
                     % (o['RoomName'], o['MealName'], c, penalty(o, ci)) for c, (_, o, ci, _n) in zip(codes, offers))
-    total = sum(o['Total'] for _, o, _c, _n in offers)
     return answer('OTA_BookingInfoRS', '<Success>Successful operation</Success><HotelResList><HotelRes ResStatus="OK"><Rooms>%s</Rooms>'
                   '<Info HotelCode="%s" HotelName="%s"><Address><AddressLine>%s</AddressLine></Address></Info></HotelRes></HotelResList>'
                   '<ResGlobalInfo><ResIDs><ResID Type="Reservation" ID="%s" /></ResIDs><Total Amount="%.2f" Currency="GBP" /></ResGlobalInfo>'
@@ -83,12 +85,13 @@ def res(op):
 
 def cancel(op):
     reference = op.find('{%s}UniqueID' % NS).get('ID')
+    charge = common.charge(reference)
     if not common.cancel(CODE, reference):
         return failure('OTA_BookingInfoRS', 'reservation not found or already cancelled')
     return answer('OTA_BookingInfoRS', '<Success>Successful operation</Success><HotelResList><HotelRes ResStatus="CA"><HotelResInfo>'
                   '<HotelResIDs><HotelResID ID="H%s" /></HotelResIDs></HotelResInfo></HotelRes></HotelResList>'
-                  '<ResGlobalInfo><ResIDs><ResID Type="Reservation" ID="%s" /></ResIDs><Total Amount="0.00" Currency="GBP" /></ResGlobalInfo>'
-                  % (reference, reference))
+                  '<ResGlobalInfo><ResIDs><ResID Type="Reservation" ID="%s" /></ResIDs><Total Amount="%.2f" Currency="GBP" /></ResGlobalInfo>'
+                  % (reference, reference, charge))
 
 
 def handle(req):

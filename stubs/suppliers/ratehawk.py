@@ -86,7 +86,8 @@ def reserve(data):
     if not o or len(data.get('rooms') or []) != int(rooms):
         return answer({'status': 'error', 'errors': 'book_hash is not valid'}, 400)
     reference = common.book(CODE, {'hotel': code, 'room': room_code, 'checkIn': day, 'nights': int(nights),
-                                   'partner_order_id': data.get('partner_order_id'), 'total': o['Total']})
+                                   'partner_order_id': data.get('partner_order_id'), 'total': o['Total'],
+                                   'charged_from': o['FreeUntil'] + timedelta(days=1)})
     with _lock:
         ORDERS[data.get('partner_order_id')] = reference
     return answer({'status': 'ok', 'result': {'partner_order_id': data.get('partner_order_id'),
@@ -103,9 +104,10 @@ def status(data):
 
 def cancel(data):
     reference = next((r for p, r in ORDERS.items() if p.upper() == str(data.get('partner_order_id')).upper()), None)
+    charge = common.charge(reference)
     if not reference or not common.cancel(CODE, reference):
         return answer({'status': 'error', 'errors': 'order cannot be cancelled'}, 400)
-    return answer({'status': 'ok', 'result': {'success': True, 'amount_payable': '0.00'}})
+    return answer({'status': 'ok', 'result': {'success': True, 'amount_payable': '%.2f' % charge}})
 
 
 def handle(req):

@@ -79,7 +79,8 @@ def booking_create(rq):
     commit = text(rq, 'CommitLevel')
     status, booking_id = 'prepared', ''
     if commit == 'confirm':
-        booking_id = common.book(CODE, {'hotel': common.code_of(h), 'room': o['RoomCode'], 'total': o['Total'] * rooms})
+        booking_id = common.book(CODE, {'hotel': common.code_of(h), 'room': o['RoomCode'], 'total': o['Total'] * rooms,
+                                        'charged_from': o['FreeUntil']})
         status = 'confirmed'
     fees = '<CanxFees><Fee from="%s"><Amount amt="%.2f" /></Fee></CanxFees>' % (o['FreeUntil'].isoformat(), o['Total'])
     return 200, 'text/xml', (
@@ -92,11 +93,12 @@ def booking_create(rq):
 
 def booking_cancel(rq):
     reference = text(rq, 'BookingId')
+    charge = common.charge(reference)
     if not common.cancel(CODE, reference):
         return fail('BookingCancelResult', 'Booking %s cannot be cancelled' % reference)
     return 200, 'text/xml', ('<BookingCancelResult><Booking><Id>%s</Id><HotelBooking><Id>%s</Id><Status>cancelled</Status>'
-                             '</HotelBooking><Charge><TotalSellingPrice amt="0.00" /></Charge></Booking></BookingCancelResult>'
-                             % (escape(reference), escape(reference)))
+                             '</HotelBooking><Charge><TotalSellingPrice amt="%.2f" /></Charge></Booking></BookingCancelResult>'
+                             % (escape(reference), escape(reference), charge))
 
 
 OPERATIONS = {'AvailabilitySearch': availability, 'BookingCreate': booking_create, 'BookingCancel': booking_cancel}

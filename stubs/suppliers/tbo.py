@@ -1,7 +1,8 @@
 """Stand-in for TBO's SOAP 1.2 hotel API (hotelapi_v7/hotelservice.svc), as read by
 015_HotelSources/src/TBO.cs: HotelSearch, AvailableHotelRooms, AvailabilityAndPricing, HotelBook,
 HotelCancel and HotelBookingDetail, chosen by the WS-Addressing Action, credentials in the
-hot:Credentials header. Every answer carries Status/StatusCode, 01 meaning success."""
+hot:Credentials header. Every answer carries Status/StatusCode, 01 meaning success; an unknown action
+answers 02."""
 import itertools
 import threading
 import xml.etree.ElementTree as ET
@@ -82,26 +83,49 @@ def rooms(op):
                   % (op.findtext(HOT + 'ResultIndex'), hotel_rooms(session), combinations))
 
 
-def pricing(op):
+def chosen(op):
+    """The session of a request and the offers of its RoomIndex values; (None, None) unless every
+    RoomIndex is one the session offered."""
     session = session_of(op)
-    chosen = dict(i for room in rooms_of(session) for i in room) if session else {}
+    offered = dict(i for room in rooms_of(session) for i in room) if session else {}
     indexes = [int(i.text) for i in op.iter(HOT + 'RoomIndex')]
-    if session is None or not indexes or any(i not in chosen for i in indexes):
+    if session is None or not indexes or any(i not in offered for i in indexes):
+        return None, None
+    return session, [offered[i] for i in indexes]
+
+
+def pricing(op):
+    session, offers = chosen(op)
+    if session is None:
         return answer('AvailabilityAndPricing', 'AvailabilityAndPricingResponse', '', '02', 'Rooms no longer available')
     return answer('AvailabilityAndPricing', 'AvailabilityAndPricingResponse', '<ResultIndex>%s</ResultIndex>'
                   '<PriceVerification Status="Successful" PriceChanged="false" AvailableOnNewPrice="false" />'
                   '<HotelCancellationPolicies><HotelNorms>Check-in from 14:00.</HotelNorms>%s</HotelCancellationPolicies>'
-                  % (op.findtext(HOT + 'ResultIndex'), policy(session, chosen[indexes[0]])))
+                  % (op.findtext(HOT + 'ResultIndex'), policy(session, offers[0])))
 
 
 def book(op):
-    session = session_of(op)
+    session, offers = chosen(op)
     if session is None:
-        return answer('HotelBook', 'HotelBookResponse', '', '02', 'Session expired')
+        return answer('HotelBook', 'HotelBookResponse', '', '02', 'Rooms no longer available')
     reference = common.book(CODE, {'hotel': common.code_of(session['hotel']), 'client': op.findtext(HOT + 'ClientReferenceNumber'),
-                                   'rooms': [i.text for i in op.iter(HOT + 'RoomIndex')]})
+                                   'rooms': [o['RoomName'] for o in offers], 'check_in': session['check_in'],
+                                   'nights': session['nights']})
     return answer('HotelBook', 'HotelBookResponse', '<VoucherStatus>false</VoucherStatus><BookingStatus>Confirmed</BookingStatus>'
                   '<ConfirmationNo>%s</ConfirmationNo><BookingId>%s</BookingId><PriceChange Status="false" />' % (reference, reference[4:]))
+
+
+def detail(op):
+    """The kept booking of a ConfirmationNo or ClientReferenceNumber."""
+    key = op.findtext(HOT + 'ConfirmationNo') or op.findtext(HOT + 'ClientReferenceNumber')
+    found = next(((r, b) for r, b in common.BOOKINGS.items() if b['supplier'] == CODE and key in (r, b['client'])), None)
+    if not key or found is None:
+        return answer('HotelBookingDetail', 'HotelBookingDetailResponse', '', '02', 'Booking not found')
+    reference, b = found
+    return answer('HotelBookingDetail', 'HotelBookingDetailResponse', '<BookingDetail BookingId="%s" ConfirmationNo="%s" BookingStatus="%s">'
+                  '<HotelName>%s</HotelName><CheckInDate>%sT00:00:00</CheckInDate><CheckOutDate>%sT00:00:00</CheckOutDate>%s</BookingDetail>'
+                  % (reference[4:], reference, b['status'], common.hotel(b['hotel'])['HotelName'], b['check_in'],
+                     b['check_in'] + timedelta(days=b['nights']), ''.join('<HotelRoom><RoomTypeName>%s</RoomTypeName></HotelRoom>' % r for r in b['rooms'])))
 
 
 def cancel(op):
@@ -118,7 +142,8 @@ def handle(req):
     op = next(iter(root.find('{http://www.w3.org/2003/05/soap-envelope}Body')))
     if not common.credentials_ok(CODE, credentials.get('UserName'), credentials.get('Password')):
         return answer(method, method + 'Response', '', '02', 'Login Failed')
-    handlers = {'HotelSearch': search, 'AvailableHotelRooms': rooms, 'AvailabilityAndPricing': pricing, 'HotelBook': book, 'HotelCancel': cancel}
+    handlers = {'HotelSearch': search, 'AvailableHotelRooms': rooms, 'AvailabilityAndPricing': pricing, 'HotelBook': book,
+                'HotelCancel': cancel, 'HotelBookingDetail': detail}
     if method not in handlers:
-        return answer(method, method + 'Response', '')
+        return answer(method, method + 'Response', '', '02', 'Unknown action ' + method)
     return handlers[method](op)

@@ -99,7 +99,8 @@ def book(rq):
         return fail('BookResponse', 'Unknown PreBookingToken')
     h, check_in, nights, offers = chosen
     reference = common.book(CODE, {'hotel': common.code_of(h), 'rooms': [o['RoomCode'] for o in offers],
-                                   'total': sum(o['Total'] for o in offers), 'trade': details.findtext('TradeReference')})
+                                   'total': sum(o['Total'] for o in offers), 'trade': details.findtext('TradeReference'),
+                                   'charged_from': offers[0]['FreeUntil']})
     return ok('BookResponse', '<BookingReference>%s</BookingReference><PropertyBookings><PropertyBooking>'
               '<PropertyBookingReference>%s-1</PropertyBookingReference></PropertyBooking></PropertyBookings>'
               % (reference, reference))
@@ -124,8 +125,8 @@ def precancel(rq):
     b = booking(reference)
     if b is None or b['status'] != 'Confirmed':
         return fail('PreCancelResponse', 'Booking %s cannot be cancelled' % reference)
-    return ok('PreCancelResponse', '<BookingReference>%s</BookingReference><CancellationCost>0.00</CancellationCost>'
-              '<CancellationToken>C%s</CancellationToken>' % (escape(reference), escape(reference)))
+    return ok('PreCancelResponse', '<BookingReference>%s</BookingReference><CancellationCost>%.2f</CancellationCost>'
+              '<CancellationToken>C%s</CancellationToken>' % (escape(reference), common.charge(reference), escape(reference)))
 
 
 def cancel(rq):

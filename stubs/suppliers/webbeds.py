@@ -115,7 +115,8 @@ def book(q):
         return error('Invalid PreBookCode or room.')
     h, check_in, nights, o = found
     reference = common.book(CODE, {'hotel': common.code_of(h), 'room': o['RoomCode'], 'checkIn': check_in.isoformat(),
-                                   'nights': nights, 'yourRef': q.get('yourRef'), 'total': o['Total']})
+                                   'nights': nights, 'yourRef': q.get('yourRef'), 'total': o['Total'],
+                                   'charged_from': o['FreeUntil'] + timedelta(days=1)})
     return 200, 'text/xml', (
         '<bookResult><booking><bookingnumber>%s</bookingnumber><hotel.id>%s</hotel.id><hotel.name>%s</hotel.name>'
         '<hotel.address>%s</hotel.address><numberofrooms>%s</numberofrooms><roomtype>%s</roomtype><mealId>%s</mealId>'
@@ -127,9 +128,11 @@ def book(q):
 
 
 def cancel(q):
-    code = '1' if common.cancel(CODE, q.get('bookingID', '').strip()) else '-1'
+    reference = q.get('bookingID', '').strip()
+    charge = common.charge(reference)
+    code = '1' if common.cancel(CODE, reference) else '-1'
     return 200, 'text/xml', ('<result><Code>%s</Code><CancellationPaymentMethod><id>1</id><name>Invoice</name>'
-                             '<cancellationfee>0.00</cancellationfee></CancellationPaymentMethod></result>' % code)
+                             '<cancellationfee>%.2f</cancellationfee></CancellationPaymentMethod></result>' % (code, charge))
 
 
 def handle(req):

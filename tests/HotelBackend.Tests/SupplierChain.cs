@@ -51,15 +51,16 @@ namespace HotelBackend.Tests
         /// <summary>
         /// The check-in of every step of the chain.
         /// </summary>
-        public readonly DateTime CheckIn = DateTime.Now.Date.AddDays(30);
+        public readonly DateTime CheckIn;
         /// <summary>
         /// The HotelCode of the hotel last priced, which CheckRates and Book send.
         /// </summary>
         public string HotelId;
         public XmlDocument PriceRS;
 
-        public SupplierChain(string agent, int city = 1, int rooms = 1)
+        public SupplierChain(string agent, int city = 1, int rooms = 1, int daysAhead = 30)
         {
+            CheckIn = DateTime.Now.Date.AddDays(daysAhead);
             this.agent = agent;
             this.city = city;
             this.rooms = rooms;
