@@ -11,6 +11,7 @@ using System.Xml;
 using System.Threading;
 using System.IO;
 using System.Xml.Serialization;
+using System.Reflection;
 
 namespace HotelCoordinator
 {
@@ -447,7 +448,7 @@ namespace HotelCoordinator
         /// </summary>
         static HotelSearchRQ OwnHotelRequest(HotelSearchRQ request, string hotelCode)
         {
-            System.Reflection.MethodInfo clone = typeof(object).GetMethod("MemberwiseClone", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            MethodInfo clone = typeof(object).GetMethod("MemberwiseClone", BindingFlags.NonPublic | BindingFlags.Instance);
             HotelSearchRQ own = (HotelSearchRQ)clone.Invoke(request, null);
             own.Request = (Request)clone.Invoke(request.Request, null);
             own.Request.HotelRef = (HotelRefType)clone.Invoke(request.Request.HotelRef, null);

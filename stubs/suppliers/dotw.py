@@ -61,7 +61,8 @@ def occupancy(details):
 
 
 def hotel_rooms(h, check_in, nights, rooms, guests):
-    """The <rooms> of a hotel: every requested room, at its occupancy, offers every room type, each with one rate basis."""
+    """The <rooms> of a hotel: every requested room, at its occupancy, offers every room type, each with
+    one rate basis."""
     out = []
     for n in range(rooms):
         types = ''.join(

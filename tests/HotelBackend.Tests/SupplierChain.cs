@@ -10,8 +10,9 @@ namespace HotelBackend.Tests
 {
     /// <summary>
     /// A user's chain as agent_X / pw_X of stubs/backoffice.json: a search of a city (two adults in
-    /// one room, or a second room of an adult and a child of 9, 30 days ahead, two nights), the price of one hotel under the search's trace id, the
-    /// check of a room's rate, its booking and the booking's cancel. Expected prices are those of
+    /// one room, and in a second room an adult and a child of 9; 30 days ahead, two nights), the price
+    /// of one hotel under the search's trace id, the check of a room's rate, its booking and the
+    /// booking's cancel. Expected prices are those of
     /// stubs/inventory.json: a supplier's nightly rate is the hotel's rate times the room's factor
     /// times the supplier's factor (to the penny), times the nights, and the agents' markup is 10 %.
     /// </summary>
@@ -51,16 +52,15 @@ namespace HotelBackend.Tests
         /// <summary>
         /// The check-in of every step of the chain.
         /// </summary>
-        public readonly DateTime CheckIn;
+        public readonly DateTime CheckIn = DateTime.Now.Date.AddDays(30);
         /// <summary>
         /// The HotelCode of the hotel last priced, which CheckRates and Book send.
         /// </summary>
         public string HotelId;
         public XmlDocument PriceRS;
 
-        public SupplierChain(string agent, int city = 1, int rooms = 1, int daysAhead = 30)
+        public SupplierChain(string agent, int city = 1, int rooms = 1)
         {
-            CheckIn = DateTime.Now.Date.AddDays(daysAhead);
             this.agent = agent;
             this.city = city;
             this.rooms = rooms;
