@@ -933,7 +933,7 @@ namespace HotelSources
             for (int i = 0; i < CheckRequest.Rooms.Count(); i++)
             {
                 bookingRQ.Append("<Room>");
-                bookingRQ.Append("<RoomRate BookingCode='" + SecurityElement.Escape(CheckRequest.Accommodation.RoomTypeCode.Split('|')[i]) + "'/>");
+                bookingRQ.Append("<RoomRate BookingCode='" + SecurityElement.Escape(CheckRequest.Accommodation.RoomTypeCode.Split('^')[i].Split('|')[0]) + "'/>");
                 bookingRQ.Append("</Room>");
             }
             bookingRQ.Append("</Rooms>");
