@@ -139,9 +139,11 @@ namespace Core
                     result = cmd.ExecuteNonQuery();
                 }
             }
-            catch (Exception) { }
-            // Any failure, including a null pParamList or a bad connection string, is caught, so
-            // the caller gets 0, the same as when no rows changed.
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+
             return result;
         }
     }
