@@ -18,6 +18,11 @@ namespace Core
     public class Audit
     {
         /// <summary>
+        /// Held by every append to a log file, so concurrent writers do not fail on the shared file.
+        /// </summary>
+        private static readonly object FileLock = new object();
+
+        /// <summary>
         /// Audit log that returns before the write is done. The write runs on a thread-pool task,
         /// so its own failures are handled inside InsertMongoLog, not by this catch.
         /// </summary>
@@ -341,10 +346,13 @@ namespace Core
 
                 // The opening <Audits> tag is written only when the file is new, and nothing
                 // closes it. Entries are raw text, so the file is not well-formed XML.
-                if (!File.Exists(sFilePath))
-                    File.AppendAllText(sFilePath, "<Audits>");
+                lock (FileLock)
+                {
+                    if (!File.Exists(sFilePath))
+                        File.AppendAllText(sFilePath, "<Audits>");
 
-                File.AppendAllText(sFilePath, audit);
+                    File.AppendAllText(sFilePath, audit);
+                }
             }
             catch { }
         }
@@ -356,10 +364,13 @@ namespace Core
                 // Same hourly layout as UpdateAudit, but in the ErrorFiles folder.
                 string sFilePath = HostingEnvironment.MapPath(@"~/StaticData/Temp/ErrorFiles/") + DateTime.Now.ToString("ddMMyyHH") + ".xml";
 
-                if (!File.Exists(sFilePath))
-                    File.AppendAllText(sFilePath, "<Audits>");
+                lock (FileLock)
+                {
+                    if (!File.Exists(sFilePath))
+                        File.AppendAllText(sFilePath, "<Audits>");
 
-                File.AppendAllText(sFilePath, audit);
+                    File.AppendAllText(sFilePath, audit);
+                }
             }
             catch { }
         }
@@ -373,10 +384,13 @@ namespace Core
             {
                 string sFilePath = HostingEnvironment.MapPath(@"~/StaticData/Temp/BookingLog/") + DateTime.Now.ToString("ddMMyy") + ".xml";
 
-                if (!File.Exists(sFilePath))
-                    File.AppendAllText(sFilePath, "<Booking>");
+                lock (FileLock)
+                {
+                    if (!File.Exists(sFilePath))
+                        File.AppendAllText(sFilePath, "<Booking>");
 
-                File.AppendAllText(sFilePath, audit);
+                    File.AppendAllText(sFilePath, audit);
+                }
             }
             catch { }
         }
@@ -413,7 +427,7 @@ namespace Core
             {
                 Task.Run(() =>
                 {
-                    System.IO.File.AppendAllLines(HotelXmlPath("Client/" + TraceId + ".txt"), new[] { "--------------------" + Method + " " + DateTime.Now + "----------------------" + Environment.NewLine + xml + Environment.NewLine });
+                    lock (FileLock) System.IO.File.AppendAllLines(HotelXmlPath("Client/" + TraceId + ".txt"), new[] { "--------------------" + Method + " " + DateTime.Now + "----------------------" + Environment.NewLine + xml + Environment.NewLine });
                 });
             }
             catch { }
@@ -531,9 +545,7 @@ namespace Core
         public static void CalculateTime(string TraceId, DateTime startTime, string Supplier, string Method)
         {
             TimeSpan span = DateTime.Now.Subtract(startTime);
-            // The four totals are joined with no separators, so one number cannot be read back out
-            // of the text.
-            Core.Audit.Add(TraceId, Method, "Total Time" + span.TotalMilliseconds + span.TotalSeconds + span.TotalMinutes + span.TotalHours, "", Supplier);
+            Core.Audit.Add(TraceId, Method, "Total Time " + span.TotalMilliseconds + " ms | " + span.TotalSeconds + " s | " + span.TotalMinutes + " min | " + span.TotalHours + " h", "", Supplier);
         }
     }
 

@@ -196,16 +196,12 @@ namespace Core
         ASAHotelInformation = 370,
         ASACancel = 371,
 
-        /// <summary>
-        /// These values equal the SerhsTourism values. Duplicate enum values are aliases, so
-        /// Enum.ToString and parsing cannot tell the two apart.
-        /// </summary>
-        TBOSearch = 246,
-        TBOPrice = 247,
-        TBOBlock = 248,
-        TBOBook = 249,
-        TBOHotelInformation = 250,
-        TBOCancel = 251,
+        TBOSearch = 381,
+        TBOPrice = 382,
+        TBOBlock = 383,
+        TBOBook = 384,
+        TBOHotelInformation = 385,
+        TBOCancel = 386,
 
         STUBASearch = 396,
         STUBAPrice = 397,
@@ -292,9 +288,6 @@ namespace Core
         PaximumHotelInformation = 625,
         PaximumCancel = 626,
 
-        /// <summary>
-        /// LantenixCancel and YalagoSearch are both 641, so that value maps to two names.
-        /// </summary>
         LantenixSearch = 636,
         LantenixPrice = 637,
         LantenixBlock = 638,
@@ -313,12 +306,12 @@ namespace Core
         InfiniteCancel = 566,
 
 
-        YalagoSearch = 641,
-        YalagoPrice = 642,
-        YalagoBlock = 643,
-        YalagoBook = 644,
-        YalagoHotelInformation = 645,
-        YalagoCancel = 646,
+        YalagoSearch = 606,
+        YalagoPrice = 607,
+        YalagoBlock = 608,
+        YalagoBook = 609,
+        YalagoHotelInformation = 610,
+        YalagoCancel = 611,
 
 
         WebbedsSunHotelsSearch = 651,
