@@ -701,6 +701,9 @@ namespace HotelCoordinator
                     }
                     rr.RoomTypes = rooms;
 
+                    // The workers merge one at a time.
+                    lock (roomTypeAll)
+                    {
                             // For each header field, the first non-empty value wins. Which
                             // supplier supplies it depends on which worker reaches this point
                             // first, so the values can differ between runs.
@@ -786,14 +789,15 @@ namespace HotelCoordinator
                             if (string.IsNullOrEmpty(roomRS_AllSupplier.StarRating))
                                 roomRS_AllSupplier.StarRating = rr.StarRating;
 
-                            if (string.IsNullOrEmpty(roomRS_AllSupplier.TimeStamp.ToString()) && string.IsNullOrEmpty(rr.TimeStamp.ToString()))
+                            if (roomRS_AllSupplier.TimeStamp == DateTime.MinValue)
                                 roomRS_AllSupplier.TimeStamp = rr.TimeStamp;
 
                             if (string.IsNullOrEmpty(roomRS_AllSupplier.TransactionIdentifier))
                                 roomRS_AllSupplier.TransactionIdentifier = rr.TransactionIdentifier;
 
-                            if (string.IsNullOrEmpty(roomRS_AllSupplier.Version.ToString()))
+                            if (roomRS_AllSupplier.Version == 0)
                                 roomRS_AllSupplier.Version = rr.Version;                        
+                    }
 
                 }
 
