@@ -276,7 +276,7 @@ namespace Handler
                     if (!BookRequest.Accommodation.IsHoldBooking)
                         BookingId = SaveBooking(BookRequest);
                     else
-                        BookingId = BookRequest.FileBookingId;
+                        BookingId = !string.IsNullOrEmpty(Core.Audit.FetchHotelXml("Rooms/ParseRS_" + BookRequest.TraceId + "_" + ((HotelSource)BookRequest.Accommodation.SourceId).ToString(), "")) ? BookRequest.FileBookingId : "ERROR";
 
                     if (BookingId != "NOTALLOWED")
                     {
@@ -688,6 +688,8 @@ namespace Handler
                 else
                     BookRequest.FileBookingId = "NOTALLOWED";
             }
+            else
+                BookRequest.FileBookingId = "ERROR";
             return BookRequest.FileBookingId;
         }
 
