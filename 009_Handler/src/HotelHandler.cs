@@ -44,7 +44,7 @@ namespace Handler
                             if (ValidateSearchRequest(searchRequest, ref data))
                             {
                                 searchRequest.Agent = Helper.CheckAuthentication(searchRequest.GeneralInfo.UserName, searchRequest.GeneralInfo.Password);
-                                searchRequest.TraceId = !string.IsNullOrEmpty(searchRequest.TraceId) ? searchRequest.TraceId : _traceId;
+                                searchRequest.TraceId = !string.IsNullOrEmpty(searchRequest.TraceId) ? System.IO.Path.GetFileName(searchRequest.TraceId) : _traceId;
 
                                 Core.Audit.SaveClient(searchRequest.TraceId, pRequest, searchRequest.EchoToken + "RQ");
                                 Core.Audit.SaveXml("CommonRQ/" + searchRequest.TraceId + "_" + "HotelSearchRQ", pRequest, "");
@@ -70,6 +70,7 @@ namespace Handler
                             break;
                         case "CheckRatesRQ":
                             CheckRatesRQ checkRequest = Core.Common.Deserialize<CheckRatesRQ>(pRequest);
+                            checkRequest.TraceId = System.IO.Path.GetFileName(checkRequest.TraceId);
                             Core.Audit.SaveXml("CommonRQ/" + checkRequest.TraceId + "_" + "CheckRatesRQ", pRequest, "");
                             Core.Audit.SaveClient(checkRequest.TraceId, pRequest, "CheckRatesRQ");
 
@@ -80,6 +81,7 @@ namespace Handler
                             break;
                         case "HotelBookRQ":
                             HotelBookRQ bookRequest = Core.Common.Deserialize<HotelBookRQ>(pRequest);
+                            bookRequest.TraceId = System.IO.Path.GetFileName(bookRequest.TraceId);
                             Core.Audit.SaveClient(bookRequest.TraceId, pRequest, "BookingRQ");
                             Core.Audit.SaveXml("CommonRQ_" + bookRequest.TraceId + "_" + "HotelBookRQ", pRequest, "");
 
@@ -94,6 +96,7 @@ namespace Handler
                             break;
                         case "HotelCancelRQRS":
                             HotelCancelRQRS cancelRequest = Core.Common.Deserialize<HotelCancelRQRS>(pRequest);
+                            cancelRequest.TraceId = System.IO.Path.GetFileName(cancelRequest.TraceId);
 
                             cancelRequest.GeneralInfo.RequestedCurrency = string.IsNullOrEmpty(cancelRequest.GeneralInfo.RequestedCurrency) ? "GBP" : cancelRequest.GeneralInfo.RequestedCurrency;
 
