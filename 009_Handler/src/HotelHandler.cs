@@ -194,6 +194,7 @@ namespace Handler
                     {
                         Core.Audit.Add(pRequest.TraceId, Core.EventType.Exception.ToString(), "Exception while loading city data", ex.ToString() + " | Request:-" + Core.Common.Serialize<HotelSearchRQ>(pRequest), "", false, "", "", 0, 0);
                         data = Helper.SerializeError(ex.Message, pRequest.TraceId);
+                        return data;
                     }
 
                     pRequest.GeneralInfo.RequestedCurrency = string.IsNullOrEmpty(pRequest.GeneralInfo.RequestedCurrency) ? Helper.GetCurrency(pRequest.Request.HotelCity.CountryCode) : pRequest.GeneralInfo.RequestedCurrency;
@@ -327,6 +328,7 @@ namespace Handler
                             {
                                 zallanex.CancelBooking("<service-user>", "<service-password>", BookRequest.FileBookingId);
                             }
+                            zallanex.Close();
                         }
                         else
                             data = Helper.SerializeError("Unable to Get FileBookingId From DB", BookRequest.TraceId);
@@ -403,7 +405,7 @@ namespace Handler
                 {
                     supRef = zallanex.GetSupplierReference("<service-user>", "<service-password>", CancelRequest.FileBookingId, "Accommodation");
                     XmlDocument doc = new XmlDocument();
-                    doc.LoadXml(supRef.Replace(" & ", " &amp; ").Replace("&", "&amp;"));
+                    doc.LoadXml(supRef.Replace("&", "&amp;"));
                     if (doc != null && !supRef.ToLower().Contains("failure") && doc.SelectSingleNode("Root/APIReferenceNo") != null && !string.IsNullOrEmpty(doc.SelectSingleNode("Root/APIReferenceNo").InnerText))
                     {
                         var supRefArray = doc.SelectSingleNode("Root/APIReferenceNo").InnerText.Split('^');
@@ -442,6 +444,7 @@ namespace Handler
                         CancelRequest.ErrorMsg = "This booking has to be cancelled manually, please contact your account manager or customerservices@globetrot.example";
                     }
                 }
+                zallanex.Close();
             }
             catch (Exception ex)
             {
@@ -673,6 +676,7 @@ namespace Handler
                     }
                     hotel.SupplierMinCnxDate = temProviderCode.Length > 2 ? string.IsNullOrEmpty(temProviderCode[2]) ? DateTime.Now : Convert.ToDateTime(temProviderCode[2]) : DateTime.Now;
                     string booking = zallanex.BookHotel("<service-user>", "<service-password>", info, hotel);
+                    zallanex.Close();
                     if (booking.Contains("FileBookingId") && booking.Count(s => s == ' ') < 2)
                     {
                         Core.Audit.Add(BookRequest.TraceId, Core.EventType.BookResponse.ToString(), "MyhubService Response", "UserName:-" + BookRequest.GeneralInfo.UserName + " ZallanexInfo:-" + Core.Common.Serialize<ZALLANEXInfo>(info) + " Hotel:-" + Core.Common.Serialize<Hotel>(hotel) + " Response:-" + booking, "", false, "", "", 0, 0);
@@ -747,6 +751,7 @@ namespace Handler
                 hold.Type = "Accommodation";
                 hold.Check = Char.Parse("i");
                 string data = zallanex.UpdateHoldBooking("<service-user>", "<service-password>", hold);
+                zallanex.Close();
 
                 if (data.Contains("HoldBookingId"))
                 {
@@ -776,10 +781,13 @@ namespace Handler
                 }
                 else if (Type.ToLower() == "markup")
                     Core.WCFCache.Current["Markup"] = null;
+                else
+                    return "File Not Deleted";
             }
             catch (Exception ex)
             {
                 Core.Audit.Add(new Guid().ToString(), Core.EventType.Exception.ToString(), ex.Message, ex.ToString(), "", false, "", "", 0, 0);
+                return "File Not Deleted";
             }
 
             return "File Deleted";
@@ -1018,6 +1026,7 @@ namespace Handler
 
                 MyHubServiceClient zallanex = new MyHubServiceClient();
                 string res = zallanex.SendEmail("<service-user>", "<service-password>", "BookingCreation", "Booking Id - " + BookingRS.FileBookingId + " (globetrot.example)", sb.ToString(), BookingRQ.Agent.Email, "", "api.team@vendor.example");
+                zallanex.Close();
                 if (res.ToLower() == "success")
                     return true;
             }
@@ -1047,6 +1056,7 @@ namespace Handler
 
             MyHubServiceClient zallanex = new MyHubServiceClient();
             string res = zallanex.SendEmail("<service-user>", "<service-password>", "BookingCreation", "Booking Id - : " + CancelRQ.FileBookingId + " Cancelled ( globetrot.example )", sb.ToString(), CancelRQ.Agent.Email, string.Empty, string.Empty);
+            zallanex.Close();
             if (res.ToLower() == "success")
                 return true;
 
