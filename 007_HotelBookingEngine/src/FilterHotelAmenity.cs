@@ -1,5 +1,6 @@
 using System;
 using System.ServiceModel;
+using System.Text.RegularExpressions;
 using System.Xml.Serialization;
 
 namespace HotelBookingEngine
@@ -17,12 +18,11 @@ namespace HotelBookingEngine
             // string gives one empty item, which matches no branch.
             for (int i = 0; i <= amenityNames.Split('|').Length - 1; i++)
             {
-                // Removing "access" before matching keeps words such as "wheelchair access" from
-                // feeding the "ac" test. Any other word holding "ac", for example "balcony" or
-                // "snack", still sets AC.
+                // "access" is removed before matching, and "ac" counts only as a whole word, so
+                // "wheelchair access", "terrace" or "snack" do not set AC.
                 string key = amenityNames.Split('|')[i].ToLower().Replace("access", "");
                 //Air Condition
-                if (key.Contains("air conditioning") || key.Contains("ac") || key.Contains("air conditioning"))
+                if (key.Contains("air conditioning") || Regex.IsMatch(key, @"\bac\b") || key.Contains("airconditioning"))
                 {
                     HotelAmenity.AC = true;
                     // This duplicate check is a substring test, so an existing key hides any key
@@ -71,7 +71,7 @@ namespace HotelBookingEngine
                     if (!FilterAmenities.Contains("Gym"))
                         FilterAmenities = FilterAmenities + (!string.IsNullOrEmpty(FilterAmenities) ? "," : "") + "Gym";
                 }
-                else if (key.Contains("pet ") || key.Contains(" pet ") || key.Contains(" pet") || key == "pet" || key == "no large pets allowed (over 5 kg)" || key == "yes large pets allowed (over 5 kg) (extra fee)")
+                else if (key.StartsWith("pet ") || key.Contains(" pet ") || key.Contains(" pet") || key == "pet" || key == "no large pets allowed (over 5 kg)" || key == "yes large pets allowed (over 5 kg) (extra fee)")
                 {
                     HotelAmenity.PetFriendly = true;
                     if (!FilterAmenities.Contains("PetFriendly"))
@@ -119,8 +119,8 @@ namespace HotelBookingEngine
 
         /// <summary>
         /// This is the same keyword order as FilterHotelAmenities, but it only sets flags and
-        /// builds no filter list. Here "internet" joins the Wi-Fi branch, and any "pet" substring
-        /// counts.
+        /// builds no filter list. Here "internet" joins the Wi-Fi branch, and "pet" or "pets" counts
+        /// as a whole word.
         /// </summary>
         public static void FilterRoomAmenities(string amenityNames, ref BasicAmenity HotelAmenity)
         {
@@ -129,7 +129,7 @@ namespace HotelBookingEngine
                 string s = amenityNames.Split('|')[i].ToLower().Replace("access", "");
 
                 //Air Condition
-                if (s.Contains("air conditioning") || s.Contains("ac") || s.Contains("airconditioning"))
+                if (s.Contains("air conditioning") || Regex.IsMatch(s, @"\bac\b") || s.Contains("airconditioning"))
                     HotelAmenity.AC = true;
                 else if (s.Contains("wheelchair"))
                     HotelAmenity.WheelchairAccessibleRooms = true;
@@ -146,7 +146,7 @@ namespace HotelBookingEngine
                 }
                 else if (s.Contains("gym") || s.Contains("fitness"))
                     HotelAmenity.Gym = true;
-                else if (s.Contains("pet"))
+                else if (Regex.IsMatch(s, @"\bpets?\b"))
                     HotelAmenity.PetFriendly = true;
                 else if (s.Contains("pool"))
                     HotelAmenity.Pool = true;
