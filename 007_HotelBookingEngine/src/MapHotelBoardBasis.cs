@@ -116,6 +116,7 @@ namespace HotelBookingEngine
                 case "FB-FE":
                 case "FULL BOARD (2 PEOPLE ONLY)":
                 case "FULL BOARD INCLUDING BEVERAGES":
+                case "FULL BOARD BEVERAGES INCLUDED":
                 case "1 HALF BOARD + 1 FULL BOARD":
                 case "FULL BOARD PLUS":
                 case "FULL BOARD WITH DINE AROUND":
@@ -136,8 +137,6 @@ namespace HotelBookingEngine
 
                 case "BED & IFTAR":
                 case "IFTAR":
-                // This label maps to DINNER, not FULL BOARD.
-                case "FULL BOARD BEVERAGES INCLUDED":
                     BoardBasis = "DINNER";
                     break;
                 case "SC":
