@@ -19,7 +19,6 @@ namespace HotelBookingEngine
         /// <summary>
         /// Gets or Sets the Caption of an Image
         /// </summary>
-        [System.Xml.Serialization.XmlIgnore]
         [System.Xml.Serialization.XmlAttribute]
         public string Caption { get; set; }
 
