@@ -219,10 +219,10 @@ namespace HotelBookingEngine
             {
                 foreach (System.Data.DataRow drHotel in dsHotel.Tables[0].Rows)
                 {
-                    // For "ENT", GTHotelId must contain the code. For other suppliers, the column
+                    // For "ENT", GTHotelId must be the code. For other suppliers, the column
                     // named after the supplier holds a comma-wrapped list and must contain
                     // ",code,".
-                    if (drHotel[(SupplierName == "ENT" ? "GTHotelId" : SupplierName)].ToString().Contains(SupplierName == "ENT" ? stay.BasicPropertyInfo.HotelCode : "," + stay.BasicPropertyInfo.HotelCode + ","))
+                    if (("," + drHotel[(SupplierName == "ENT" ? "GTHotelId" : SupplierName)].ToString() + ",").Contains("," + stay.BasicPropertyInfo.HotelCode + ","))
                     {
                         dr = drHotel;
                         break;
@@ -243,15 +243,15 @@ namespace HotelBookingEngine
                     {
                         for (int j = 0; j <= stay.BasicPropertyInfo.PropertyType.Split(',').Length - 1; j++)
                         {
-                            // This is a substring check, so a type contained in an existing entry,
-                            // such as "HOTEL" inside "APARTHOTEL", is not added again.
-                            if (stay.BasicPropertyInfo.PropertyType != null && (response.Filter.PropertyType == null || !response.Filter.PropertyType.Contains(stay.BasicPropertyInfo.PropertyType.Split(',')[j].ToUpper())))
+                            // The comma wrapping makes this an exact-item check, so "HOTEL" is added
+                            // even when "APARTHOTEL" is already listed.
+                            if (stay.BasicPropertyInfo.PropertyType != null && (response.Filter.PropertyType == null || !("," + response.Filter.PropertyType + ",").Contains("," + stay.BasicPropertyInfo.PropertyType.Split(',')[j].ToUpper() + ",")))
                                 response.Filter.PropertyType = response.Filter.PropertyType + (!string.IsNullOrEmpty(response.Filter.PropertyType) ? "," : "") + stay.BasicPropertyInfo.PropertyType.Split(',')[j].ToUpper();
                         }
                     }
                     else
                     {
-                        if (!string.IsNullOrEmpty(stay.BasicPropertyInfo.PropertyType) && (response.Filter.PropertyType == null || !response.Filter.PropertyType.Contains(stay.BasicPropertyInfo.PropertyType.ToUpper())))
+                        if (!string.IsNullOrEmpty(stay.BasicPropertyInfo.PropertyType) && (response.Filter.PropertyType == null || !("," + response.Filter.PropertyType + ",").Contains("," + stay.BasicPropertyInfo.PropertyType.ToUpper() + ",")))
                             response.Filter.PropertyType = response.Filter.PropertyType + (!string.IsNullOrEmpty(response.Filter.PropertyType) ? "," : "") + stay.BasicPropertyInfo.PropertyType.ToUpper();
                     }
                     // The comma wrapping makes this an exact-item check, so "4" is not treated as
@@ -301,14 +301,15 @@ namespace HotelBookingEngine
         {
             // Searches subfolders too. If the folder is missing, GetFiles throws before any
             // per-file handling.
-            string[] filePaths = System.IO.Directory.GetFiles(System.Web.Hosting.HostingEnvironment.MapPath("~/StaticData/Temp/HotelXml/"),"*", System.IO.SearchOption.AllDirectories);
+            string folder = System.Web.Hosting.HostingEnvironment.MapPath("~/StaticData/Temp/HotelXml/");
+            string[] filePaths = System.IO.Directory.GetFiles(folder,"*", System.IO.SearchOption.AllDirectories);
             foreach (string filePath in filePaths)
             {
                 try
                 {
-                    // Any path containing "Booking" or "Cancel", in any folder or file name, is
-                    // kept regardless of age. The check is case-sensitive.
-                    if (!filePath.Contains("Booking") && !filePath.Contains("Cancel"))
+                    // Any path below the folder containing "Booking" or "Cancel", in any folder or
+                    // file name, is kept regardless of age. The check is case-sensitive.
+                    if (!filePath.Substring(folder.Length).Contains("Booking") && !filePath.Substring(folder.Length).Contains("Cancel"))
                     {
                         System.IO.FileInfo file = new System.IO.FileInfo(filePath);
                         file.Refresh();
