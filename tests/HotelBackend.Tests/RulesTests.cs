@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Xml.Serialization;
 using HotelBookingEngine;
 using Xunit;
 
@@ -61,6 +64,49 @@ namespace HotelBackend.Tests
         public void RoomInfoGroupsAlikeRooms()
         {
             Assert.Equal("2 x Double, Single", HotelRoomsInfo.GetHotelRoomInfo(new List<string> { "Double", "Single", "Double" }));
+        }
+
+        [Fact]
+        public void AmenitiesAndBoardBasesMatchWholeNames()
+        {
+            BasicAmenity hotel = new BasicAmenity(), room = new BasicAmenity();
+            string filter = "";
+            FilterHotelAmenity.FilterHotelAmenities("Terrace bar|Carpet floors|Air conditioning", ref hotel, ref filter);
+            Assert.Equal("Bar,AC", filter);
+            FilterHotelAmenity.FilterRoomAmenities("Terrace|Carpeted floors", ref room);
+            Assert.False(room.AC || room.PetFriendly);
+
+            Assert.Equal("FULL BOARD", MapHotelBoardBasis.GetMappedBoardBasis("Full Board Beverages Included"));
+
+            XmlSerializer serializer = new XmlSerializer(typeof(Image));
+            StringWriter xml = new StringWriter();
+            serializer.Serialize(xml, new Image { Url = "https://images.example/1001/main.jpg", Caption = "Exterior" });
+            Assert.Equal("Exterior", ((Image)serializer.Deserialize(new StringReader(xml.ToString()))).Caption);
+        }
+
+        [Fact]
+        public void SearchResultTakesItsOwnHotelRowAndEachPropertyType()
+        {
+            DataSet hotels = new DataSet();
+            DataTable table = hotels.Tables.Add();
+            foreach (string column in new[] { "GTHotelId", "HotelAddress", "CityName", "Latitude", "Longitude", "HotelPicture", "StarRating", "HotelName", "HotelDescription", "PropertyType", "FacilityNames", "DOTW" })
+                table.Columns.Add(column);
+            table.Rows.Add("11001", null, null, null, null, null, null, "Marina Flats", null, "Aparthotel", null, ",11001,");
+            table.Rows.Add("1001", null, null, null, null, null, null, "Palm Shore Hotel", null, "Hotel,Resort", null, ",1001,");
+            table.Rows.Add("1002", null, null, null, null, null, null, "Creek View Inn", null, "Hotel", null, ",1002,");
+            HotelSearchRS response = new HotelSearchRS { Filter = new Filter() };
+            HotelStay flats = new HotelStay { BasicPropertyInfo = new BasicPropertyInfoType { HotelCode = "11001" } };
+            HotelStay palm = new HotelStay { BasicPropertyInfo = new BasicPropertyInfoType { HotelCode = "1001" } };
+            HotelProperty.GetCommonHotelInfo(hotels, "DOTW", ref response, ref flats);
+            HotelProperty.GetCommonHotelInfo(hotels, "ENT", ref response, ref palm);
+
+            Assert.Equal("1001|1001", palm.BasicPropertyInfo.HotelCode);
+            Assert.Equal("Palm Shore Hotel", palm.BasicPropertyInfo.HotelName);
+            Assert.Equal("APARTHOTEL,HOTEL,RESORT", response.Filter.PropertyType);
+            HotelStay inn = new HotelStay { BasicPropertyInfo = new BasicPropertyInfoType { HotelCode = "1002" } };
+            response.Filter.PropertyType = "APARTHOTEL";
+            HotelProperty.GetCommonHotelInfo(hotels, "DOTW", ref response, ref inn);
+            Assert.Equal("APARTHOTEL,HOTEL", response.Filter.PropertyType);
         }
     }
 }
