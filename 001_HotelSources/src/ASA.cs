@@ -18,8 +18,8 @@ namespace HotelSources
     public class ASA : IHotel
     {
         #region Variable Declaration
-        public static string _userName = string.Empty;
-        public static string _password = string.Empty;
+        public string _userName = string.Empty;
+        public string _password = string.Empty;
         public static string HotelActionURL = ConfigurationManager.AppSettings["ASAUrl"] ?? "http://xml1.asalondon.co.uk:8080/iComNXLive/servlet/conn";
         HotelSearchRQ _searchRequest = null;
         private string traceid = string.Empty;
@@ -70,7 +70,7 @@ namespace HotelSources
                                     {
                                         lock (syncRoot)
                                         {
-                                            RequestXml += city_rq;
+                                            RequestXml += city_rq.Replace("<?xml version='1.0'?>", "");
                                             ResponseXml += city_rs;
                                             GetSearchRS(city_rs, ref response_multi, ref SupplierCount, ref ParseCount);
                                         }
@@ -106,7 +106,7 @@ namespace HotelSources
                         #endregion
 
                         #region Parsing Of Search Response
-                        if (!pSearchRequest.Request.HotelCity.ASACode.Contains(",") && GetSupplierRS(search_rq, ref searchRS))
+                        if (!pSearchRequest.Request.HotelCity.ASACode.Contains(",") && search_rq != string.Empty && GetSupplierRS(search_rq, ref searchRS))
                         {
                             try
                             {
@@ -204,7 +204,7 @@ namespace HotelSources
                 #endregion
                 
                 #region Parsing Of Price Response
-                if (response_RS != "" || GetSupplierRS(price_rq, ref response_RS))
+                if (response_RS != "" || (price_rq != "" && GetSupplierRS(price_rq, ref response_RS)))
                 {
                     try
                     {
@@ -412,7 +412,8 @@ namespace HotelSources
                                                     CxlDate = DateTime.Now;
                                                 bedType = bedType = MapHotelBoardBasis.GetMappedBoardBasis(hotelData.SelectSingleNode("Description").InnerText);
                                                 CurrentPrice = Math.Round(Convert.ToDecimal(TP) / 100, 2);
-                                                isProperty[(roomCount - 1) % isProperty.Length] = true;
+                                                // An option is priced for every room requested.
+                                                for (int r = 0; r < isProperty.Length; r++) isProperty[r] = true;
                                             }
                                         }    
                                     }
@@ -711,7 +712,7 @@ namespace HotelSources
             XmlDocument xdoc = new XmlDocument();
             xdoc.LoadXml(searchRQ);
 
-            foreach (XmlNode roomconfigNode in xdoc.SelectNodes("Request/OptionInfoRequest/RoomConfigs/RoomConfig"))
+            foreach (XmlNode roomconfigNode in xdoc.SelectNodes("(//OptionInfoRequest)[1]/RoomConfigs/RoomConfig"))
             {
                 roomConfigs += roomconfigNode.SelectSingleNode("RoomType").InnerText + ",";
             }

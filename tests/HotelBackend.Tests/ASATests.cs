@@ -21,6 +21,10 @@ namespace HotelBackend.Tests
             XmlDocument breakfast = chain.Search("<MealType>BED &amp; BREAKFAST</MealType>");
             Assert.Equal(3, SupplierChain.Stays(breakfast).Length);
             Assert.All(SupplierChain.Stays(breakfast), s => Assert.Equal(SupplierChain.Price("asa", SupplierChain.Hotels.Single(h => h.Name == s.SelectSingleNode("BasicPropertyInfo/@HotelName").Value).Rate, 1.4m), SupplierChain.Amount(s.Attributes["TotalAmount"])));
+            // An option is priced for all the rooms: with two rooms too the meal type keeps every hotel.
+            SupplierChain rooms = new SupplierChain("asa", 1, 2);
+            rooms.Search();
+            Assert.Equal(3, SupplierChain.Stays(rooms.Search("<MealType>BED &amp; BREAKFAST</MealType>")).Length);
 
             XmlNode booking = chain.Book(room);
             Assert.Matches("^ASA-[0-9]{6}[|]1$", booking["SupplierRef"].InnerText);
