@@ -16,7 +16,8 @@ namespace HotelSources
 {
     public class Stuba : IHotel
     {
-        public static string _userName = string.Empty, _password = string.Empty, _AgencyId = string.Empty, HotelActionURL = ConfigurationManager.AppSettings["StubaUrl"] ?? "http://apiconnect.stuba.com/RXLServices/ASMX/XmlService.asmx";
+        public string _userName = string.Empty, _password = string.Empty, _AgencyId = string.Empty;
+        public static string HotelActionURL = ConfigurationManager.AppSettings["StubaUrl"] ?? "http://apiconnect.stuba.com/RXLServices/ASMX/XmlService.asmx";
         private string traceid = string.Empty; //ReservXmlLink
         private HotelSearchRQ _searchRequest = null;
         private decimal ConversionRate = 1;
@@ -341,8 +342,8 @@ namespace HotelSources
                                             room.AdditionalDetails += roomNode.Attributes["name"].InnerText + "<br/>";
                                         }
                                     }
-                                    //Total Price at Room Level
-                                    room.TotalPrice += Math.Round(Convert.ToDecimal(roomnode.SelectSingleNode("Price/@amt").InnerText)*ConversionRate, 2);
+                                    //Total Price at Room Level, in the requested currency (Authority/Currency), as in the search
+                                    room.TotalPrice += Math.Round(Convert.ToDecimal(roomnode.SelectSingleNode("Price/@amt").InnerText), 2);
                                     seqNo++;
                                 }
                                 room.RoomType = HotelRoomsInfo.GetHotelRoomInfo(otherrooms);
@@ -381,10 +382,10 @@ namespace HotelSources
                 HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(new Uri(HotelActionURL));
                 webRequest.Timeout = -1;
                 webRequest.Method = "POST";
-                webRequest.ContentLength = pRequest.Length;
+                webRequest.ContentLength = System.Text.Encoding.UTF8.GetByteCount(pRequest);
                 webRequest.ContentType = "text/xml";
                 webRequest.Headers.Add(HttpRequestHeader.AcceptEncoding, "gzip, deflate");
-                byte[] lbPostBuffer = System.Text.Encoding.ASCII.GetBytes(pRequest);
+                byte[] lbPostBuffer = System.Text.Encoding.UTF8.GetBytes(pRequest);
                 using (Stream postStream = webRequest.GetRequestStream())
                 {
                     // Add the post data to the web request
@@ -532,8 +533,8 @@ namespace HotelSources
                             foreach (XmlNode Cancel in Cancelations)
                             {
                                 if (Cancel.Attributes["from"] != null)
-                                    HotelBookingService.ImportantInfo += "Room" + r + ": From " + Cancel.Attributes["from"].InnerText + " To " + BookingRQ.StayDateRange.End + " Cancelation Charge=" + Math.Round(Convert.ToDecimal(Cancel.SelectSingleNode("Amount/@amt").InnerText) * ConversionRate, 2) + "<br/>";
-                                else HotelBookingService.ImportantInfo += "Room" + r + ": From " + DateTime.Now + " To " + BookingRQ.StayDateRange.End + " Cancelation Charge=" + Math.Round(Convert.ToDecimal(Cancel.SelectSingleNode("Amount/@amt").InnerText) * ConversionRate, 2) + "<br/>";
+                                    HotelBookingService.ImportantInfo += "Room" + r + ": From " + Cancel.Attributes["from"].InnerText + " To " + BookingRQ.StayDateRange.End + " Cancelation Charge=" + Math.Round(Convert.ToDecimal(Cancel.SelectSingleNode("Amount/@amt").InnerText), 2) + "<br/>";
+                                else HotelBookingService.ImportantInfo += "Room" + r + ": From " + DateTime.Now + " To " + BookingRQ.StayDateRange.End + " Cancelation Charge=" + Math.Round(Convert.ToDecimal(Cancel.SelectSingleNode("Amount/@amt").InnerText), 2) + "<br/>";
                             }
                         }
                         status = true;
@@ -646,7 +647,7 @@ namespace HotelSources
                 CheckRatesService.Status = "Fail";
                 if (CheckRatesRequest.GeneralInfo.RequestedCurrency != "GBP")
                     ConversionRate = CheckRatesRequest.CurrencyConversion.Where(x => x.FromCurrency == "GBP").FirstOrDefault().CurrentConversionFactor;
-                if (BookingCreateResult.SelectSingleNode("HotelBooking/Status").InnerText != "unavailable")
+                if (BookingCreateResult != null && BookingCreateResult.SelectSingleNode("HotelBooking/Status").InnerText != "unavailable")
                 {
                     try
                     {
@@ -672,8 +673,8 @@ namespace HotelSources
                             foreach (XmlNode Cancel in Cancelations)
                             {
                                 if (Cancel.Attributes["from"] != null)
-                                    CheckRatesService.ImportantInfo += "Room" + r + ": From " + Cancel.Attributes["from"].InnerText + " To " + CheckRatesRequest.StayDateRange.End + " Cancelation Charge=" + Math.Round(Convert.ToDecimal(Cancel.SelectSingleNode("Amount/@amt").InnerText) * ConversionRate, 2) + "<br/>";
-                                else CheckRatesService.ImportantInfo += "Room" + r + ": From " + DateTime.Now + " To " + CheckRatesRequest.StayDateRange.End + " Cancelation Charge=" + Math.Round(Convert.ToDecimal(Cancel.SelectSingleNode("Amount/@amt").InnerText) * ConversionRate, 2) + "<br/>";
+                                    CheckRatesService.ImportantInfo += "Room" + r + ": From " + Cancel.Attributes["from"].InnerText + " To " + CheckRatesRequest.StayDateRange.End + " Cancelation Charge=" + Math.Round(Convert.ToDecimal(Cancel.SelectSingleNode("Amount/@amt").InnerText), 2) + "<br/>";
+                                else CheckRatesService.ImportantInfo += "Room" + r + ": From " + DateTime.Now + " To " + CheckRatesRequest.StayDateRange.End + " Cancelation Charge=" + Math.Round(Convert.ToDecimal(Cancel.SelectSingleNode("Amount/@amt").InnerText), 2) + "<br/>";
                             }
                         }
                         BookingCreateResult = BookingCreateResult.SelectSingleNode("HotelBooking/VoucherInfo");
@@ -683,7 +684,7 @@ namespace HotelSources
                             CheckRatesService.Payable_By.Name = BookingCreateResult.SelectSingleNode("PayableBy").InnerText;
                             CheckRatesService.Payable_By.Locator = BookingCreateResult.SelectSingleNode("VoucherRef").InnerText;
                         }
-                        CheckRatesService.TotalAmount = Convert.ToString(Math.Round(Convert.ToDecimal(total) * ConversionRate, 2));
+                        CheckRatesService.TotalAmount = Convert.ToString(Math.Round(Convert.ToDecimal(total), 2));
                         CheckRatesService.Status = "Success";
                     }
                     catch (Exception ex)
@@ -692,7 +693,7 @@ namespace HotelSources
                         Audit.Add(traceid, EventType.HotelCheckRates.ToString(), ex.Message, ex.ToString(), "Stuba");
                     }
                 }
-                else CheckRatesService.Status = "unavailable";
+                else if (BookingCreateResult != null) CheckRatesService.Status = "unavailable";
                 response = Common.Serialize(CheckRatesService);
             }
             catch (Exception ex)

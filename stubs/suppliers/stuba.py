@@ -4,9 +4,12 @@ One POST endpoint (StubaUrl, /stuba/RXLServices/ASMX/XmlService.asmx) taking XML
 http://www.reservwire.com/namespace/WebServices/Xml; the root names the operation: AvailabilitySearch
 (a RegionId or a HotelId; one Result, with a quote id, per room type), BookingCreate (CommitLevel
 prepare: price check; confirm: book) and BookingCancel. Credentials: Authority/Org (MiscellaneousField),
-User and Password. Answers are un-namespaced; a failure answers <Error><Message>.
+User and Password. Prices are in Authority/Currency (at the back office's rate from the inventory's
+currency). Answers are un-namespaced; a failure answers <Error><Message>. A confirmed booking's lead
+guest is logged (stderr: the run's suppliers.log).
 """
 import re
+import sys
 import xml.etree.ElementTree as ET
 from xml.sax.saxutils import escape, quoteattr
 
@@ -44,6 +47,14 @@ def quote(quote_id_text):
     return h, common.offer(CODE, h, match.group(2), check_in, nights, 1), check_in, nights, rooms
 
 
+def in_currency(rq, o):
+    """The offer priced in the request's Authority/Currency."""
+    currency = text(rq, 'Authority/Currency')
+    rate = next(r['CurrentConversionFactor'] for r in common.BACKOFFICE['rates']
+                if r['FromCurrency'] == o['Currency'] and r['ToCurrency'] == currency)
+    return dict(o, Total=round(o['Total'] * rate, 2), Currency=currency)
+
+
 def room(o, guests):
     return ('<Room><RoomType code=%s text=%s /><MealType code=%s text=%s /><Price amt="%.2f" />'
             '<CancellationPolicyStatus>Free until %s</CancellationPolicyStatus>%s</Room>'
@@ -61,11 +72,11 @@ def availability(rq):
     out = []
     for h in [h for h in hotels if h]:
         results = ''.join('<Result id="%s">%s</Result>' % (quote_id(h, o, check_in, nights, rooms), room(o, '') * rooms)
-                          for o in common.offers(CODE, h, check_in, nights, 1))
+                          for o in [in_currency(rq, o) for o in common.offers(CODE, h, check_in, nights, 1)])
         out.append('<HotelAvailability><Hotel id="%s" name=%s />%s</HotelAvailability>'
                    % (common.code_of(h), quoteattr(h['HotelName']), results))
     return 200, 'text/xml', ('<AvailabilitySearchResult><Currency>%s</Currency><TestMode>false</TestMode>%s</AvailabilitySearchResult>'
-                             % (common.INVENTORY['currency'], ''.join(out)))
+                             % (escape(text(rq, 'Authority/Currency')), ''.join(out)))
 
 
 def booking_create(rq):
@@ -73,6 +84,7 @@ def booking_create(rq):
     if found is None:
         return fail('BookingCreateResult', 'Unknown QuoteId ' + text(rq, 'QuoteId'))
     h, o, check_in, nights, rooms = found
+    o = in_currency(rq, o)
     guests = [r for r in find(rq, 'HotelStayDetails').findall(NS + 'Room')]
     if len(guests) != rooms:
         return fail('BookingCreateResult', 'The quote is for %d rooms' % rooms)
@@ -81,6 +93,8 @@ def booking_create(rq):
     if commit == 'confirm':
         booking_id = common.book(CODE, {'hotel': common.code_of(h), 'room': o['RoomCode'], 'total': o['Total'] * rooms,
                                         'charged_from': o['FreeUntil']})
+        lead = find(guests[0], 'Guests/Adult')
+        sys.stderr.write('%s lead guest: %s %s\n' % (booking_id, lead.get('first'), lead.get('last')))
         status = 'confirmed'
     fees = '<CanxFees><Fee from="%s"><Amount amt="%.2f" /></Fee></CanxFees>' % (o['FreeUntil'].isoformat(), o['Total'])
     return 200, 'text/xml', (
