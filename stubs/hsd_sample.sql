@@ -23,7 +23,10 @@ INSERT INTO City (GTCityId, DestinationId, CityName, CountryCode, CountryName, L
     (1, 0, 'Dubai', 'AE', 'United Arab Emirates', '25.2048', '55.2708',
      '11', '11', '11', '11', '11', '11', '11', '11', '11', '11', '11', '11'),
     (2, 0, 'London', 'GB', 'United Kingdom', '51.5074', '-0.1278',
-     '12', '12', '12', '12', '12', '12', '12', '12', '12', '12', '12', '12');
+     '12', '12', '12', '12', '12', '12', '12', '12', '12', '12', '12', '12'),
+    -- A city whose code at each supplier lists two of its areas: Dubai's and one with no hotels.
+    (3, 0, 'Deira', 'AE', 'United Arab Emirates', '25.2711', '55.3075',
+     '11,13', '11,13', '11,13', '11,13', '11,13', '11,13', '11,13', '11,13', '11,13', '11,13', '11,13', '11,13');
 
 INSERT INTO Hotel (GTHotelId, GTCityId, HotelName, HotelAddress, PostCode, HotelPhone, HotelFax,
     HotelEmail, CheckInTime, CheckOutTime, Latitude, Longitude, StarRating, HotelPicture,

@@ -19,8 +19,8 @@ namespace HotelSources
     {
         private HotelSearchRQ _searchRequest;
         private string traceid = string.Empty;
-        public static string _userName = string.Empty;
-        public static string _password = string.Empty;
+        public string _userName = string.Empty;
+        public string _password = string.Empty;
         public static string HotelActionURL = ConfigurationManager.AppSettings["WebbedsSunHotelsUrl"] ?? "http://search.fitruums.com/1/PostGet/NonStaticXMLAPI.asmx/";
 
         public WebbedsSunHotels()
@@ -61,7 +61,7 @@ namespace HotelSources
                                 {
                                     string cityRQ = GetSearchRQ(CityCode);
                                     string cityRS = string.Empty;
-                                    if (GetSupplierRS(cityRQ, HotelActionURL + "hotelavail", ref cityRS))
+                                    if (GetSupplierRS(cityRQ, HotelActionURL, ref cityRS))
                                     {
                                         lock (syncRoot)
                                         {
@@ -183,7 +183,7 @@ namespace HotelSources
                     {
                         Audit.Add(traceid, EventType.RoomInfo.ToString(), "error while generating search request: Exception- " + ex.Message, ex.ToString(), "WebbedsSunHotels", false, "", "", 0, 0);
                     }
-                    if (priceRS != string.Empty || GetSupplierRS(priceRQ, HotelActionURL + "hotelavail", ref priceRS))
+                    if (priceRS != string.Empty || GetSupplierRS(priceRQ, HotelActionURL, ref priceRS))
                     {
                         try
                         {
@@ -429,7 +429,7 @@ namespace HotelSources
                                         if (dr["Address"] != DBNull.Value) roomInfoRSList.Address = Convert.ToString(dr["Address"]);
                                         if (dr["Description"] != DBNull.Value) roomInfoRSList.HotelDescription = Convert.ToString(dr["Description"]);
                                         if (dr["CheckInTime"] != DBNull.Value) roomInfoRSList.CheckInTime = Convert.ToString(dr["CheckInTime"]);
-                                        if (dr["CheckOutTime"] != DBNull.Value) roomInfoRSList.CheckInTime = Convert.ToString(dr["CheckOutTime"]);
+                                        if (dr["CheckOutTime"] != DBNull.Value) roomInfoRSList.CheckOutTime = Convert.ToString(dr["CheckOutTime"]);
                                         if (dr["HotelPicture"] != DBNull.Value)
                                         {
                                             roomInfoRSList.Images = new Image[1];
@@ -875,7 +875,7 @@ namespace HotelSources
                         if (status_node.SelectSingleNode("hotel.phone") != null) bookingResponse.PhoneNo = status_node.SelectSingleNode("hotel.phone").InnerText;
                         CancelPenaltiesType cancelPenaltiesType = new CancelPenaltiesType();
                         List<CancelPenaltyType> lstCancelPenalty = new List<CancelPenaltyType>();
-                        XmlNodeList cancellationPolicyNode = status_node.SelectNodes("cancellationpolicies");
+                        XmlNodeList cancellationPolicyNode = status_node.SelectNodes("cancellationpolicies/cancellationpolicy");
                         if (cancellationPolicyNode != null && cancellationPolicyNode.Count > 0)
                         {
                             int index = 0;

@@ -93,8 +93,8 @@ def policy(check_in, o, tag_case):
     if tag_case == 'upper':
         return ('<CancellationPolicies><CancellationPolicy><Text>%s</Text><Deadline>%d</Deadline>'
                 '<Percentage>100</Percentage></CancellationPolicy></CancellationPolicies>' % (text, hours))
-    return ('<cancellationpolicies><text>%s</text><deadline>%d</deadline><percentage>100</percentage>'
-            '</cancellationpolicies>' % (text, hours))
+    return ('<cancellationpolicies><cancellationpolicy><text>%s</text><deadline>%d</deadline><percentage>100</percentage>'
+            '</cancellationpolicy></cancellationpolicies>' % (text, hours))
 
 
 def prebook(q):

@@ -4,7 +4,8 @@ using Xunit;
 namespace HotelBackend.Tests
 {
     /// <summary>
-    /// The chain of the agent mapped to WebbedsSunHotels alone, answered by its stand-in (stubs/suppliers/webbeds.py).
+    /// The chain of the agent mapped to WebbedsSunHotels alone, answered by its stand-in (stubs/suppliers/webbeds.py),
+    /// and the search of a city whose code lists two areas.
     /// </summary>
     public class WebbedsSunHotelsTests
     {
@@ -20,6 +21,9 @@ namespace HotelBackend.Tests
             XmlNode booking = chain.Book(room);
             Assert.Matches("^WBS-[0-9]{6}$", booking["SupplierRef"].InnerText);
             Assert.Equal(booking["SupplierRef"].InnerText, chain.Cancel(booking)["SupplierRef"].InnerText);
+
+            // Deira's code lists two areas: each is searched, Dubai's answers its three hotels.
+            Assert.Equal(3, SupplierChain.Stays(new SupplierChain("wbs", 3).Search()).Length);
         }
     }
 }
