@@ -158,7 +158,7 @@ namespace Handler
             }
             else
             {
-                Guid traceId = new Guid();
+                Guid traceId = Guid.NewGuid();
                 string _traceId = traceId.ToString();
                 Core.Audit.Add(_traceId, Core.EventType.Exception.ToString(), "Request is blank", "", "", false, "", "", 0, 0);
                 data = Helper.SerializeError("Request is blank", _traceId);

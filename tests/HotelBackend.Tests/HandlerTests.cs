@@ -17,7 +17,7 @@ namespace HotelBackend.Tests
         {
             var blank = Service.PostXml("");
             Assert.Equal("Request is blank", blank.SelectSingleNode("HotelSearchRS/Error/Error/Error/@ShortText").InnerText);
-            Assert.Equal("00000000-0000-0000-0000-000000000000", blank.SelectSingleNode("HotelSearchRS/Error/Error/Error/@RecordID").InnerText);
+            Assert.NotEqual(Guid.Empty, Guid.Parse(blank.SelectSingleNode("HotelSearchRS/Error/Error/Error/@RecordID").InnerText));
 
             var malformed = Service.PostXml("<HotelSearchRQ EchoToken=\"Search\">");
             Assert.NotEmpty(malformed.SelectSingleNode("HotelSearchRS/Error/Error/Error/@ShortText").InnerText);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
+using System.Linq;
 using System.Xml.Serialization;
 using HotelBookingEngine;
 using Xunit;
@@ -58,6 +59,13 @@ namespace HotelBackend.Tests
             Assert.True(Credentials.getCredentials(mapping, ref user, ref password, ref misc, "t", "DOW", false));
             Assert.Equal("tu", user);
             Assert.False(Credentials.getCredentials(mapping, ref user, ref password, ref misc, "t", "TBO"));
+        }
+
+        [Fact]
+        public void EachEventTypeHasAValueOfItsOwn()
+        {
+            // Events are logged by name: a value shared by two names logs one supplier's events as the other's.
+            Assert.Equal(Enum.GetNames(typeof(Core.EventType)).Length, Enum.GetValues(typeof(Core.EventType)).Cast<int>().Distinct().Count());
         }
 
         [Fact]
