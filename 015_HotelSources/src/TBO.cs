@@ -1026,9 +1026,9 @@ namespace HotelSources
                 for (int j = 0; j <= BookRequest.Rooms[i].TotalAdult - 1; j++)
                 {
                     sXML.Append("<hot:Guest " + (i == 0 && j == 0 ? "LeadGuest='true'" : "") + " GuestType='Adult' GuestInRoom='" + (i + 1) + "'>");
-                    sXML.Append("<hot:Title>" + BookRequest.Rooms[i].Adults[j].Title.Replace(".", "") + "</hot:Title>");
-                    sXML.Append("<hot:FirstName>" + BookRequest.Rooms[i].Adults[j].FirstName + "</hot:FirstName>");
-                    sXML.Append("<hot:LastName>" + BookRequest.Rooms[i].Adults[j].LastName + "</hot:LastName>");
+                    sXML.Append("<hot:Title>" + System.Security.SecurityElement.Escape(BookRequest.Rooms[i].Adults[j].Title.Replace(".", "")) + "</hot:Title>");
+                    sXML.Append("<hot:FirstName>" + System.Security.SecurityElement.Escape(BookRequest.Rooms[i].Adults[j].FirstName) + "</hot:FirstName>");
+                    sXML.Append("<hot:LastName>" + System.Security.SecurityElement.Escape(BookRequest.Rooms[i].Adults[j].LastName) + "</hot:LastName>");
                     sXML.Append("<hot:Age>" + BookRequest.Rooms[i].Adults[j].Age + "</hot:Age>");
                     sXML.Append("</hot:Guest>");
                 }
@@ -1037,9 +1037,9 @@ namespace HotelSources
                     for (int j = 0; j <= BookRequest.Rooms[i].TotalChild - 1; j++)
                     {
                         sXML.Append("<hot:Guest GuestType='Child' GuestInRoom='" + (i + 1) + "'>");
-                        sXML.Append("<hot:Title>" + BookRequest.Rooms[i].Childs[j].Title.Replace(".", "") + "</hot:Title>");
-                        sXML.Append("<hot:FirstName>" + BookRequest.Rooms[i].Childs[j].FirstName + "</hot:FirstName>");
-                        sXML.Append("<hot:LastName>" + BookRequest.Rooms[i].Childs[j].LastName + "</hot:LastName>");
+                        sXML.Append("<hot:Title>" + System.Security.SecurityElement.Escape(BookRequest.Rooms[i].Childs[j].Title.Replace(".", "")) + "</hot:Title>");
+                        sXML.Append("<hot:FirstName>" + System.Security.SecurityElement.Escape(BookRequest.Rooms[i].Childs[j].FirstName) + "</hot:FirstName>");
+                        sXML.Append("<hot:LastName>" + System.Security.SecurityElement.Escape(BookRequest.Rooms[i].Childs[j].LastName) + "</hot:LastName>");
                         sXML.Append("<hot:Age>" + BookRequest.Rooms[i].Childs[j].Age + "</hot:Age>");
                         sXML.Append("</hot:Guest>");
                     }
@@ -1047,19 +1047,19 @@ namespace HotelSources
             }
             sXML.Append("</hot:Guests>");
             sXML.Append("<hot:AddressInfo>");
-            sXML.Append("<hot:AddressLine1>" + BookRequest.CustomerAddress.AddressLines[0] + "</hot:AddressLine1>");
-            sXML.Append("<hot:PhoneNo>" + BookRequest.MobileNo + "</hot:PhoneNo>");
-            sXML.Append("<hot:Email>" + BookRequest.EmailId + "</hot:Email>");
-            sXML.Append("<hot:City>" + BookRequest.CustomerAddress.CityName + "</hot:City>");
-            sXML.Append("<hot:State>" + BookRequest.CustomerAddress.Province + "</hot:State>");
-            sXML.Append("<hot:Country>" + BookRequest.CustomerAddress.Country + "</hot:Country>");
-            sXML.Append("<hot:ZipCode>" + BookRequest.CustomerAddress.PostalCode + "</hot:ZipCode></hot:AddressInfo>");
+            sXML.Append("<hot:AddressLine1>" + System.Security.SecurityElement.Escape(BookRequest.CustomerAddress.AddressLines[0]) + "</hot:AddressLine1>");
+            sXML.Append("<hot:PhoneNo>" + System.Security.SecurityElement.Escape(BookRequest.MobileNo) + "</hot:PhoneNo>");
+            sXML.Append("<hot:Email>" + System.Security.SecurityElement.Escape(BookRequest.EmailId) + "</hot:Email>");
+            sXML.Append("<hot:City>" + System.Security.SecurityElement.Escape(BookRequest.CustomerAddress.CityName) + "</hot:City>");
+            sXML.Append("<hot:State>" + System.Security.SecurityElement.Escape(BookRequest.CustomerAddress.Province) + "</hot:State>");
+            sXML.Append("<hot:Country>" + System.Security.SecurityElement.Escape(BookRequest.CustomerAddress.Country) + "</hot:Country>");
+            sXML.Append("<hot:ZipCode>" + System.Security.SecurityElement.Escape(BookRequest.CustomerAddress.PostalCode) + "</hot:ZipCode></hot:AddressInfo>");
             sXML.Append("<hot:PaymentInfo VoucherBooking='" + IsVoucherd + "' PaymentModeType='Limit'></hot:PaymentInfo>");
             sXML.Append("<hot:SessionId>" + data[0].Split('|')[2] + "</hot:SessionId>");
             sXML.Append("<hot:NoOfRooms>" + BookRequest.Rooms.Count() + "</hot:NoOfRooms>");
             sXML.Append("<hot:ResultIndex>" + data[0].Split('|')[1] + "</hot:ResultIndex>");
             sXML.Append("<hot:HotelCode>" + data[0].Split('|')[3] + "</hot:HotelCode>");
-            sXML.Append("<hot:HotelName>" + data[0].Split('|')[5] + "</hot:HotelName>");
+            sXML.Append("<hot:HotelName>" + System.Security.SecurityElement.Escape(data[0].Split('|')[5]) + "</hot:HotelName>");
             if (apichange)
                 sXML.Append(doc1.OuterXml);
             else
@@ -1070,7 +1070,7 @@ namespace HotelSources
                     var room = doc1.SelectNodes("HotelRoom").Cast<XmlNode>().Where(n => n.SelectSingleNode("RoomIndex").InnerText == data[i].Split('|')[0]).FirstOrDefault();
                     sXML.Append("<hot:HotelRoom>");
                     sXML.Append("<hot:RoomIndex>" + data[i].Split('|')[0] + "</hot:RoomIndex>");
-                    sXML.Append("<hot:RoomTypeName>" + room.SelectSingleNode("RoomTypeName").InnerText + "</hot:RoomTypeName>");
+                    sXML.Append("<hot:RoomTypeName>" + System.Security.SecurityElement.Escape(room.SelectSingleNode("RoomTypeName").InnerText) + "</hot:RoomTypeName>");
                     sXML.Append("<hot:RoomTypeCode>" + room.SelectSingleNode("RoomTypeCode").InnerText + "</hot:RoomTypeCode>");
                     sXML.Append("<hot:RatePlanCode>" + room.SelectSingleNode("RatePlanCode").InnerText + "</hot:RatePlanCode>");
                     sXML.Append("<hot:RoomRate RoomFare='" + room.SelectSingleNode("RoomRate/@RoomFare").Value + "' Currency='" + room.SelectSingleNode("RoomRate/@Currency").Value + "' AgentMarkUp='" + room.SelectSingleNode("RoomRate/@AgentMarkUp").Value + "' RoomTax='" + room.SelectSingleNode("RoomRate/@RoomTax").Value + "' TotalFare='" + room.SelectSingleNode("RoomRate/@TotalFare").Value + "'/>");

@@ -16,7 +16,7 @@ namespace HotelBackend.Tests
             XmlNode room = chain.AssertSearchAndPrice("Desert Rose Suites");
             chain.CheckRates(room);
 
-            XmlNode booking = chain.Book(room, extra: "<CustomerAddress><AddressLines><AddressLine>1 High Street</AddressLine></AddressLines><CityName>London</CityName>"
+            XmlNode booking = chain.Book(room, extra: "<CustomerAddress><AddressLines><AddressLine>Flat 2 &amp; 3, High Street</AddressLine></AddressLines><CityName>London</CityName>"
                 + "<PostalCode>N1 1AA</PostalCode><Country>GB</Country><Province>London</Province></CustomerAddress>");
             Assert.Matches("^TBO-[0-9]{6}$", booking["SupplierRef"].InnerText);
             chain.Cancel(booking);
