@@ -14,9 +14,9 @@ namespace HotelSources
 {
     public class TBO : IHotel
     {
-        public static string _userName = "YOUR_USERNAME";
-        public static string _password = "YOUR_PASSWORD";
-        public static string _Branch = "";
+        public string _userName = "YOUR_USERNAME";
+        public string _password = "YOUR_PASSWORD";
+        public string _Branch = "";
         private HotelSearchRQ _searchRequest = null;
         private string traceid = string.Empty;
         public static string HotelActionURL = "https://api.tbotechnology.in/hotelapi_v7/hotelservice.svc";
