@@ -882,7 +882,7 @@ namespace HotelSources
                 XmlNode root = doc.SelectSingleNode("HotelBookResponse");
                 response.FileBookingId = BookingRQ.FileBookingId;
                 response.Status = "Fail";
-                if ((root != null && root.SelectSingleNode("BookingStatus").InnerText == "Confirmed") || root.SelectSingleNode("BookingStatus").InnerText == "Vouchered")
+                if (root != null && (root.SelectSingleNode("BookingStatus").InnerText == "Confirmed" || root.SelectSingleNode("BookingStatus").InnerText == "Vouchered"))
                 {
                     try
                     {
@@ -1152,7 +1152,7 @@ namespace HotelSources
                         chanelResponse.TraceId = traceid;
                         XmlNode root = doc.SelectSingleNode("HotelCancelResponse");
                         chanelResponse.CancelId = "1";
-                        if ((root != null && root.SelectSingleNode("RequestStatus").InnerText == "Processed") || root.SelectSingleNode("RequestStatus").InnerText == "UnProcessed")
+                        if (root != null && root.SelectSingleNode("RequestStatus").InnerText == "Processed")
                             chanelResponse.CancelStatus = "Confirmed";
                         else
                             chanelResponse.CancelStatus = "Fail";
