@@ -767,6 +767,7 @@ namespace HotelSources
                                     if (cancelPenalties == null || cancelPenalties.Count == 0 || (cancelPenalties != null && cancelPenalties.Count > 0 && !cancelPenalties.Exists(p => p.Start == panelty.Start && p.End == panelty.End && p.AmountPercent.Amount == panelty.AmountPercent.Amount && p.AmountPercent.NmbrOfNights == panelty.AmountPercent.NmbrOfNights && p.AmountPercent.Percent == panelty.AmountPercent.Percent)))
                                         cancelPenalties.Add(panelty);
                                 }
+                                cancelPenalty.CancelPenalties = cancelPenalties.ToArray();
                             }
                         }
                         else
@@ -954,6 +955,7 @@ namespace HotelSources
                                     if (cancelPenalties == null || cancelPenalties.Count == 0 || (cancelPenalties != null && cancelPenalties.Count > 0 && !cancelPenalties.Exists(p => p.Start == panelty.Start && p.End == panelty.End && p.AmountPercent.Amount == panelty.AmountPercent.Amount && p.AmountPercent.NmbrOfNights == panelty.AmountPercent.NmbrOfNights && p.AmountPercent.Percent == panelty.AmountPercent.Percent)))
                                         cancelPenalties.Add(panelty);
                                 }
+                                cancelPenalty.CancelPenalties = cancelPenalties.ToArray();
                             }
                         }
                         else

@@ -36,8 +36,11 @@ def rooms_of(session):
 def policy(session, o):
     return ('<CancelPolicies PolicyFormat="Nodes"><CancelPolicy RoomTypeName="%s" FromDate="%sT00:00:00" ToDate="%sT23:59:59" '
             'ChargeType="Percentage" CancellationCharge="100" Currency="GBP" PrefCancellationCharge="100" PrefCurrency="GBP" />'
+            '<NoShowPolicy RoomTypeName="%s" FromDate="%sT00:00:00" ToDate="%sT23:59:59" ChargeType="Percentage" CancellationCharge="100" '
+            'Currency="GBP" PrefCancellationCharge="100" PrefCurrency="GBP" />'
             '<DefaultPolicy>Cancellations after the free period are charged in full.</DefaultPolicy></CancelPolicies>'
-            % (o['RoomName'], o['FreeUntil'] + timedelta(days=1), session['check_in']))
+            % (o['RoomName'], o['FreeUntil'] + timedelta(days=1), session['check_in'], o['RoomName'], session['check_in'],
+               session['check_in'] + timedelta(days=session['nights'])))
 
 
 def hotel_rooms(session):

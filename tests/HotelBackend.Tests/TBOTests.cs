@@ -14,11 +14,13 @@ namespace HotelBackend.Tests
         {
             SupplierChain chain = new SupplierChain("tbo");
             XmlNode room = chain.AssertSearchAndPrice("Desert Rose Suites");
-            chain.CheckRates(room);
+            // The cancellation and the no-show penalty.
+            Assert.Equal(2, chain.CheckRates(room).SelectNodes("CancelPolicies/CancelPenalties/CancelPenalty").Count);
 
             XmlNode booking = chain.Book(room, extra: "<CustomerAddress><AddressLines><AddressLine>Flat 2 &amp; 3, High Street</AddressLine></AddressLines><CityName>London</CityName>"
                 + "<PostalCode>N1 1AA</PostalCode><Country>GB</Country><Province>London</Province></CustomerAddress>");
             Assert.Matches("^TBO-[0-9]{6}$", booking["SupplierRef"].InnerText);
+            Assert.Equal(2, booking.SelectNodes("CancelPolicies/CancelPenalties/CancelPenalty").Count);
             chain.Cancel(booking);
         }
     }
