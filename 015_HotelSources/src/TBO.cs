@@ -487,10 +487,10 @@ namespace HotelSources
                 }
             }
             node = CnxData.SelectSingleNode("DefaultPolicy");
-            if (node != null && !roomtype.AdditionalDetails.Contains(node.InnerText))
+            if (node != null && (roomtype.AdditionalDetails == null || !roomtype.AdditionalDetails.Contains(node.InnerText)))
                 roomtype.AdditionalDetails += (!string.IsNullOrEmpty(roomtype.AdditionalDetails) ? "<br/>" : "") + node.InnerText;
             node = CnxData.SelectSingleNode("AutoCancellationText");
-            if (node != null && !roomtype.AdditionalDetails.Contains(node.InnerText))
+            if (node != null && (roomtype.AdditionalDetails == null || !roomtype.AdditionalDetails.Contains(node.InnerText)))
                 roomtype.AdditionalDetails += (!string.IsNullOrEmpty(roomtype.AdditionalDetails) ? "<br/>" : "") + node.InnerText;
             return cancelPenalties;
         }
@@ -701,7 +701,7 @@ namespace HotelSources
                             {
                                 node = roomNode.SelectSingleNode("RoomRate");
                                 string amount = node.Attributes["PrefPrice"] != null ? node.Attributes["PrefPrice"].Value : node.Attributes["TotalFare"].Value;
-                                response.TotalAmount += Convert.ToString(Math.Round(Convert.ToDecimal(amount), 2));
+                                response.TotalAmount = Convert.ToString(Convert.ToDecimal(response.TotalAmount) + Math.Round(Convert.ToDecimal(amount), 2));
                             }
                         }
                         cancelPenalty = new CancelPenaltiesType();
@@ -780,10 +780,10 @@ namespace HotelSources
                             }
                         }
                         node = CnxData.SelectSingleNode("DefaultPolicy");
-                        if (node != null && !response.ImportantInfo.Contains(node.InnerText))
+                        if (node != null && (response.ImportantInfo == null || !response.ImportantInfo.Contains(node.InnerText)))
                             response.ImportantInfo = response.ImportantInfo + (!string.IsNullOrEmpty(response.ImportantInfo) ? "<br/>" : "") + node.InnerText;
                         node = CnxData.SelectSingleNode("AutoCancellationText");
-                        if (node != null && !response.ImportantInfo.Contains(node.InnerText))
+                        if (node != null && (response.ImportantInfo == null || !response.ImportantInfo.Contains(node.InnerText)))
                             response.ImportantInfo = response.ImportantInfo + (!string.IsNullOrEmpty(response.ImportantInfo) ? "<br/>" : "") + node.InnerText;
                         response.CancelPolicies = cancelPenalty;
                         if (!string.IsNullOrEmpty(CheckRatesRequest.Remarks))
@@ -968,10 +968,10 @@ namespace HotelSources
                             }
                         }
                         node = CnxData.SelectSingleNode("DefaultPolicy");
-                        if (node != null && !response.ImportantInfo.Contains(node.InnerText))
+                        if (node != null && (response.ImportantInfo == null || !response.ImportantInfo.Contains(node.InnerText)))
                             response.ImportantInfo = response.ImportantInfo + (!string.IsNullOrEmpty(response.ImportantInfo) ? "<br/>" : "") + node.InnerText;
                         node = CnxData.SelectSingleNode("AutoCancellationText");
-                        if (node != null && !response.ImportantInfo.Contains(node.InnerText))
+                        if (node != null && (response.ImportantInfo == null || !response.ImportantInfo.Contains(node.InnerText)))
                             response.ImportantInfo = response.ImportantInfo + (!string.IsNullOrEmpty(response.ImportantInfo) ? "<br/>" : "") + node.InnerText;
                         response.CancelPolicies = cancelPenalty;
                         if (!string.IsNullOrEmpty(BookingRQ.Remarks))
@@ -1002,7 +1002,6 @@ namespace HotelSources
 
         private string GetBookingRQ(HotelBookRQ BookRequest, string PreBookingRS, string ClientRefNo,string IsVoucherd = "false")
         {
-            bool apichange = false;
             XmlDocument doc = new XmlDocument();
             doc.LoadXml(PreBookingRS);
             XmlNode doc1 = null;
@@ -1010,7 +1009,6 @@ namespace HotelSources
             if (doc1 != null && doc1.SelectSingleNode("PriceVerification/@PriceChanged").Value == "true")
             {
                 doc1 = doc1.SelectSingleNode("PriceVerification/HotelRooms");
-                apichange = true;
             }
             else
             {
@@ -1062,9 +1060,6 @@ namespace HotelSources
             sXML.Append("<hot:ResultIndex>" + data[0].Split('|')[1] + "</hot:ResultIndex>");
             sXML.Append("<hot:HotelCode>" + data[0].Split('|')[3] + "</hot:HotelCode>");
             sXML.Append("<hot:HotelName>" + System.Security.SecurityElement.Escape(data[0].Split('|')[5]) + "</hot:HotelName>");
-            if (apichange)
-                sXML.Append(doc1.OuterXml);
-            else
             {
                 sXML.Append("<hot:HotelRooms>");
                 for (int i = 0; i <= data.Length - 1; i++)

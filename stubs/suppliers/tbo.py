@@ -2,7 +2,9 @@
 015_HotelSources/src/TBO.cs: HotelSearch, AvailableHotelRooms, AvailabilityAndPricing, HotelBook,
 HotelCancel and HotelBookingDetail, chosen by the WS-Addressing Action, credentials in the
 hot:Credentials header. Every answer carries Status/StatusCode, 01 meaning success; an unknown action
-answers 02."""
+answers 02. Children are priced only at the rate check (AvailabilityAndPricing): each adds CHILD_NIGHT a
+night to its room, which that answer reports as a price change, with the rooms at their new price and a
+hotel norm saying so (no norms without children)."""
 import itertools
 import threading
 import xml.etree.ElementTree as ET
@@ -13,6 +15,7 @@ import common
 PATH = 'tbo'
 CODE = 'TBO'
 HOT = '{http://TekTravel/HotelBookingApi}'
+CHILD_NIGHT = 10.0
 SESSIONS = {}
 _sessions = itertools.count(1)
 _lock = threading.Lock()
@@ -43,12 +46,20 @@ def policy(session, o):
                session['check_in'] + timedelta(days=session['nights'])))
 
 
+def child_charge(session, index):
+    """What the children of the requested room of a RoomIndex add to its stay."""
+    return session['children'][(index - 1) // len(common.INVENTORY['rooms'])] * CHILD_NIGHT * session['nights']
+
+
+def hotel_room(session, i, o, total):
+    return ('<HotelRoom><RoomIndex>%d</RoomIndex><RoomTypeName>%s</RoomTypeName><Inclusion>%s</Inclusion><RoomTypeCode>%s</RoomTypeCode>'
+            '<RatePlanCode>%s-%s</RatePlanCode><RoomRate AgentMarkUp="0.00" Currency="GBP" RoomFare="%.2f" RoomTax="0.00" '
+            'TotalFare="%.2f" PrefPrice="%.2f" PrefCurrency="GBP" />%s</HotelRoom>'
+            % (i, o['RoomName'], o['MealName'], o['RoomCode'], o['RoomCode'], o['MealCode'], total, total, total, policy(session, o)))
+
+
 def hotel_rooms(session):
-    return ''.join('<HotelRoom><RoomIndex>%d</RoomIndex><RoomTypeName>%s</RoomTypeName><Inclusion>%s</Inclusion><RoomTypeCode>%s</RoomTypeCode>'
-                   '<RatePlanCode>%s-%s</RatePlanCode><RoomRate AgentMarkUp="0.00" Currency="GBP" RoomFare="%.2f" RoomTax="0.00" '
-                   'TotalFare="%.2f" PrefPrice="%.2f" PrefCurrency="GBP" />%s</HotelRoom>'
-                   % (i, o['RoomName'], o['MealName'], o['RoomCode'], o['RoomCode'], o['MealCode'], o['Total'], o['Total'], o['Total'],
-                      policy(session, o)) for room in rooms_of(session) for i, o in room)
+    return ''.join(hotel_room(session, i, o, o['Total']) for room in rooms_of(session) for i, o in room)
 
 
 def search(op):
@@ -58,7 +69,8 @@ def search(op):
         session_id = 'TBOSESSION%06d' % next(_sessions)
     results = ''
     for index, h in enumerate(common.hotels_in(op.findtext(HOT + 'CityId')), 1):
-        SESSIONS[(session_id, str(index))] = {'hotel': h, 'check_in': check_in, 'nights': (check_out - check_in).days, 'rooms': rooms}
+        SESSIONS[(session_id, str(index))] = {'hotel': h, 'check_in': check_in, 'nights': (check_out - check_in).days, 'rooms': rooms,
+                                              'children': [int(g.get('ChildCount')) for g in op.iter(HOT + 'RoomGuest')]}
         offers = common.offers(CODE, h, check_in, (check_out - check_in).days, rooms)
         results += ('<HotelResult><ResultIndex>%d</ResultIndex><HotelInfo><HotelCode>%s</HotelCode><HotelName>%s</HotelName>'
                     '<HotelPicture /><HotelAddress>%s</HotelAddress><Rating>%s</Rating></HotelInfo><MinHotelPrice Currency="GBP" '
@@ -101,10 +113,14 @@ def pricing(op):
     session, offers = chosen(op)
     if session is None:
         return answer('AvailabilityAndPricing', 'AvailabilityAndPricingResponse', '', '02', 'Rooms no longer available')
+    indexes = [int(i.text) for i in op.iter(HOT + 'RoomIndex')]
+    changed = any(child_charge(session, i) for i in indexes)
+    rooms = ''.join(hotel_room(session, i, o, o['Total'] + child_charge(session, i)) for i, o in zip(indexes, offers))
     return answer('AvailabilityAndPricing', 'AvailabilityAndPricingResponse', '<ResultIndex>%s</ResultIndex>'
-                  '<PriceVerification Status="Successful" PriceChanged="false" AvailableOnNewPrice="false" />'
-                  '<HotelCancellationPolicies><HotelNorms>Check-in from 14:00.</HotelNorms>%s</HotelCancellationPolicies>'
-                  % (op.findtext(HOT + 'ResultIndex'), policy(session, offers[0])))
+                  '<PriceVerification Status="Successful" PriceChanged="%s" AvailableOnNewPrice="%s">%s</PriceVerification>'
+                  '<HotelCancellationPolicies>%s%s</HotelCancellationPolicies>'
+                  % (op.findtext(HOT + 'ResultIndex'), str(changed).lower(), str(changed).lower(), '<HotelRooms>%s</HotelRooms>' % rooms if changed else '',
+                     '<HotelNorms>Children are charged %.2f a night.</HotelNorms>' % CHILD_NIGHT if changed else '', policy(session, offers[0])))
 
 
 def book(op):
