@@ -1812,7 +1812,7 @@ namespace HotelSources
                         Audit.Add(traceid, EventType.Book.ToString(), "successfull supplier interation", string.Empty, "DOTW", true, MaskPassword(BookingRequest), BookingResponse);
                         // The booking detail is recorded only after a successful supplier call,
                         // with the status as "True" or "False".
-                        Audit.InsertBookingDetail(BookRequest.FileBookingId, BookRequest.TraceId, "DOTW", BookRequest.Agent.UserName, status.ToString(), BookingRequest, BookingResponse, Core.Common.Serialize(BookRequest), BookRS, "DOTW");
+                        Audit.InsertBookingDetail(BookRequest.FileBookingId, BookRequest.TraceId, "DOTW", BookRequest.Agent.UserName, status.ToString(), MaskPassword(BookingRequest), BookingResponse, Core.Common.Serialize(BookRequest), BookRS, "DOTW");
                     }
                     catch (Exception ex)
                     {
