@@ -32,12 +32,12 @@ namespace HotelSources
 
         HotelSearchRQ _searchRequest;
         /// <summary>
-        /// Static, so credentials loaded by one call are shared by every instance in the process.
-        /// getCredentials overwrites them on each public entry point.
+        /// The credentials of this instance's call, loaded by getCredentials on each public entry
+        /// point.
         /// </summary>
-        public static string _userName = string.Empty;
-        public static string _password = string.Empty;
-        public static string _ClientId = string.Empty;
+        public string _userName = string.Empty;
+        public string _password = string.Empty;
+        public string _ClientId = string.Empty;
 
         /// <summary>
         /// Set from the incoming request at the start of each public method. It keys every saved
@@ -2904,7 +2904,7 @@ namespace HotelSources
         private bool getCredentials(List<AgentSupplierMapping> AgentSupplierMapping)
         {
             // The supplier key passed here is "DOW", not "DOTW" as used elsewhere in this class.
-            // The result also fills the static credential fields.
+            // The result also fills the credential fields.
             return Credentials.getCredentials(AgentSupplierMapping, ref _userName, ref _password, ref _ClientId, traceid, "DOW", true);
         }
         #endregion
