@@ -97,20 +97,24 @@ namespace HotelSources
                                 // city land in the same filter the caller reads.
                                 response_multi.Filter = response.Filter;
 
-                                // Cities are queried concurrently. SearchResponse, RequestXml,
-                                // ResponseXml, the counters and response_multi are captured by
-                                // every iteration.
+                                // Cities are queried concurrently, each into its own response.
+                                // RequestXml, ResponseXml, the counters and response_multi are
+                                // shared, so they change under a lock.
                                 Parallel.ForEach(pSearchRequest.Request.HotelCity.DOTWCode.Split(','), CityCode =>
                                 {
                                     var Search = GetSearchRQ(CityCode);
-                                    if (GetSupplierRS(Search, ref SearchResponse))
+                                    string CityResponse = string.Empty;
+                                    if (GetSupplierRS(Search, ref CityResponse))
                                     {
-                                        RequestXml = RequestXml + Search;
-                                        ResponseXml = ResponseXml + SearchResponse;
-                                        // Results are parsed into response_multi, not into
-                                        // response. They are appended to the caller's list only
-                                        // after every city has finished.
-                                        GetSearchRS(SearchResponse, ref response_multi, ref SupplierCount, ref ParseCount);
+                                        lock (response_multi)
+                                        {
+                                            RequestXml = RequestXml + Search;
+                                            ResponseXml = ResponseXml + CityResponse;
+                                            // Results are parsed into response_multi, not into
+                                            // response. They are appended to the caller's list only
+                                            // after every city has finished.
+                                            GetSearchRS(CityResponse, ref response_multi, ref SupplierCount, ref ParseCount);
+                                        }
                                     }
                                     else
                                     {
@@ -118,8 +122,8 @@ namespace HotelSources
                                         // Other cities still go on, and the combined log below is
                                         // written only if some city returned hotels.
                                         Audit.SaveXml("DOTW/Search/RQ_" + CityCode + traceid, MaskPassword(Search), "");
-                                        Audit.SaveXml("DOTW/Search/RS_" + CityCode + traceid, SearchResponse, "");
-                                        Audit.Add(traceid, EventType.Search.ToString(), "supplier interation failed", string.Empty, "DOTW", false, MaskPassword(Search), SearchResponse, 0, 0);
+                                        Audit.SaveXml("DOTW/Search/RS_" + CityCode + traceid, CityResponse, "");
+                                        Audit.Add(traceid, EventType.Search.ToString(), "supplier interation failed", string.Empty, "DOTW", false, MaskPassword(Search), CityResponse, 0, 0);
                                     } 
                                 });
 
@@ -154,7 +158,7 @@ namespace HotelSources
 
                         #region perform supplier interation
                         // Repeats the comma test so the multi-city branch, already finished above,
-                        // does not send a second request here.
+                        // does not send a second request here, nor overwrite its combined response.
                         if (!pSearchRequest.Request.HotelCity.DOTWCode.Contains(",") && GetSupplierRS(SearchRequest, ref SearchResponse))
                         {
                             #region parse response
@@ -172,7 +176,7 @@ namespace HotelSources
                             }
                             #endregion parse response
                         }
-                        else
+                        else if (!pSearchRequest.Request.HotelCity.DOTWCode.Contains(","))
                         {
                             // Saved even on failure, so a later filter pass has something to read.
                             // On an exception that "something" is the serialized error from
