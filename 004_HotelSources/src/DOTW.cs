@@ -1868,9 +1868,9 @@ namespace HotelSources
             bookingRS.Append("<fromDate>" + BookRequest.StayDateRange.Start.ToString("yyyy-MM-dd") + "</fromDate>");
             bookingRS.Append("<toDate>" + BookRequest.StayDateRange.End.ToString("yyyy-MM-dd") + "</toDate>");
             bookingRS.Append("<currency>" + CurrencyCode("GBP") + "</currency>");
-            // Unlike CheckRatesRQ, the product id is taken from the first '^' segment split on
-            // '|', counting three from its end.
-            bookingRS.Append("<productId>" + EscapeXml(BookRequest.Accommodation.RoomTypeCode.Split('^')[0].Split('|')[BookRequest.Accommodation.RoomTypeCode.Split('^')[0].Split('|').Length - 3]) + "</productId>");
+            // As in CheckRatesRQ, the third '|' part from the end of the whole code is the hotel
+            // id appended by GetRoomCombination.
+            bookingRS.Append("<productId>" + EscapeXml(BookRequest.Accommodation.RoomTypeCode.Split('|')[BookRequest.Accommodation.RoomTypeCode.Split('|').Length - 3]) + "</productId>");
 
             string extrabed = string.Empty;
             bookingRS.Append("<rooms no='" + BookRequest.Rooms.Count() + "'>");
