@@ -1315,9 +1315,13 @@ namespace HotelSources
                     else
                     {
                         // If no penalty applies yet, the free-cancellation end is the first
-                        // zero-amount policy's end. That date is shown to the client and, moved
+                        // zero-amount policy's end. Without one it is the first charge's start,
+                        // or, with no charge at all (only no-show rules), check-in less the
+                        // prepayment deadline. That date is shown to the client and, moved
                         // forward by the prepayment deadline, is encrypted into the room code.
                         List<DateTime> validDate = cancelPolicy.Where(o => o.Amount == 0).Select(o => o.End).Distinct().ToList();
+                        if (validDate.Count == 0)
+                            validDate.Add(cancelPolicy.Count > 0 ? cancelPolicy.Min(o => o.Start) : Convert.ToDateTime(_searchRequest.Request.StayDateRange.Start).AddDays(-_searchRequest.Agent.PrePaymentDeadline));
                         CancelExpDate = validDate[0];
                         CancelExpDate = CancelExpDate.AddDays(_searchRequest.Agent.PrePaymentDeadline).Date;
                         roomtype.CnxPolicy = "Free CXL until " + validDate[0].ToString("dd/MM/yyyy");
