@@ -574,9 +574,9 @@ namespace HotelSources
                                                 if (CancellationNode != null && CancellationNode.Count > 0)
                                                 {
                                                     // The cancellation date is the first rule's fromDate
-                                                    // when both dates exist, or its toDate when only
-                                                    // that exists. Otherwise the current time is used.
-                                                    if (CancellationNode[0]["fromDate"] != null && CancellationNode[0]["toDate"] != null)
+                                                    // when it has one, or its toDate when only that
+                                                    // exists. Otherwise the current time is used.
+                                                    if (CancellationNode[0]["fromDate"] != null)
                                                         cancellationDate[i] = Convert.ToDateTime(CancellationNode[0]["fromDate"] != null ? CancellationNode[0]["fromDate"].InnerText : DateTime.Now.ToString());
                                                     else if (CancellationNode[0]["fromDate"] == null && CancellationNode[0]["toDate"] != null)
                                                         cancellationDate[i] = Convert.ToDateTime(CancellationNode[0]["toDate"] != null ? CancellationNode[0]["toDate"].InnerText : DateTime.Now.ToString());
