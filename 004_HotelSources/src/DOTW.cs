@@ -783,7 +783,7 @@ namespace HotelSources
                                             rooms.CheckInTime = Convert.ToString(dr["CheckInTime"]);
 
                                         if (dr["CheckOutTime"] != DBNull.Value)
-                                            rooms.CheckInTime = Convert.ToString(dr["CheckOutTime"]);
+                                            rooms.CheckOutTime = Convert.ToString(dr["CheckOutTime"]);
 
                                         if (dr["HotelPicture"] != DBNull.Value)
                                         {
@@ -1353,8 +1353,9 @@ namespace HotelSources
                     ret.Add(roomtype);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Audit.Add(traceid, EventType.Pricing.ToString(), ex.Message, ex.ToString(), "DOTW");
             }
             return ret;
         }
@@ -2475,7 +2476,7 @@ namespace HotelSources
                     break;
                 case "fr": Country = "66";// France";
                     break;
-                case "GF": Country = "134";// French Guiana";
+                case "gf": Country = "134";// French Guiana";
                     break;
                 case "pf": Country = "30";// French Polynesia";
                     break;
