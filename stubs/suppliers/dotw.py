@@ -44,11 +44,12 @@ def deadline(o):
     return o['FreeUntil'].isoformat() + ' 23:59:59'
 
 
-def rules(o, total):
-    """Free until the deadline, then the whole stay."""
-    return ('<cancellationRules count="2"><rule runno="0"><toDate>%s</toDate><charge><formatted>0.00</formatted></charge></rule>'
+def rules(o, total, nights):
+    """Free until the deadline, then the whole stay; a stay of a week or more lists only the charge."""
+    free = '<rule runno="0"><toDate>%s</toDate><charge><formatted>0.00</formatted></charge></rule>' % deadline(o) if nights < 7 else ''
+    return ('<cancellationRules count="%d">%s'
             '<rule runno="1"><fromDate>%s</fromDate><charge><formatted>%.2f</formatted></charge></rule></cancellationRules>'
-            % (deadline(o), deadline(o), total))
+            % (2 if free else 1, free, deadline(o), total))
 
 
 def allocation(h, o, check_in, nights):
@@ -71,7 +72,7 @@ def hotel_rooms(h, check_in, nights, rooms, guests):
             '<total><formatted>%.2f</formatted></total><allocationDetails>%s</allocationDetails>'
             '<withinCancellationDeadline>no</withinCancellationDeadline>%s</rateBasis></rateBases></roomType>'
             % (i, o['RoomCode'], escape(o['RoomName']), MEALS[o['MealCode']][0], MEALS[o['MealCode']][1],
-               o['Total'], allocation(h, o, check_in, nights), rules(o, o['Total']))
+               o['Total'], allocation(h, o, check_in, nights), rules(o, o['Total'], nights))
             for i, o in enumerate(common.offers(CODE, h, check_in, nights, 1)))
         out.append('<room runno="%d" adults="%s" children="%s" extrabeds="0">%s</room>' % ((n,) + guests[n] + (types,)))
     return '<rooms no="%d">%s</rooms>' % (rooms, ''.join(out))
@@ -114,7 +115,7 @@ def savebooking(request):
 def products(code, saved):
     return ''.join(
         '<product code="%s-%d"><servicePrice><formatted>%.2f</formatted></servicePrice><allocationDetails>%s</allocationDetails>%s</product>'
-        % (code, n, o['Total'], allocation(saved['hotel'], o, saved['check_in'], saved['nights']), rules(o, o['Total']))
+        % (code, n, o['Total'], allocation(saved['hotel'], o, saved['check_in'], saved['nights']), rules(o, o['Total'], saved['nights']))
         for n, o in enumerate(saved['offers']))
 
 

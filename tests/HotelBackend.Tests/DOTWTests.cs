@@ -1,4 +1,7 @@
 using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using System.Xml;
 using Xunit;
 
@@ -22,7 +25,47 @@ namespace HotelBackend.Tests
 
             XmlNode booking = chain.Book(room);
             Assert.Matches("^DOW-[0-9]{6}$", booking["SupplierRef"].InnerText);
+            Assert.Equal("****", BookedPassword(chain.TraceId));
             chain.Cancel(booking);
+
+            // Two rooms booked with no check of their rates first.
+            SupplierChain two = new SupplierChain("dow", 1, 2);
+            two.Book(SupplierChain.Rooms(two.Price(two.Search(), "Creek View Inn"))[0]);
+        }
+
+        /// <summary>
+        /// The password of the supplier request in the booking record of the trace, which the service
+        /// appends, off the request thread, to the daily booking log (ddMMyy.xml) of the run folder.
+        /// </summary>
+        static string BookedPassword(string traceId)
+        {
+            Regex record = new Regex(Regex.Escape("|" + traceId + "|DOTW|") + "[^<]*<customer><username>[^<]*</username><password>([^<]*)</password>");
+            for (int i = 0; i < 50; i++, System.Threading.Thread.Sleep(100))
+                foreach (string log in Directory.GetFiles(Service.RunFolder, "??????.xml"))
+                {
+                    Match match = record.Match(File.ReadAllText(log));
+                    if (match.Success)
+                        return match.Groups[1].Value;
+                }
+            return null;
+        }
+
+        [Fact]
+        public void AWeekWithNoFreeCancellationRuleIsPricedAtDOTW()
+        {
+            // The stand-in lists no free rule for a stay of seven nights, only the charge from its
+            // deadline.
+            string traceId = Guid.NewGuid().ToString();
+            DateTime checkIn = DateTime.Now.Date.AddDays(30);
+            string policy = "Free CXL until " + checkIn.AddDays(-5).ToString("dd/MM/yyyy");
+            XmlNode stay = SupplierChain.Stays(Service.PostXml(Service.SearchRequest("agent_dow", "pw_dow", 1, checkIn, 7, "Search", null, traceId)))
+                .First(s => s.SelectSingleNode("BasicPropertyInfo/@HotelName").Value == "Palm Shore Hotel");
+            Assert.Equal(policy, stay.SelectSingleNode("BasicPropertyInfo/@CnxPolicy").Value);
+
+            string hotelId = stay.SelectSingleNode("BasicPropertyInfo/@HotelCode").Value;
+            XmlNode[] rooms = SupplierChain.Rooms(Service.PostXml(Service.SearchRequest("agent_dow", "pw_dow", 1, checkIn, 7, "Price", hotelId, traceId)));
+            Assert.Equal(2, rooms.Length);
+            Assert.All(rooms, r => Assert.Equal(policy, r.Attributes["CnxPolicy"].Value));
         }
 
         [Fact]
