@@ -12,8 +12,8 @@ namespace HotelSources
 {
     public class RateHawk : IHotel
     {
-        public static string _userName = string.Empty, _password = string.Empty;
-        public static string HotelActionURL = @"https://api.worldota.net/api/b2b/v2/";
+        public string _userName = string.Empty, _password = string.Empty;
+        public string HotelActionURL = @"https://api.worldota.net/api/b2b/v2/";
         #region variables
         private HotelSearchRQ _searchRequest;
         private string traceid = string.Empty;
@@ -1226,9 +1226,8 @@ namespace HotelSources
         {
             try
             {
-                // HotelActionURL is static and rewritten on every call, so the v3 host applies
-                // only to the hotel info method and every other method resets it to v2; concurrent
-                // searches share this field.
+                // HotelActionURL is rewritten on every call, so the v3 host applies only to the
+                // hotel info method and every other method resets it to v2.
                 if (method == "hotel/info/?data=")
                     HotelActionURL = (System.Configuration.ConfigurationManager.AppSettings["RateHawkUrl"] ?? @"https://api.worldota.net") + "/api/b2b/v3/";
                 else
@@ -1325,8 +1324,8 @@ namespace HotelSources
         private bool getCredentials(List<AgentSupplierMapping> AgentSupplierMapping)
         {
             string memberCode = string.Empty;
-            // The user name and password are written to static fields, so they are shared by every
-            // instance and thread.
+            // The user name and password are written to this instance's fields; the coordinator
+            // creates an instance per call.
             return Credentials.getCredentials(AgentSupplierMapping, ref _userName, ref _password, ref memberCode, traceid, "RHK", true);
         }
 
