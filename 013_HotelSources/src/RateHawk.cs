@@ -47,9 +47,9 @@ namespace HotelSources
                             // single region goes through one region-based request instead.
                             if (pSearchRequest.Request.HotelCity.RateHawkCode.Contains(","))
                             {
-                                // The nested Parallel.ForEach calls append to shared
-                                // StringBuilders, add to response_multi and update the counters
-                                // passed by ref, all from several threads at once.
+                                // The nested Parallel.ForEach calls keep each batch's response
+                                // in their own variable; the shared StringBuilders, response_multi
+                                // and the counters passed by ref are written under a lock.
                                 Parallel.ForEach(pSearchRequest.Request.HotelCity.RateHawkCode.Split(','), CityCode =>
                                 {
                                     string HotelIdFiles = GetHotelIdByDestCodeRQ(CityCode);
@@ -58,12 +58,15 @@ namespace HotelSources
                                     // which is then searched as though it were a hotel id.
                                     Parallel.ForEach(HotelIdFiles.Split('^'), HotelCode =>
                                     {
-                                        string requestTxt = GetSearchRQ(HotelCode, CityCode);
-                                        if (GetSupplierRS(requestTxt, HotelActionURL + "Search", ref searchRS))
+                                        string requestTxt = GetSearchRQ(HotelCode, CityCode), batchRS = string.Empty;
+                                        if (GetSupplierRS(requestTxt, "hotel/rates?data=", ref batchRS))
                                         {
-                                            sbRequest.Append(requestTxt + ",");
-                                            sbResponse.Append((searchRS + ","));
-                                            GetSearchRS(searchRS, ref response_multi, ref SupplierCount, ref ParseCount);
+                                            lock (sbResponse)
+                                            {
+                                                sbRequest.Append(requestTxt + ",");
+                                                sbResponse.Append((batchRS + ","));
+                                                GetSearchRS(batchRS, ref response_multi, ref SupplierCount, ref ParseCount);
+                                            }
                                         }
                                         else
                                         {
@@ -71,9 +74,9 @@ namespace HotelSources
                                             // of the batch, so failed batches do not overwrite one
                                             // another.
                                             Audit.SaveXml("RateHawk/Search/RQ_" + HotelCode.Split(',')[0] + "_" + traceid, requestTxt, "json");
-                                            Audit.SaveXml("RateHawk/Search/RS_" + HotelCode.Split(',')[0] + "_" + traceid, searchRS, "json");
+                                            Audit.SaveXml("RateHawk/Search/RS_" + HotelCode.Split(',')[0] + "_" + traceid, batchRS, "json");
 
-                                            Audit.Add(traceid, EventType.SearchAndPricing.ToString(), "supplier interation failed", string.Empty, "RateHawk", false, requestTxt, searchRS, 0, 0);
+                                            Audit.Add(traceid, EventType.SearchAndPricing.ToString(), "supplier interation failed", string.Empty, "RateHawk", false, requestTxt, batchRS, 0, 0);
                                         }
                                     });
                                 });
@@ -280,9 +283,10 @@ namespace HotelSources
             }
             sb.Append("{");
 
-            // When RateHawkHC is set, the request searches by hotel ids; otherwise it searches by
-            // region_id. A PRICE request sends neither, because the hotel is already in the URL.
-            if (!string.IsNullOrEmpty(objSearchRQ.HotelCity.RateHawkHC))
+            // When RateHawkHC is set, or a batch of a multi-region search gives Code, the request
+            // searches by those hotel ids; otherwise it searches by region_id. A PRICE request
+            // sends neither, because the hotel is already in the URL.
+            if (!string.IsNullOrEmpty(objSearchRQ.HotelCity.RateHawkHC) || !string.IsNullOrEmpty(Code))
             {
                 if(_searchRequest.EchoToken.ToUpper() != "PRICE")
                 {
@@ -445,7 +449,7 @@ namespace HotelSources
                         string Rates = string.Empty;
                         string Meals = string.Empty;
                         decimal TotalFare = 0;
-                        DateTime[] StartDate = new DateTime[_searchRequest.Request.Rooms.Count()];
+                        DateTime[] StartDate = new DateTime[1];
 
                         foreach (var rooms in Hotel.rates)
                         {
@@ -477,8 +481,8 @@ namespace HotelSources
                         // ParseCount.
                         if (TotalFare > 0)
                         {
-                            // Unset StartDate entries stay at DateTime.MinValue, so Min returns
-                            // MinValue whenever more than one room is requested.
+                            // A rate covers every requested room, so StartDate holds its one
+                            // deadline.
                             hotelDetails_HotelWise.BasicPropertyInfo.CnxPolicy = CancelPolicy.getCnxPolicy(StartDate.Min(d => d), _searchRequest.Agent.PrePaymentDeadline);
                             if (hotelDetails_HotelWise.BasicPropertyInfo.BedType == null || !hotelDetails_HotelWise.BasicPropertyInfo.BedType.Contains(Meals))
                                 hotelDetails_HotelWise.BasicPropertyInfo.BedType = hotelDetails_HotelWise.BasicPropertyInfo.BedType + (!string.IsNullOrEmpty(hotelDetails_HotelWise.BasicPropertyInfo.BedType) ? "," : "") + Meals;
@@ -543,8 +547,8 @@ namespace HotelSources
                                 request = "{\"id\": \"" + hotel.id.Trim() + "\",\"language\": \"en\"}";
                                 Root _myDeserializedClass = new Root();
                                 // The hotel info call feeds the images and amenities. If it fails,
-                                // _myDeserializedClass.data is never filled and the image loop
-                                // below throws into the outer catch.
+                                // _myDeserializedClass.data is never filled and the loops below
+                                // find no images or amenity groups.
                                 if (GetSupplierRS(request, "hotel/info/?data=", ref response))
                                 {
                                     _myDeserializedClass = Newtonsoft.Json.JsonConvert.DeserializeObject<Root>(response);
@@ -652,7 +656,7 @@ namespace HotelSources
                                 int imageIndex = 0;
                                 // Supplier images are sized by replacing the {size} token with
                                 // 1024x768; they replace any images taken from static data.
-                                foreach (string img in _myDeserializedClass.data.images)
+                                foreach (string img in _myDeserializedClass.data?.images ?? new List<string>())
                                 {
                                     if (imageIndex == 0)
                                     {
@@ -674,7 +678,7 @@ namespace HotelSources
                                 // Facilities are rebuilt from the supplier amenity groups,
                                 // discarding the ones built from static data.
                                 objHotelRoom.Facilities = new List<HotelFacilities>();
-                                foreach (AmenityGroup group in _myDeserializedClass.data.amenity_groups)
+                                foreach (AmenityGroup group in _myDeserializedClass.data?.amenity_groups ?? new List<AmenityGroup>())
                                 {
                                     if (group.group_name == "Room Amenities" || group.group_name == "Rooms" || group.group_name == "Room")
                                     {
@@ -910,9 +914,7 @@ namespace HotelSources
                                                 else
                                                 {
                                                     // Adjacent windows with the same amount are merged
-                                                    // by extending the earlier one's end date. The index
-                                                    // i-1 points into the filtered list, so this assumes
-                                                    // nothing was merged before.
+                                                    // by extending the end date of the last window kept.
                                                     if (lstCancelPenaltyType[i].AmountPercent.Amount != lstCancelPenaltyType[i - 1].AmountPercent.Amount)
                                                     {
                                                         lstCancelPenaltyType[i].End = lstCancelPenaltyType[i].End;
@@ -920,7 +922,7 @@ namespace HotelSources
                                                     }
                                                     else
                                                     {
-                                                        filteredCancelPenolities[i - 1].End = lstCancelPenaltyType[i].End;
+                                                        filteredCancelPenolities[filteredCancelPenolities.Count - 1].End = lstCancelPenaltyType[i].End;
                                                     }
                                                 }
                                             }

@@ -31,11 +31,22 @@ def book_hash(h, o, check_in, nights, rooms):
     return 'h-%s-%s-%s-%d-%d' % (common.code_of(h), o['RoomCode'], check_in.strftime('%Y%m%d'), nights, rooms)
 
 
+def at(day):
+    return day.isoformat() + 'T00:00:00'
+
+
 def rates(h, check_in, nights, rooms):
-    """One rate per inventory room type: free cancellation until the last free day, then the stay."""
+    """One rate per inventory room type: free cancellation until the last free day; from then on each
+    day until check-in charges one night more (up to the stay), and from check-in the stay."""
     out = []
     for o in common.offers(CODE, h, check_in, nights, rooms):
-        charged_from = (o['FreeUntil'] + timedelta(days=1)).isoformat() + 'T00:00:00'
+        first = o['FreeUntil'] + timedelta(days=1)
+        charged_from = at(first)
+        policies = [{'start_at': None, 'end_at': charged_from, 'penalty': {'amount': '0.00'}}]
+        policies += [{'start_at': at(first + timedelta(days=d)), 'end_at': at(first + timedelta(days=d + 1)),
+                      'penalty': {'amount': '%.2f' % min(o['Nightly'] * rooms * (d + 1), o['Total'])}}
+                     for d in range((check_in - first).days)]
+        policies.append({'start_at': at(check_in), 'end_at': None, 'penalty': {'amount': '%.2f' % o['Total']}})
         out.append({
             'book_hash': book_hash(h, o, check_in, nights, rooms),
             'room_name': o['RoomName'],
@@ -45,9 +56,7 @@ def rates(h, check_in, nights, rooms):
             'non_refundable': False,
             'cancellation_info': {
                 'free_cancellation_before': charged_from,
-                'policies': [
-                    {'start_at': None, 'end_at': charged_from, 'penalty': {'amount': '0.00'}},
-                    {'start_at': charged_from, 'end_at': None, 'penalty': {'amount': '%.2f' % o['Total']}}]},
+                'policies': policies},
             'payment_options': {'payment_types': [{'tax_data': {'taxes': []}}]},
         })
     return out
