@@ -1108,9 +1108,9 @@ namespace HotelSources
         }
         private string GetBookingRQ(HotelBookRQ BookRequest)
         {
-            // The partner order id is the prefix plus the current time to the second, so two
-            // bookings made within the same second get the same id.
-            string tr_id = "RHK" + DateTime.Now.ToString("ddMMyyyyHHmmss");
+            // The partner order id is the prefix, the current time to the second and a new
+            // upper-case GUID, so two bookings made within the same second get different ids.
+            string tr_id = "RHK" + DateTime.Now.ToString("ddMMyyyyHHmmss") + Guid.NewGuid().ToString("N").ToUpper();
             StringBuilder sb = new StringBuilder();
             sb.Append("{");
             sb.Append("\"partner_order_id\":\"" + tr_id + "\",");
@@ -1287,20 +1287,21 @@ namespace HotelSources
             catch (WebException ex)
             {
                 WebResponse WebResponse = ex.Response;
-                // This branch matches the exception message text exactly and assumes the 404 body
-                // is gzip-compressed; any other status falls through to reading the body as plain
-                // text.
-                if(ex.Message == "The remote server returned an error: (404) Not Found.")
+                // This branch matches the exception message text exactly and decompresses a 404
+                // body declared gzip; any other status or body falls through to reading the body as
+                // plain text. Closing the reader closes the response's stream.
+                if(ex.Message == "The remote server returned an error: (404) Not Found." && Convert.ToString(WebResponse.Headers.Get("Content-Encoding")).ToLower() == "gzip")
                 {
-                    StreamReader reader = new StreamReader(new System.IO.Compression.GZipStream(WebResponse.GetResponseStream(), System.IO.Compression.CompressionMode.Decompress));
-                    pSearchRS = reader.ReadToEnd();
+                    using (StreamReader reader = new StreamReader(new System.IO.Compression.GZipStream(WebResponse.GetResponseStream(), System.IO.Compression.CompressionMode.Decompress)))
+                        pSearchRS = reader.ReadToEnd();
                     pSearchRS = Audit.SerializeError(pSearchRS, traceid);
                     return false;
                 }
                 try
                 {
                     Stream stream = WebResponse.GetResponseStream();
-                    pSearchRS = new StreamReader(stream).ReadToEnd();
+                    using (StreamReader reader = new StreamReader(stream))
+                        pSearchRS = reader.ReadToEnd();
                     pSearchRS = Audit.SerializeError(pSearchRS, traceid);
 
                 }

@@ -19,7 +19,7 @@ namespace HotelBackend.Tests
             Assert.Equal(new[] { "Standard Double Room Only", "Deluxe Double Bed & Breakfast" }, SupplierChain.RoomNames(chain.PriceRS));
 
             XmlNode booking = chain.Book(room);
-            Assert.Matches("^RHK[0-9]{14}-[0-9]{6}$", booking["SupplierRef"].InnerText);
+            Assert.Matches("^RHK[0-9]{14}[0-9A-F]{32}-[0-9]{6}$", booking["SupplierRef"].InnerText);
             Assert.Equal(booking["SupplierRef"].InnerText, chain.Cancel(booking)["SupplierRef"].InnerText);
         }
 
