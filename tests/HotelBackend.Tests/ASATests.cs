@@ -29,6 +29,10 @@ namespace HotelBackend.Tests
             XmlNode booking = chain.Book(room);
             Assert.Matches("^ASA-[0-9]{6}[|]1$", booking["SupplierRef"].InnerText);
             chain.Cancel(booking);
+
+            // Deira's code lists two of ASA's cities: its booking reads the rooms of the search's requests.
+            SupplierChain deira = new SupplierChain("asa", 3);
+            deira.Cancel(deira.Book(SupplierChain.Rooms(deira.Price(deira.Search(), "Palm Shore Hotel"))[0]));
         }
 
         [Fact]
