@@ -2,14 +2,15 @@
 
 One URL (TotalStayUrl, /totalstay/xml/book.aspx?) taking a form POST whose body is "Data=" and the raw
 request XML; the root names the operation: SearchRequest (a RegionID, or PropertyReferenceIDs),
-PreBookRequest (price check, answers a PreBookingToken), BookRequest, BookingRequest (retrieve),
-PreCancelRequest and CancelRequest. Credentials: LoginDetails/Login and Password. Every answer carries
-ReturnStatus/Success; a failure answers false with the reason in Exception.
+PreBookRequest (price check, answers a PreBookingToken and the cancellation bands), BookRequest,
+BookingRequest (retrieve), PreCancelRequest and CancelRequest. Credentials: LoginDetails/Login and
+Password. Every answer carries ReturnStatus/Success; a failure answers false with the reason in Exception.
 """
 import itertools
 import re
 import threading
 import xml.etree.ElementTree as ET
+from datetime import date, timedelta
 from xml.sax.saxutils import escape
 
 import common
@@ -77,6 +78,15 @@ def chosen_offers(details):
     return (h, check_in, nights, offers) if offers and None not in offers else None
 
 
+def cancellations(check_in, offers):
+    """The cancellation bands of the offers: one a day from the free-cancellation day up to arrival, each
+    charging the stay; none once that day has passed (the stay is then charged from the booking on)."""
+    free_until = offers[0]['FreeUntil']
+    total = sum(o['Total'] for o in offers)
+    return [(free_until + timedelta(days=d), free_until + timedelta(days=d + 1), total)
+            for d in range((check_in - free_until).days)] if free_until > date.today() else []
+
+
 def prebook(rq):
     chosen = chosen_offers(rq.find('BookingDetails'))
     if chosen is None:
@@ -86,10 +96,10 @@ def prebook(rq):
     with _lock:
         prebooking_token = 'PB%06d' % next(_numbers)
         PREBOOKS[prebooking_token] = chosen
-    free_until = offers[0]['FreeUntil']
-    return ok('PreBookResponse', '<PreBookingToken>%s</PreBookingToken><TotalPrice>%.2f</TotalPrice><Cancellations>'
-              '<Cancellation><StartDate>%s</StartDate><EndDate>%s</EndDate><Penalty>%.2f</Penalty></Cancellation>'
-              '</Cancellations>' % (prebooking_token, total, free_until.isoformat(), check_in.isoformat(), total))
+    return ok('PreBookResponse', '<PreBookingToken>%s</PreBookingToken><TotalPrice>%.2f</TotalPrice><Cancellations>%s'
+              '</Cancellations>' % (prebooking_token, total, ''.join(
+                  '<Cancellation><StartDate>%s</StartDate><EndDate>%s</EndDate><Penalty>%.2f</Penalty></Cancellation>'
+                  % (start.isoformat(), end.isoformat(), penalty) for start, end, penalty in cancellations(check_in, offers))))
 
 
 def book(rq):
