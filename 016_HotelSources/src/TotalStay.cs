@@ -17,8 +17,8 @@ namespace HotelSources
     {
         private HotelSearchRQ _searchRequest;
         private string traceid = string.Empty;
-        public static string _userName = string.Empty;
-        public static string _password = string.Empty;
+        public string _userName = string.Empty;
+        public string _password = string.Empty;
         public static string HotelActionURL = ConfigurationManager.AppSettings["TotalStayUrl"] ?? "http://clientapi.jactravel.com/xml/book.aspx?";
         decimal ConversionRate = decimal.One;
 
@@ -995,7 +995,7 @@ namespace HotelSources
                         try
                         {
                         Success = prebookingRSxlm.SelectSingleNode("PreBookResponse/TotalPrice");
-                        checkRateshotel.TotalAmount = Success.InnerText;
+                        checkRateshotel.TotalAmount = Math.Round(Convert.ToDecimal(Success.InnerText) * ConversionRate, 2).ToString();
                         #endregion
                         #region Cancellation
                         CancelPenaltiesType CP = new CancelPenaltiesType();
@@ -1042,12 +1042,13 @@ namespace HotelSources
 
                             CanpnlType = new CancelPenaltyType();
                             AmntPercentType = new AmountPercentType();
-                            AmntPercentType.Amount = Math.Round(Convert.ToDecimal(checkRateshotel.TotalAmount) * ConversionRate,2);
+                            AmntPercentType.Amount = Math.Round(Convert.ToDecimal(checkRateshotel.TotalAmount),2);
                             AmntPercentType.BasisType = AmountPercentTypeBasisType.Amount;
                             CanpnlType.AmountPercent = AmntPercentType;
                             CanpnlType.Start = Convert.ToDateTime(DateTime.Now.Date);
-                            CanpnlType.End = Convert.ToDateTime(_searchRequest.Request.StayDateRange.Start).Date.AddDays(-1);
+                            CanpnlType.End = Convert.ToDateTime(CheckRatesRequest.StayDateRange.Start).Date.AddDays(-1);
                             CanPenaList.Add(CanpnlType);
+                            supplierdeadline = DateTime.Now.ToString("yyyy-MM-dd");
                             CancelPolicy.getDefaultCancelPolicy(ref CP, CheckRatesRequest.StayDateRange.End);
                         }
                         #endregion
@@ -1060,9 +1061,9 @@ namespace HotelSources
                             }
                             else
                             {
-                                if (CanPenaList[i].AmountPercent.Amount != CanPenaList[i - 1].AmountPercent.Amount)
+                                if (CanPenaList[i].AmountPercent.Amount != CPenaltyNew[CPenaltyNew.Count - 1].AmountPercent.Amount)
                                 {
-                                    if (CanPenaList[i].Start.Date < CanPenaList[i].End.Date)
+                                    if (CanPenaList[i].Start.Date < CanPenaList[i].End.Date || i == CanPenaList.Count - 1)
                                     {
                                         CanPenaList[i].End = CanPenaList[i].End;
                                         CPenaltyNew.Add(CanPenaList[i]);
@@ -1074,7 +1075,7 @@ namespace HotelSources
                                 }
                                 else
                                 {
-                                    CPenaltyNew[i - 1].End = CanPenaList[i].End;
+                                    CPenaltyNew[CPenaltyNew.Count - 1].End = CanPenaList[i].End;
                                 }
 
                             }
@@ -1368,11 +1369,11 @@ namespace HotelSources
 
                             CanpnlType = new CancelPenaltyType();
                             AmntPercentType = new AmountPercentType();
-                            AmntPercentType.Amount = Math.Round(Convert.ToDecimal(BookingReference.InnerText) * ConversionRate,2);
+                            AmntPercentType.Amount = Math.Round(Convert.ToDecimal(BookingRSxlm.SelectSingleNode("PreBookResponse/TotalPrice").InnerText) * ConversionRate,2);
                             AmntPercentType.BasisType = AmountPercentTypeBasisType.Amount;
                             CanpnlType.AmountPercent = AmntPercentType;
                             CanpnlType.Start = Convert.ToDateTime(DateTime.Now.Date);
-                            CanpnlType.End = Convert.ToDateTime(_searchRequest.Request.StayDateRange.Start).Date;
+                            CanpnlType.End = Convert.ToDateTime(BookingRQ.StayDateRange.Start).Date;
                             CanPenaList.Add(CanpnlType);
                             CancelPolicy.getDefaultCancelPolicy(ref CP, BookingRQ.StayDateRange.End);
                         }
@@ -1433,6 +1434,7 @@ namespace HotelSources
                     CancelRequest = PreCancelRQRS(CancelRequest);
                     if (CancelRequest.CancelStatus == "Confirmed")
                         pCancelRS = CancelRQRS(CancelRequest);
+                    else pCancelRS = Common.Serialize<HotelCancelRQRS>(CancelRequest);
                 }
                 else Audit.Add(traceid, EventType.Cancel.ToString(), "Credentials Not Found", "", "TotalStay", false, "", "", 0, 0);
             }
