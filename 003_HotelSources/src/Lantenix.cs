@@ -18,13 +18,13 @@ namespace HotelSources
     {
         #region Variables
 
-        public static string _userName = string.Empty;
-        public static string _password = string.Empty;
-        public static string _Branch = string.Empty;
+        public string _userName = string.Empty;
+        public string _password = string.Empty;
+        public string _Branch = string.Empty;
         private string traceid = string.Empty;
         private HotelSearchRQ _searchRequest;
         private decimal ConversionRate = 1;
-        public static string HotelActionURL = "http://xml.hotelresb2b.com/xml/listen_xml.jsp?";
+        public string HotelActionURL = "http://xml.hotelresb2b.com/xml/listen_xml.jsp?";
 
         #endregion
 
