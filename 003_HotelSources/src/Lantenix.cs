@@ -71,19 +71,23 @@ namespace HotelSources
                                 Parallel.ForEach(pSearchRequest.Request.HotelCity.LantenixCode.Split(','), (string CityCode) =>
                                 {
                                     string cityRQ = GetSearchRQ(CityCode);
+                                    string cityRS = string.Empty;
 
-                                    if (GetSupplierRS(cityRQ, "CheckAvailability_ViaPropertiesIds_WithFullResponseControl", ref searchRS))
+                                    if (GetSupplierRS(cityRQ, "CheckAvailability_ViaPropertiesIds_WithFullResponseControl", ref cityRS))
                                     {
-                                        RequestXml += cityRQ.Replace("<?xml version='1.0' encoding='utf-8'?>", "");
-                                        ResponseXml += searchRS;
-                                        GetSearchRS(searchRS, ref response_multi, ref SupplierCount, ref ParseCount);
+                                        lock (response_multi)
+                                        {
+                                            RequestXml += cityRQ.Replace("<?xml version='1.0' encoding='utf-8'?>", "");
+                                            ResponseXml += cityRS;
+                                            GetSearchRS(cityRS, ref response_multi, ref SupplierCount, ref ParseCount);
+                                        }
                                     }
                                     else
                                     { 
                                         //Audit 
                                         Audit.SaveXml("Lantenix/Search/RQ_" + CityCode + traceid, cityRQ, "");
-                                        Audit.SaveXml("Lantenix/Search/RS_" + CityCode + traceid, searchRS, "");
-                                        Audit.Add(traceid, EventType.HotelSearch.ToString(), "supplier interation failed", string.Empty, HotelSource.Lantenix.ToString(), false, cityRQ, searchRS, 0, 0);
+                                        Audit.SaveXml("Lantenix/Search/RS_" + CityCode + traceid, cityRS, "");
+                                        Audit.Add(traceid, EventType.HotelSearch.ToString(), "supplier interation failed", string.Empty, HotelSource.Lantenix.ToString(), false, cityRQ, cityRS, 0, 0);
                                     }
                                 });
 
