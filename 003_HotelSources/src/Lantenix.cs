@@ -1102,28 +1102,27 @@ namespace HotelSources
 
 
 
-                byte[] pRQ = System.Text.Encoding.ASCII.GetBytes(pRequest);
+                byte[] pRQ = System.Text.Encoding.UTF8.GetBytes(pRequest);
                 request.Method = "POST";
-                request.ContentType = "text/xml;charset=iso-8859-1";
+                request.ContentType = "text/xml;charset=utf-8";
                 request.Headers.Add("SOAPAction", "http://travelcontrol.softexsw.us/" + Method ?? "");
                 request.ContentLength = pRQ.Length;
                 Stream newStream = request.GetRequestStream();
                 newStream.Write(pRQ, 0, pRQ.Length);
                 newStream.Close();
 
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-
-                StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8);
-
-                //reading the response
-
-                pSearchRS = reader.ReadToEnd().Replace(" xmlns=\"\"", "").Replace("<?xml version=\"1.0\" encoding=\"ISO-8859-1\"?>", "").Replace(@"<!DOCTYPE respuesta SYSTEM ""http://xml.hotelresb2b.com/xml/dtd/res_disponibilidad_110.dtd"">", "");
-                response.Close();
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+                using (StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
+                {
+                    //reading the response
+                    pSearchRS = reader.ReadToEnd().Replace(" xmlns=\"\"", "").Replace("<?xml version=\"1.0\" encoding=\"ISO-8859-1\"?>", "").Replace(@"<!DOCTYPE respuesta SYSTEM ""http://xml.hotelresb2b.com/xml/dtd/res_disponibilidad_110.dtd"">", "");
+                }
                 if (pSearchRS.Contains("Check-in date cannot be earlier than the current date.") || pSearchRS.Contains("Internal Error"))
                     return false;
             }
             catch (Exception ex)
             {
+                (ex as WebException)?.Response?.Close();
                 pSearchRS = Audit.SerializeError(ex.Message, traceid);
                 return false;
             }
