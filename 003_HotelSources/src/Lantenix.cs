@@ -654,7 +654,7 @@ namespace HotelSources
 
                     if (_searchRequest.Request.Rooms.Count() >= 1)
                     {
-                        roomType.FilterMealType = MapHotelBoardBasis.GetMappedBoardBasis(roomType.BoardBasis.Split(',')[0].ToUpper());
+                        roomType.FilterMealType = MapHotelBoardBasis.GetMappedBoardBasis((roomType.BoardBasis ?? "").Split(',')[0].ToUpper());
                     }
 
                     //FOR CANCELATION POLICY
@@ -733,8 +733,8 @@ namespace HotelSources
 
                         var cbkav1 = cancelData.Where(o => Convert.ToDateTime(o.ToDate.Split('/')[0] + "/" + o.ToDate.Split('/')[1] + "/" + o.ToDate.Split('/')[2]) >= DateTime.Now.Date && Convert.ToDecimal(o.Amount) == 0).FirstOrDefault();
 
-                        expiryDate = Convert.ToDateTime(cbkav1.ToDate.Split('/')[0] + "/" + cbkav1.ToDate.Split('/')[1] + "/" + cbkav1.ToDate.Split('/')[2]);
-                        roomType.CnxPolicy = "Free CLX until " + expiryDate.ToString("dd/MM/yyyy");
+                        expiryDate = cbkav1 == null ? DateTime.Now.Date : Convert.ToDateTime(cbkav1.ToDate.Split('/')[0] + "/" + cbkav1.ToDate.Split('/')[1] + "/" + cbkav1.ToDate.Split('/')[2]);
+                        roomType.CnxPolicy = cbkav1 == null ? "Non Refundable" : "Free CLX until " + expiryDate.ToString("dd/MM/yyyy");
                     }
 
                     string info = "|" + EncryptInfo(Convert.ToString(roomType.TotalPrice), "GBP", expiryDate);
