@@ -844,6 +844,7 @@ namespace HotelSources
                     //generate a requestxml for GetHotelsConfirmationDetails_ViaFileID to confirm the booking is complete
                     try
                     {
+                        BookingResponse.SupplierRef = lantenixRes.Body.SubmitBooking_AccomodationResponse.SubmitBooking_AccomodationResult.Booking_Accommodation_Result.FileID;
                         string confirmationRes = string.Empty;
                         StringBuilder searchRQ = new StringBuilder();
                         searchRQ.Append("<soap:Envelope xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\">");
@@ -869,7 +870,6 @@ namespace HotelSources
 
                             if (confirmation.Body.GetHotelsConfirmationDetails_ViaFileIDResponse.GetHotelsConfirmationDetails_ViaFileIDResult.File.D.IsConfirmed == "1")
                             {
-                                BookingResponse.SupplierRef = lantenixRes.Body.SubmitBooking_AccomodationResponse.SubmitBooking_AccomodationResult.Booking_Accommodation_Result.FileID;
                                 status = true;
                                 BookingResponse.Status = "Success";
                             }
@@ -914,9 +914,9 @@ namespace HotelSources
             sb.Append("<CurrencyID>1</CurrencyID>");
             sb.Append("<Nationality_CountryID>12</Nationality_CountryID>");
             sb.Append("<AdultPax>" + BookRequest.Rooms[0].Adults.Length + "</AdultPax>");
-            sb.Append("<ChildPax>" + BookRequest.Rooms[0].Childs.Length + "</ChildPax>");
+            sb.Append("<ChildPax>" + (BookRequest.Rooms[0].Childs == null ? 0 : BookRequest.Rooms[0].Childs.Length) + "</ChildPax>");
             sb.Append("<ChildrenAges>");
-            foreach (Paxinfo childAge in BookRequest.Rooms[0].Childs)
+            foreach (Paxinfo childAge in BookRequest.Rooms[0].Childs ?? new Paxinfo[0])
             {
                 sb.Append("<int>" + childAge.Age + "</int>");
             }
