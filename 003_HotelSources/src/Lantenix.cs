@@ -1012,7 +1012,7 @@ namespace HotelSources
                             searchRQ.Append("<AccountName>" + _Branch.Split('^')[1] + "</AccountName>");
                             searchRQ.Append("<AgentID>" + _Branch.Split('^')[2] + "</AgentID>");
                             searchRQ.Append("<FileID>" + CancelRequest.SupplierRef.ToString() + "</FileID>");
-                            searchRQ.Append("<ServiceID>" + res.Body.GetFileDetailsResponse.GetFileDetailsResult.File.Services.ServiceInfo.Serial + "</ServiceID>");
+                            searchRQ.Append("<ServiceID>" + res.Body.GetFileDetailsResponse.GetFileDetailsResult.File.Services.ServiceInfo[0].Serial + "</ServiceID>");
                             searchRQ.Append("</CheckHotelCancellationCharges>");
                             searchRQ.Append("</soap:Body>");
                             searchRQ.Append("</soap:Envelope>");
@@ -1037,7 +1037,7 @@ namespace HotelSources
                                 searchRQ.Append("<AccountName>" + _Branch.Split('^')[1] + "</AccountName>");
                                 searchRQ.Append("<AgentID>" + _Branch.Split('^')[2] + "</AgentID>");
                                 searchRQ.Append("<FileID>" + CancelRequest.SupplierRef.ToString() + "</FileID>");
-                                searchRQ.Append("<ServiceID>" + res.Body.GetFileDetailsResponse.GetFileDetailsResult.File.Services.ServiceInfo.Serial + "</ServiceID>");
+                                searchRQ.Append("<ServiceID>" + res.Body.GetFileDetailsResponse.GetFileDetailsResult.File.Services.ServiceInfo[0].Serial + "</ServiceID>");
                                 searchRQ.Append("<CancelCode>" + hotelRes.Body.CheckHotelCancellationChargesResponse.CheckHotelCancellationChargesResult.CancelCode.Text + "</CancelCode>");
                                 searchRQ.Append("</CancelHotelReservation>");
                                 searchRQ.Append("</soap:Body>");

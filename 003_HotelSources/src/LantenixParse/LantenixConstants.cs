@@ -260,12 +260,10 @@ namespace HotelSources.LantenixParse
     public class Passengers
     {
         /// <summary>
-        /// This is one object, not a list. If the reply holds several PassengerInfo elements, only
-        /// one of them is kept, so a file with many travellers loses data here. Changing it to a
-        /// List would keep them all.
+        /// One PassengerInfo per traveller of the file.
         /// </summary>
         [System.Xml.Serialization.XmlElement(ElementName = "PassengerInfo", Namespace = "http://dtcws.softexsw.us")]
-        public PassengerInfo PassengerInfo { get; set; }
+        public List<PassengerInfo> PassengerInfo { get; set; }
     }
 
     [System.Xml.Serialization.XmlRoot(ElementName = "ServiceInfo", Namespace = "http://dtcws.softexsw.us")]
@@ -308,11 +306,10 @@ namespace HotelSources.LantenixParse
     public class Services
     {
         /// <summary>
-        /// One ServiceInfo only, like PassengerInfo. A file with more than one service keeps just
-        /// one of them.
+        /// One ServiceInfo per booked service of the file, like PassengerInfo.
         /// </summary>
         [System.Xml.Serialization.XmlElement(ElementName = "ServiceInfo", Namespace = "http://dtcws.softexsw.us")]
-        public ServiceInfo ServiceInfo { get; set; }
+        public List<ServiceInfo> ServiceInfo { get; set; }
     }
 
     [System.Xml.Serialization.XmlRoot(ElementName = "GetFileDetailsResult", Namespace = "http://travelcontrol.softexsw.us/")]
