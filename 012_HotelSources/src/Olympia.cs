@@ -20,9 +20,9 @@ namespace HotelSources
     public class Olympia : IHotel
     {
         #region private variables
-        public static string _userName = string.Empty;
-        public static string _password = string.Empty;
-        public static string _OlympiaContext = string.Empty;
+        public string _userName = string.Empty;
+        public string _password = string.Empty;
+        public string _OlympiaContext = string.Empty;
         public static string HotelActionURL = ConfigurationManager.AppSettings["OlympiaUrl"] ?? "http://parsys.olympia.it/NewAvailabilityServlet/";
         public static string HotelActionEndPoint = "/OTA2014Compact";
         private HotelSearchRQ _searchRequest = null;
