@@ -693,7 +693,7 @@ namespace HotelSources
                         roomtype.Offer += (string.IsNullOrEmpty(roomtype.Offer) ? "" : "<br/>") + rinfo.Special;
                     roomtype.BoardBasis += (string.IsNullOrEmpty(roomtype.BoardBasis) ? "" : ",") + MealInfo(rinfo.MealPlan).ToString();
                     roomtype.RoomTypeCode += (!string.IsNullOrEmpty(roomtype.RoomTypeCode) ? "^" : "") + rinfo.BookingCode;
-                    roomtype.TotalPrice += Math.Round(((rinfo.Total.Amount != null ? Convert.ToDecimal(rinfo.Total.Amount) : Convert.ToDecimal(12)) / Convert.ToInt16(1)) * ConversionRate, 2);
+                    roomtype.TotalPrice += Math.Round(((rinfo.Total.Amount != null ? Convert.ToDecimal(rinfo.Total.Amount) : Convert.ToDecimal(12)) / Convert.ToInt16(1)), 2);
 
                     int x = 0;
                     var cancel = new List<HotelBookingEngine.CancelPenaltyType>();
