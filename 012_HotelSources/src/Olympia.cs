@@ -1302,6 +1302,7 @@ namespace HotelSources
         {
             string result = string.Empty;
             string precancelbookingRS = string.Empty;
+            getCredentials(PreCancelRequest.AgentSupplierMapping);
             StringBuilder cancelbookingrq = new StringBuilder();
             cancelbookingrq.Append("<?xml version='1.0' encoding='utf-8'?>");
             cancelbookingrq.Append("<soap-env:Envelope xmlns:soap-env='http://schemas.xmlsoap.org/soap/envelope/'>");
