@@ -1358,6 +1358,8 @@ namespace HotelSources
                     StreamReader respStreamReader;
                     if (_httpWebResponse.Headers.Get("Content-Encoding") != null && _httpWebResponse.Headers.Get("Content-Encoding").ToLower() == "gzip")
                         respStreamReader = new StreamReader(new System.IO.Compression.GZipStream(_httpWebResponse.GetResponseStream(), System.IO.Compression.CompressionMode.Decompress));
+                    else if (_httpWebResponse.Headers.Get("Content-Encoding") != null && _httpWebResponse.Headers.Get("Content-Encoding").ToLower() == "deflate")
+                        respStreamReader = new StreamReader(new System.IO.Compression.DeflateStream(_httpWebResponse.GetResponseStream(), System.IO.Compression.CompressionMode.Decompress));
                     else
                         respStreamReader = new StreamReader((_httpWebResponse.GetResponseStream()));
                     {
