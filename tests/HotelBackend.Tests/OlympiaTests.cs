@@ -1,3 +1,5 @@
+using System;
+using System.Linq;
 using System.Xml;
 using Xunit;
 
@@ -18,6 +20,14 @@ namespace HotelBackend.Tests
             XmlNode booking = chain.Book(room);
             Assert.Matches("^OLM-[0-9]{6}$", booking["SupplierRef"].InnerText);
             chain.Cancel(booking);
+
+            // In AED (GBP 1 = AED 4.6) the hotel's cheapest room costs its GBP price converted once.
+            string traceId = Guid.NewGuid().ToString();
+            Func<string, string, XmlDocument> inAed = (echoToken, hotelId) => Service.PostXml(
+                Service.SearchRequest("agent_olm", "pw_olm", 2, null, SupplierChain.Nights, echoToken, hotelId, traceId).Replace("\"GBP\"", "\"AED\""));
+            XmlNode stay = SupplierChain.Stays(inAed("Search", null)).Single(s => s.SelectSingleNode("BasicPropertyInfo/@HotelName").Value == "Thames Bridge Hotel");
+            XmlDocument price = inAed("Price", stay.SelectSingleNode("BasicPropertyInfo/@HotelCode").Value);
+            Assert.Equal(Math.Round(SupplierChain.Price("olm", 150m, 1.0m) * 4.6m, 2), SupplierChain.Amount(SupplierChain.Rooms(price)[0].Attributes["TotalPrice"]));
         }
     }
 }
