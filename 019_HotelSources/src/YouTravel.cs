@@ -12,8 +12,8 @@ namespace HotelSources
 {
     public class YouTravel : IHotel
     {
-        public static string _userName = "";
-        public static string _password = "";
+        public string _userName = "";
+        public string _password = "";
         public static string HotelActionURL = System.Configuration.ConfigurationManager.AppSettings["YouTravelUrl"] ?? "http://xmlapi.youtravel.com/webservices/";
         private HotelSearchRQ _searchRequest;
         private string traceid = string.Empty;
@@ -111,7 +111,7 @@ namespace HotelSources
                     }
                 }
                 else
-                    Audit.Add(traceid, EventType.Room.ToString(), "Request:-" + HidePassword(request) + " Response:-" + searchRS, "YouTravel", "", false);
+                    Audit.Add(traceid, EventType.Room.ToString(), "exception while supplier interation", "Request:-" + HidePassword(request) + " Response:-" + searchRS, "YouTravel", false);
             }
             else
                 Audit.Add(traceid, EventType.Room.ToString(), "Credentials Not Found", "", "YouTravel", false);
