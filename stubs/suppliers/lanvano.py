@@ -32,14 +32,17 @@ def search(op):
         code, city = common.code_of(h), next(c for c in common.INVENTORY['cities'] if c['GTCityId'] == h['GTCityId'])
         options = ''
         for o in common.offers(CODE, h, check_in, nights):
+            # A cancel costs the first night after the free-cancellation day, the full stay (a fixed amount) from the day before check-in.
             options += ('<roomOption roomTypeCode="%s"><rateIdentifier>%s-%s-%s</rateIdentifier><roomDescription>%s</roomDescription>'
                         '<roomTotalPrice priceType="total"><price>%.2f</price></roomTotalPrice><availabilityStatus>1</availabilityStatus>'
                         '<cancellationPolicies refundable="true"><cancellationPolicy><appliesFrom>%s</appliesFrom><fullStay>false</fullStay>'
-                        '<cancellationCharge><amount>%.2f</amount></cancellationCharge></cancellationPolicy></cancellationPolicies>'
+                        '<cancellationCharge><amount>%.2f</amount></cancellationCharge></cancellationPolicy><cancellationPolicy>'
+                        '<appliesFrom>%s</appliesFrom><fullStay>true</fullStay><cancellationCharge><amount>%.2f</amount></cancellationCharge>'
+                        '</cancellationPolicy></cancellationPolicies>'
                         '<mealBasis mealBasisCode="%s"><includedMeals><includedMeal><mealID>1</mealID><mealType>%s</mealType>'
                         '<description>%s</description></includedMeal></includedMeals></mealBasis><roomNumbers>%s</roomNumbers></roomOption>'
                         % (o['RoomCode'], code, o['RoomCode'], o['MealCode'], o['RoomName'], o['Total'],
-                           o['FreeUntil'] + timedelta(days=1), o['Total'], MEALS[o['MealCode']], o['MealCode'], o['MealName'],
+                           o['FreeUntil'] + timedelta(days=1), o['Nightly'], check_in - timedelta(days=1), o['Total'], MEALS[o['MealCode']], o['MealCode'], o['MealName'],
                            ''.join('<roomNumber>%s</roomNumber>' % n for n in numbers)))
         hotels += ('<hotel><productCode>%s</productCode><currencyCode>%s</currencyCode><hotelInfo><hotelName>%s</hotelName>'
                    '<category>Hotel</category><starRating>%s*</starRating><cityName>%s</cityName></hotelInfo>'
