@@ -843,7 +843,7 @@ namespace HotelSources
                                             CancelPenaltyType cnxStpbl = new CancelPenaltyType();
                                             cnxStpbl.AmountPercent = new AmountPercentType();
                                             cnxStpbl.AmountPercent.BasisType = AmountPercentTypeBasisType.Cancellation;
-                                            if (node1.FullStay != null && node1.FullStay == "true" || node1.CancellationCharge.Percentage != null)
+                                            if (node1.FullStay != null && node1.FullStay == "true" && node1.CancellationCharge.Amount == null || node1.CancellationCharge.Percentage != null)
                                             {
                                                 cnxStpbl.AmountPercent.BasisType = AmountPercentTypeBasisType.FullStayCost;
                                                 cnxStpbl.AmountPercent.Percent = Math.Round(Convert.ToDecimal(node1.CancellationCharge.Percentage.Replace(",", ".")), 2);
