@@ -937,13 +937,13 @@ namespace HotelSources
                                 List<CommonCancelPolicy> LSTcCnx = new List<CommonCancelPolicy>();
                                 for (int i = 0; i < (DateList.Count()); i++)
                                 {
-                                    // This collects every policy whose window covers this window.
-                                    // Their amounts add up to the charge for the period.
-                                    List<CommonCancelPolicy> tmpCnxPeri = lstComnCnxPol.Where(o => o.Start.Date <= Convert.ToDateTime(DateList[i].ToString().Split('_')[0]).Date && o.End.Date >= Convert.ToDateTime(DateList[i].ToString().Split('_')[1]).Date).ToList();
+                                    // This collects, for each room, its last-starting policy whose
+                                    // window covers this window (the tier then in force). Their
+                                    // amounts add up to the charge for the period.
+                                    List<CommonCancelPolicy> tmpCnxPeri = lstComnCnxPol.Where(o => o.Start.Date <= Convert.ToDateTime(DateList[i].ToString().Split('_')[0]).Date && o.End.Date >= Convert.ToDateTime(DateList[i].ToString().Split('_')[1]).Date).GroupBy(o => o.Room).Select(g => g.Last()).ToList();
                                     // When some rooms are already chargeable and not all rooms
                                     // cover this window, the period ends the day before the next
-                                    // window's start. On the last window, DateList[i + 1] is out
-                                    // of range and the exception is caught by the outer handler.
+                                    // window's start, or on the last window at its own end.
                                     if (freeCnxList.Count > 0 && _searchRequest.Request.Rooms.Count() != tmpCnxPeri.Count())
                                     {
                                         CancelPenaltyType strCanxStpbl = new CancelPenaltyType();
@@ -952,7 +952,7 @@ namespace HotelSources
                                         percentTypeNonRefund.BasisType = AmountPercentTypeBasisType.Cancellation;
                                         strCanxStpbl.AmountPercent = percentTypeNonRefund;
                                         strCanxStpbl.Start = Convert.ToDateTime(DateList[i].ToString().Split('_')[0]).Date;
-                                        strCanxStpbl.End = Convert.ToDateTime(DateList[i + 1].ToString().Split('_')[0]).Date.AddDays(-1);
+                                        strCanxStpbl.End = i + 1 < DateList.Count() ? Convert.ToDateTime(DateList[i + 1].ToString().Split('_')[0]).Date.AddDays(-1) : Convert.ToDateTime(DateList[i].ToString().Split('_')[1]).Date;
 
                                         CancelList.Add(strCanxStpbl);
                                     }
