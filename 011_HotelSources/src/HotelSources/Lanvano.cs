@@ -863,7 +863,7 @@ namespace HotelSources
                                                 // just this policy's amount.
                                                 output += Math.Round(Convert.ToDecimal(node1.CancellationCharge.Amount.Replace(",", ".")), 2);
                                                 cnxStpbl.AmountPercent.Amount = output;
-                                                chkCommonObj.Amount = Math.Round(Convert.ToDecimal(node1.CancellationCharge.Amount.Replace(",", ".")), 2);
+                                                chkCommonObj.Amount = Math.Round(Convert.ToDecimal(node1.CancellationCharge.Amount.Replace(",", ".")) * ConversionRate, 2);
                                             }
                                             // Windows are shifted earlier by the agent's
                                             // prepayment deadline. With check-in on the 20th and a
@@ -892,7 +892,7 @@ namespace HotelSources
                                         // Options without cancellation data are charged the full
                                         // room price from now until check-in.
                                         CommonCancelPolicy chkCommonObj = new CommonCancelPolicy();
-                                        chkCommonObj.Amount = Convert.ToDecimal(RO.RoomTotalPrice.Price.ToString());
+                                        chkCommonObj.Amount = Math.Round(Convert.ToDecimal(RO.RoomTotalPrice.Price.ToString()) * ConversionRate, 2);
                                         chkCommonObj.End = Convert.ToDateTime(_searchRequest.Request.StayDateRange.Start);
                                         chkCommonObj.Start = Convert.ToDateTime(DateTime.Now);
                                         chkCommonObj.Room = strRoomno.ToString();
