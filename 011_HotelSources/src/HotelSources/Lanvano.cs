@@ -24,10 +24,10 @@ namespace HotelSources
     {
         #region Members
         /// <summary>
-        /// These are static, so every instance and every thread shares them. getCredentials
-        /// overwrites them on each call, and request builders read whatever was written last.
+        /// The agent's credentials, set by getCredentials on each call of this instance and read
+        /// by the request builders.
         /// </summary>
-        public static string clientCode = string.Empty, _password = string.Empty;
+        public string clientCode = string.Empty, _password = string.Empty;
         public static string HotelActionURL = ConfigurationManager.AppSettings["LanvanoUrl"] ?? "https://www.mikinet.co.uk/interfaceWL/ws/7.0/MSIv7.wsdl";
         private HotelSearchRQ _searchRequest;
         Random rnd = new Random();
@@ -1423,8 +1423,7 @@ namespace HotelSources
         private bool getCredentials(List<AgentSupplierMapping> AgentSupplierMapping)
         {
             string randomkey = string.Empty;
-            // Loads the "MIK" supplier credentials for the agent into the static clientCode and
-            // _password.
+            // Loads the "MIK" supplier credentials for the agent into clientCode and _password.
             return Credentials.getCredentials(AgentSupplierMapping, ref clientCode, ref _password, ref randomkey, traceid, "MIK", true);
         }
 
@@ -1432,10 +1431,9 @@ namespace HotelSources
         {
             if (string.IsNullOrEmpty(xml))
                 return xml;
-            // Masking matches only the exact element built from the current static password. If
-            // the password has changed since the request was built, or the element is written
-            // differently, the text passes through unmasked. Every audit write of a request goes
-            // through here.
+            // Masking matches only the exact element built from this instance's password. If the
+            // element is written differently, the text passes through unmasked. Every audit write
+            // of a request goes through here.
             return xml.Replace("<requestPassword>" + _password + "</requestPassword>", "<requestPassword>****</requestPassword>");
         }
 
