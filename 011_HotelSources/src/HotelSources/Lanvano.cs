@@ -284,7 +284,7 @@ namespace HotelSources
             sb.Append("<requestPassword>" + _password + "</requestPassword>");
             // Random 8-digit request id, from 10000000 to 99999998, since Next's upper bound is
             // exclusive. It is not unique across calls.
-            sb.Append("<requestID>" + rnd.Next(10000000, 99999999) + "</requestID>");
+            lock (rnd) sb.Append("<requestID>" + rnd.Next(10000000, 99999999) + "</requestID>");
             sb.Append("<requestDateTime>" + DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss") + "</requestDateTime>");
             sb.Append("</requestAuditInfo>");
 
