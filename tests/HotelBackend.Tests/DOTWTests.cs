@@ -71,7 +71,7 @@ namespace HotelBackend.Tests
         [Fact]
         public void SearchCheckingInYesterdayIsRefused()
         {
-            XmlDocument search = new SupplierChain("dow").Search(checkIn: DateTime.Now.Date.AddDays(-1));
+            XmlDocument search = new SupplierChain("dow", checkIn: DateTime.Now.Date.AddDays(-1)).Search();
             Assert.Equal("Invalid Request. Check in date must be greater then today.", search.SelectSingleNode("HotelSearchRS/Error/Error/Error/@ShortText").Value);
             Assert.Null(search.SelectSingleNode("HotelSearchRS/HotelStays"));
         }

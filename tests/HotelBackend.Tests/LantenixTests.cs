@@ -1,4 +1,3 @@
-using System.Security;
 using System.Xml;
 using Xunit;
 
@@ -21,12 +20,7 @@ namespace HotelBackend.Tests
             chain.Cancel(booking);
 
             // A room of adults alone may leave out its Childs.
-            XmlNode adults = Service.PostXml("<HotelBookRQ TraceId=\"" + chain.TraceId + "\"><Rooms><Room TotalAdult=\"2\" TotalChild=\"0\"><Adults>"
-                + "<Adult Title=\"Mr\" FirstName=\"John\" LastName=\"Smith\" Age=\"40\" /><Adult Title=\"Mrs\" FirstName=\"Jane\" LastName=\"Smith\" Age=\"38\" /></Adults></Room></Rooms>"
-                + "<StayDateRange Start=\"" + chain.CheckIn.ToString("yyyy-MM-dd") + "\" End=\"" + chain.CheckIn.AddDays(SupplierChain.Nights).ToString("yyyy-MM-dd") + "\" />"
-                + "<GeneralInfo UserName=\"agent_drn\" Password=\"pw_drn\" RequestedCurrency=\"GBP\" ClientNationality=\"GB\" ClientCountry=\"GB\" />"
-                + "<Accommodation HotelId=\"" + SecurityElement.Escape(chain.HotelId) + "\" RoomTypeCode=\"" + SecurityElement.Escape(room.Attributes["RoomTypeCode"].Value)
-                + "\" TotalPrice=\"" + room.Attributes["TotalPrice"].Value + "\" /></HotelBookRQ>").SelectSingleNode("HotelBookRS");
+            XmlNode adults = Service.PostXml("<HotelBookRQ TraceId=\"" + chain.TraceId + "\">" + chain.Stay(room).Replace("<Childs />", "") + "</HotelBookRQ>").SelectSingleNode("HotelBookRS");
             Assert.Equal("Success", adults["Status"].InnerText);
             chain.Cancel(adults);
         }

@@ -41,7 +41,7 @@ namespace HotelBackend.Tests
         [Fact]
         public void ACheckInThreeDaysAwayIsNotSearched()
         {
-            XmlDocument answer = new SupplierChain("mik", 2).Search(checkIn: DateTime.Now.Date.AddDays(3));
+            XmlDocument answer = new SupplierChain("mik", 2, checkIn: DateTime.Now.Date.AddDays(3)).Search();
             Assert.Equal("No Record Found!", answer.SelectSingleNode("ErrorRS/Error/ShortText").InnerText);
         }
     }

@@ -48,22 +48,27 @@ namespace HotelBackend.Tests
         readonly string agent;
         readonly int city;
         readonly int rooms;
-        public readonly string TraceId = Guid.NewGuid().ToString();
+        public readonly string TraceId;
         /// <summary>
         /// The check-in of every step of the chain.
         /// </summary>
-        public readonly DateTime CheckIn = DateTime.Now.Date.AddDays(30);
+        public readonly DateTime CheckIn;
         /// <summary>
         /// The HotelCode of the hotel last priced, which CheckRates and Book send.
         /// </summary>
         public string HotelId;
         public XmlDocument PriceRS;
 
-        public SupplierChain(string agent, int city = 1, int rooms = 1)
+        /// <summary>
+        /// The chain checks in on checkIn (else 30 days from today) under traceId (else a new one).
+        /// </summary>
+        public SupplierChain(string agent, int city = 1, int rooms = 1, DateTime? checkIn = null, string traceId = null)
         {
             this.agent = agent;
             this.city = city;
             this.rooms = rooms;
+            CheckIn = checkIn ?? DateTime.Now.Date.AddDays(30);
+            TraceId = traceId ?? Guid.NewGuid().ToString();
         }
 
         /// <summary>
@@ -113,9 +118,9 @@ namespace HotelBackend.Tests
             return code[code.Length - 2];
         }
 
-        public XmlDocument Search(string extra = "", DateTime? checkIn = null)
+        public XmlDocument Search(string extra = "")
         {
-            return Service.PostXml(Service.SearchRequest("agent_" + agent, "pw_" + agent, city, checkIn ?? CheckIn, Nights, "Search", null, TraceId, extra, rooms));
+            return Service.PostXml(Service.SearchRequest("agent_" + agent, "pw_" + agent, city, CheckIn, Nights, "Search", null, TraceId, extra, rooms));
         }
 
         /// <summary>
@@ -172,7 +177,7 @@ namespace HotelBackend.Tests
         /// <summary>
         /// The guests of the rooms for the stay, the agent, and the priced room of HotelId.
         /// </summary>
-        string Stay(XmlNode room, string attributes)
+        public string Stay(XmlNode room, string attributes = "")
         {
             return "<Rooms><Room TotalAdult=\"2\" TotalChild=\"0\"><Adults><Adult Title=\"Mr\" FirstName=\"John\" LastName=\"Smith\" Age=\"40\" />"
                 + "<Adult Title=\"Mrs\" FirstName=\"Jane\" LastName=\"Smith\" Age=\"38\" /></Adults><Childs /></Room>"

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Security;
 using System.Xml;
 using Xunit;
 
@@ -22,7 +21,8 @@ namespace HotelBackend.Tests
 
             // Dirhams, which the supplier does not sell in: its pounds are converted.
             decimal dirhams = Math.Round(SupplierChain.SupplierTotal("tot", 120m, 1.0m) * 4.6m, 2);
-            Assert.Equal(Math.Round(dirhams * 1.1m, 2), SupplierChain.Amount(Post("CheckRatesRQ", Guid.NewGuid().ToString(), chain.HotelId, room, chain.CheckIn, "AED")["TotalAmount"]));
+            XmlNode aed = Service.PostXml("<CheckRatesRQ TraceId=\"" + Guid.NewGuid() + "\">" + chain.Stay(room).Replace("\"GBP\"", "\"AED\"") + "</CheckRatesRQ>").DocumentElement;
+            Assert.Equal(Math.Round(dirhams * 1.1m, 2), SupplierChain.Amount(aed["TotalAmount"]));
 
             XmlNode rates = chain.CheckRates(room);
             Assert.Equal(SupplierChain.Price("tot", 120m, 1.0m), SupplierChain.Amount(rates["TotalAmount"]));
@@ -45,35 +45,15 @@ namespace HotelBackend.Tests
         public void AStayPastTheFreeCancellationDayIsCheckedAndBooked()
         {
             // Two days ahead the supplier sends no band: the stay is charged from today.
-            SupplierChain chain = new SupplierChain("tot");
-            DateTime checkIn = DateTime.Now.Date.AddDays(2);
-            string hotelId = SupplierChain.Stays(chain.Search(checkIn: checkIn)).Single(s => s.SelectSingleNode("BasicPropertyInfo/@HotelName").Value == "Palm Shore Hotel")
-                .SelectSingleNode("BasicPropertyInfo/@HotelCode").Value;
-            XmlNode room = SupplierChain.Rooms(Service.PostXml(Service.SearchRequest("agent_tot", "pw_tot", 1, checkIn, SupplierChain.Nights, "Price", hotelId, chain.TraceId)))[0];
+            SupplierChain chain = new SupplierChain("tot", checkIn: DateTime.Now.Date.AddDays(2));
+            XmlNode room = SupplierChain.Rooms(chain.Price(chain.Search(), "Palm Shore Hotel"))[0];
 
-            XmlNode rates = Post("CheckRatesRQ", chain.TraceId, hotelId, room, checkIn);
-            Assert.Equal("Success", rates["Status"].InnerText);
+            XmlNode rates = chain.CheckRates(room);
             XmlNode penalty = Assert.Single(rates.SelectNodes("CancelPolicies/CancelPenalties/CancelPenalty").Cast<XmlNode>());
             Assert.StartsWith(DateTime.Now.Date.ToString("yyyy-MM-dd"), penalty.Attributes["Start"].Value);
             Assert.Equal(SupplierChain.SupplierTotal("tot", 120m, 1.0m), SupplierChain.Amount(penalty["AmountPercent"].Attributes["Amount"]));
 
-            XmlNode booking = Post("HotelBookRQ", chain.TraceId, hotelId, room, checkIn);
-            Assert.Equal("Success", booking["Status"].InnerText);
-            chain.Cancel(booking);
-        }
-
-        /// <summary>
-        /// The CheckRatesRQ or HotelBookRQ (root) of agent_tot for two adults in the priced room of
-        /// the hotel, checking in on checkIn, in currency.
-        /// </summary>
-        static XmlNode Post(string root, string traceId, string hotelId, XmlNode room, DateTime checkIn, string currency = "GBP")
-        {
-            return Service.PostXml("<" + root + " TraceId=\"" + traceId + "\"><Rooms><Room TotalAdult=\"2\" TotalChild=\"0\"><Adults>"
-                + "<Adult Title=\"Mr\" FirstName=\"John\" LastName=\"Smith\" Age=\"40\" /><Adult Title=\"Mrs\" FirstName=\"Jane\" LastName=\"Smith\" Age=\"38\" />"
-                + "</Adults><Childs /></Room></Rooms><StayDateRange Start=\"" + checkIn.ToString("yyyy-MM-dd") + "\" End=\"" + checkIn.AddDays(SupplierChain.Nights).ToString("yyyy-MM-dd") + "\" />"
-                + "<GeneralInfo UserName=\"agent_tot\" Password=\"pw_tot\" RequestedCurrency=\"" + currency + "\" ClientNationality=\"GB\" ClientCountry=\"GB\" />"
-                + "<Accommodation HotelId=\"" + SecurityElement.Escape(hotelId) + "\" RoomTypeCode=\"" + SecurityElement.Escape(room.Attributes["RoomTypeCode"].Value)
-                + "\" TotalPrice=\"" + room.Attributes["TotalPrice"].Value + "\" /></" + root + ">").DocumentElement;
+            chain.Cancel(chain.Book(room));
         }
     }
 }
