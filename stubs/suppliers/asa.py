@@ -1,4 +1,4 @@
-"""Stand-in for the ASA (code ASA) hostConnect XML API, read by 001_HotelSources/src/ASA.cs.
+"""Stand-in for the ASA (code ASA) hostConnect XML API, read by HotelSources/ASA/src/ASA.cs.
 
 One POST endpoint (ASAUrl, /asa/iComNXLive/servlet/conn) taking plain XML <Request> whose child names
 the operation: OptionInfoRequest (search and price: one <Option> per hotel and room type, prices in
