@@ -328,7 +328,7 @@ namespace HotelSources
                             lstHotelCodes.Add(Hotel.SelectSingleNode("OptGeneral/SupplierId").InnerText);
                         }
                         HotelStay propStay = new HotelStay();
-                        propStay.SourceId = 5;
+                        propStay.SourceId = (int)HotelSource.ASA;
                         propStay.BasicPropertyInfo = new BasicPropertyInfoType();
 
                         HotelNode = Hotel.SelectSingleNode("OptGeneral/MoreInformationURL");
@@ -338,7 +338,7 @@ namespace HotelSources
                         #endregion
                         
                         propStay.BasicPropertyInfo.HotelCode = propStay.BasicPropertyInfo.HotelCode.Replace(propStay.BasicPropertyInfo.HotelCode.Split('|')[1], Hotel.SelectSingleNode("OptGeneral/SupplierId").InnerText);
-                        propStay.BasicPropertyInfo.HotelCode += !string.IsNullOrEmpty(_searchRequest.Request.MealType) ? "|" + Convert.ToString(_searchRequest.Request.MealType) : "";
+                        propStay.BasicPropertyInfo.HotelCode += !string.IsNullOrEmpty(_searchRequest.Request.MealType) ? "|" + _searchRequest.Request.MealType : "";
                         HotelNode = Hotel.SelectSingleNode("OptGeneral/SupplierName");
                         if (HotelNode != null && string.IsNullOrEmpty(propStay.BasicPropertyInfo.HotelName))
                         { propStay.BasicPropertyInfo.HotelName = HotelNode.InnerText; }
@@ -479,22 +479,22 @@ namespace HotelSources
                 #endregion
 
                 #region Declaring Variables
-                XmlDocument monoSearchDocument = new XmlDocument();
-                monoSearchDocument.XmlResolver = null;
-                monoSearchDocument.LoadXml(pPriceRS);
+                XmlDocument searchDocument = new XmlDocument();
+                searchDocument.XmlResolver = null;
+                searchDocument.LoadXml(pPriceRS);
                 hotelRoomRS.EchoToken = _searchRequest.EchoToken;
                 hotelRoomRS.TransactionIdentifier = traceid;
                 hotelRoomRS.TimeStamp = DateTime.Now;
-                hotelRoomRS.SourceId = 5;
+                hotelRoomRS.SourceId = (int)HotelSource.ASA;
                 Request request = _searchRequest.Request;
                 if (_searchRequest.GeneralInfo.RequestedCurrency != "GBP")
                     ConversionRate = _searchRequest.CurrencyConversion.Where(x => x.FromCurrency == "GBP").FirstOrDefault().CurrentConversionFactor;
                 #endregion
-                XmlNode HotelSearchResultNode = monoSearchDocument.SelectSingleNode("HotelResults/Reply/OptionInfoReply");
+                XmlNode HotelSearchResultNode = searchDocument.SelectSingleNode("HotelResults/Reply/OptionInfoReply");
                 if (HotelSearchResultNode != null)
                 {
                     lstRoom = new List<RoomsType>();
-                    foreach (XmlNode hotel1 in monoSearchDocument.SelectNodes("//Option"))
+                    foreach (XmlNode hotel1 in searchDocument.SelectNodes("//Option"))
                     {
                         #region HotelNode
 
@@ -589,8 +589,8 @@ namespace HotelSources
                                         amountPercentType.Amount = 0;
                                         amountPercentType.BasisType = AmountPercentTypeBasisType.FixedAmount;
                                         cancelPenalty.AmountPercent = amountPercentType;
-                                        cancelPenalty.Start = Convert.ToDateTime(DateTime.Now).Date;
-                                        cancelPenalty.End = Convert.ToDateTime(Convert.ToDateTime(hotel1.SelectSingleNode("OptStayResults/CancelPolicies/CancelPenalty/Deadline/DeadlineDateTime").InnerText).Date).AddDays(-_searchRequest.Agent.PrePaymentDeadline);
+                                        cancelPenalty.Start = DateTime.Now.Date;
+                                        cancelPenalty.End = Convert.ToDateTime(hotel1.SelectSingleNode("OptStayResults/CancelPolicies/CancelPenalty/Deadline/DeadlineDateTime").InnerText).Date.AddDays(-_searchRequest.Agent.PrePaymentDeadline);
                                         lstCancelPenalty.Add(cancelPenalty);
                                     }
                                     cancelPenalty = new CancelPenaltyType();
@@ -599,7 +599,7 @@ namespace HotelSources
                                     amountPercentType.BasisType = AmountPercentTypeBasisType.FixedAmount;
                                     cancelPenalty.AmountPercent = amountPercentType;
                                     cancelPenalty.Start = Convert.ToDateTime(hotel1.SelectSingleNode("OptStayResults/CancelPolicies/CancelPenalty/Deadline/DeadlineDateTime").InnerText).AddDays(-_searchRequest.Agent.PrePaymentDeadline);
-                                    cancelPenalty.End = Convert.ToDateTime(_searchRequest.Request.StayDateRange.Start).Date;
+                                    cancelPenalty.End = _searchRequest.Request.StayDateRange.Start.Date;
                                     lstCancelPenalty.Add(cancelPenalty);
                                 }
                                 else
@@ -609,8 +609,8 @@ namespace HotelSources
                                     amountPercentType.Amount = availableRoom.TotalPrice;
                                     amountPercentType.BasisType = AmountPercentTypeBasisType.FixedAmount;
                                     cancelPenalty.AmountPercent = amountPercentType;
-                                    cancelPenalty.Start = Convert.ToDateTime(DateTime.Now).Date;
-                                    cancelPenalty.End = Convert.ToDateTime(_searchRequest.Request.StayDateRange.Start).Date;
+                                    cancelPenalty.Start = DateTime.Now.Date;
+                                    cancelPenalty.End = _searchRequest.Request.StayDateRange.Start.Date;
                                     lstCancelPenalty.Add(cancelPenalty);
                                 }
 
@@ -949,9 +949,7 @@ namespace HotelSources
         {
             decimal amt = Convert.ToDecimal(total);
             total = Math.Round(((amt / 100) * ConversionRate), 2).ToString();
-            string info = string.Empty;
-            info = total + "|" + currency + "|" + Cancelpolicy;
-            return EncryptDecryptData.Encode(info);
+            return EncryptDecryptData.Encode(total + "|" + currency + "|" + Cancelpolicy);
         }
         private string getstar(string code)
         {
@@ -973,11 +971,9 @@ namespace HotelSources
         }
         private DateTime GetCancellationDate(string CancelHours)
         {
-            DateTime cancel;
             try
             {
-                cancel = _searchRequest.Request.StayDateRange.Start.AddDays(-(Convert.ToInt32(CancelHours) / 24));
-                return cancel;
+                return _searchRequest.Request.StayDateRange.Start.AddDays(-(Convert.ToInt32(CancelHours) / 24));
             }
             catch
             {
