@@ -103,10 +103,10 @@ namespace Core
 
 
                     // If several documents match, only the first one is read.
-                    BookingLog obj = collection.Find(filter).FirstOrDefault();
-                    if (obj != null && !string.IsNullOrEmpty(obj.SupplierRef))
+                    BookingLog booking = collection.Find(filter).FirstOrDefault();
+                    if (booking != null && !string.IsNullOrEmpty(booking.SupplierRef))
                     {
-                        return obj.SupplierRef;
+                        return booking.SupplierRef;
                     }
                 }
                 else
@@ -263,14 +263,14 @@ namespace Core
                     // Contains is a substring test. If several entries match the same key, the
                     // last one in result order wins. An entry whose MethodName is null throws, and
                     // the whole record is then lost to the catch.
-                    foreach (HotelLog obj in results)
+                    foreach (HotelLog entry in results)
                     {
-                        if (obj.MethodName.Contains("SearchRequest")) SearchRQ = obj.DetailMessage;
-                        if (obj.MethodName.Contains("SearchResponse")) SearchRS = obj.DetailMessage;
-                        if (obj.MethodName.Contains("PriceRequest")) PriceRQ = obj.DetailMessage;
-                        if (obj.MethodName.Contains("PriceResponse")) PriceRS = obj.DetailMessage;
-                        if (obj.MethodName.Contains("CheckRateRequest")) CheckRQ = obj.DetailMessage;
-                        if (obj.MethodName.Contains("CheckRateResponse")) CheckRS = obj.DetailMessage;
+                        if (entry.MethodName.Contains("SearchRequest")) SearchRQ = entry.DetailMessage;
+                        if (entry.MethodName.Contains("SearchResponse")) SearchRS = entry.DetailMessage;
+                        if (entry.MethodName.Contains("PriceRequest")) PriceRQ = entry.DetailMessage;
+                        if (entry.MethodName.Contains("PriceResponse")) PriceRS = entry.DetailMessage;
+                        if (entry.MethodName.Contains("CheckRateRequest")) CheckRQ = entry.DetailMessage;
+                        if (entry.MethodName.Contains("CheckRateResponse")) CheckRS = entry.DetailMessage;
                     }
 
                     string Type = string.Empty;
@@ -310,9 +310,9 @@ namespace Core
                     };
                     // Reads come from Audit but the insert goes to BookingLog. This keeps the two
                     // collections separate.
-                    var collection1 = database.GetCollection<BookingLog>("BookingLog");
+                    var bookingLogs = database.GetCollection<BookingLog>("BookingLog");
 
-                    collection1.InsertOne(document);
+                    bookingLogs.InsertOne(document);
                 }
                 else
                 {
