@@ -1,5 +1,5 @@
 """Stand-in for Lantenix's SOAP 1.1 web service (service_v4.asmx on its api host and
-Service_V4_NoCache.asmx on its valuation host), as read by 003_HotelSources/src/Lantenix.cs:
+Service_V4_NoCache.asmx on its valuation host), as read by HotelSources/Lantenix/src/Lantenix.cs:
 search, live price with cancellation terms, booking and its confirmation, file details,
 cancellation charges and cancellation. Operation elements and results are in the travelcontrol
 namespace, file and cancel-code parts in the dtcws namespace."""
