@@ -700,7 +700,7 @@ namespace HotelSources
                                 else
                                 {
                                     cancelpenalty.AmountPercent.BasisType = AmountPercentTypeBasisType.DeadlineBased;
-                                    cancelpenalty.AmountPercent.NmbrOfNights = Convert.ToInt32(0);
+                                    cancelpenalty.AmountPercent.NmbrOfNights = 0;
                                     cancelpenalty.End = Convert.ToDateTime(item.ToDate.Split('/')[0] + "/" + item.ToDate.Split('/')[1] + "/" + item.ToDate.Split('/')[2]);
                                     cancelpenalty.Start = Convert.ToDateTime(item.FromDate.Split('/')[0] + "/" + item.FromDate.Split('/')[1] + "/" + item.FromDate.Split('/')[2]);
                                 }
@@ -722,8 +722,8 @@ namespace HotelSources
                     }
 
                     DateTime expiryDate = new DateTime();
-                    var cbkav2 = cancelData.Where(o => Convert.ToDateTime(o.FromDate.Split('/')[0] + "/" + o.FromDate.Split('/')[1] + "/" + o.FromDate.Split('/')[2]) <= DateTime.Now.Date && Convert.ToDecimal(o.Amount) != 0).ToList();
-                    if (cbkav2.Count() > 0)
+                    var chargesInForce = cancelData.Where(o => Convert.ToDateTime(o.FromDate.Split('/')[0] + "/" + o.FromDate.Split('/')[1] + "/" + o.FromDate.Split('/')[2]) <= DateTime.Now.Date && Convert.ToDecimal(o.Amount) != 0).ToList();
+                    if (chargesInForce.Count() > 0)
                     {
                         roomType.CnxPolicy = "Non Refundable";
                         expiryDate = DateTime.Now.Date;
@@ -731,10 +731,10 @@ namespace HotelSources
                     else
                     {
 
-                        var cbkav1 = cancelData.Where(o => Convert.ToDateTime(o.ToDate.Split('/')[0] + "/" + o.ToDate.Split('/')[1] + "/" + o.ToDate.Split('/')[2]) >= DateTime.Now.Date && Convert.ToDecimal(o.Amount) == 0).FirstOrDefault();
+                        var freeCancellation = cancelData.Where(o => Convert.ToDateTime(o.ToDate.Split('/')[0] + "/" + o.ToDate.Split('/')[1] + "/" + o.ToDate.Split('/')[2]) >= DateTime.Now.Date && Convert.ToDecimal(o.Amount) == 0).FirstOrDefault();
 
-                        expiryDate = cbkav1 == null ? DateTime.Now.Date : Convert.ToDateTime(cbkav1.ToDate.Split('/')[0] + "/" + cbkav1.ToDate.Split('/')[1] + "/" + cbkav1.ToDate.Split('/')[2]);
-                        roomType.CnxPolicy = cbkav1 == null ? "Non Refundable" : "Free CLX until " + expiryDate.ToString("dd/MM/yyyy");
+                        expiryDate = freeCancellation == null ? DateTime.Now.Date : Convert.ToDateTime(freeCancellation.ToDate.Split('/')[0] + "/" + freeCancellation.ToDate.Split('/')[1] + "/" + freeCancellation.ToDate.Split('/')[2]);
+                        roomType.CnxPolicy = freeCancellation == null ? "Non Refundable" : "Free CLX until " + expiryDate.ToString("dd/MM/yyyy");
                     }
 
                     string info = "|" + EncryptInfo(Convert.ToString(roomType.TotalPrice), "GBP", expiryDate);
@@ -756,9 +756,7 @@ namespace HotelSources
         //To encrypt the sensitive details while passing forward
         private string EncryptInfo(string total, string currency, DateTime dateTime)
         {
-            string infoString = string.Empty;
-            infoString = total + "|" + currency + "|" + dateTime.ToString("yyyy-MM-dd");
-            return EncryptDecryptData.Encode(infoString);
+            return EncryptDecryptData.Encode(total + "|" + currency + "|" + dateTime.ToString("yyyy-MM-dd"));
         }
 
         public string Book(HotelBookRQ BookRequest)
@@ -997,8 +995,8 @@ namespace HotelSources
                     {
                         try
                         {
-                            SerializeDeserialize<LantenixParse.Envelope> serilizeLantenix1 = new SerializeDeserialize<LantenixParse.Envelope>();
-                            var res = serilizeLantenix1.DeserializeData(searchRS.Replace("<?xml version=\"1.0\"?>", ""));
+                            SerializeDeserialize<LantenixParse.Envelope> serilizeFileDetails = new SerializeDeserialize<LantenixParse.Envelope>();
+                            var res = serilizeFileDetails.DeserializeData(searchRS.Replace("<?xml version=\"1.0\"?>", ""));
                             //Audit 
                             Audit.SaveXml("Lantenix/Certification/Scenario2/GetFileDetailsRQ.xml", searchRQ.ToString(), "");
                             Audit.SaveXml("Lantenix/Certification/Scenario2/GetFileDetailsRS.xml", searchRS.ToString(), "");
@@ -1175,9 +1173,7 @@ namespace HotelSources
 
         private string GetInfo(string total, string currency)
         {
-            string infoString = string.Empty;
-            infoString = total + "|" + currency + "|supplierdeadline";
-            return EncryptDecryptData.Encode(infoString);
+            return EncryptDecryptData.Encode(total + "|" + currency + "|supplierdeadline");
         }
 
 
