@@ -1,4 +1,4 @@
-"""Stand-in for the DOTW (code DOW) XML gateway, read by 004_HotelSources/src/DOTW.cs.
+"""Stand-in for the DOTW (code DOW) XML gateway, read by HotelSources/DOTW/src/DOTW.cs.
 
 One POST endpoint (DOTWUrl, /dotw/gatewayV4.dotw/) taking <customer> with username, the MD5 of the
 password, the client id (MiscellaneousField) and <request command="...">: searchhotels, getrooms,
