@@ -437,8 +437,8 @@ namespace HotelSources
                 xmldoc.XmlResolver = null;
 
                 xmldoc.LoadXml(searchRS);
-                XmlNode hotelCount = xmldoc.SelectSingleNode("//result/hotels");
-                if (hotelCount != null)
+                XmlNode hotelsNode = xmldoc.SelectSingleNode("//result/hotels");
+                if (hotelsNode != null)
                 {
                     XmlNodeList nodeList = xmldoc.SelectNodes("//result/hotels/hotel");
                     // Static hotel data is loaded once per search request and cached on it, so
@@ -470,7 +470,7 @@ namespace HotelSources
                         // In a filter pass, the meal types are appended to the hotel code. For
                         // example, "1234" with meal type "BB" becomes "1234|BB", which Price later
                         // reads as the third '|' part.
-                        stay.BasicPropertyInfo.HotelCode += !string.IsNullOrEmpty(_searchRequest.Request.MealType) ? "|" + _searchRequest.Request.MealType.ToString() : "";
+                        stay.BasicPropertyInfo.HotelCode += !string.IsNullOrEmpty(_searchRequest.Request.MealType) ? "|" + _searchRequest.Request.MealType : "";
                         // Hotels unknown to the main static data fall back to the supplier's
                         // temporary hotel list. That list is loaded once per parse and reused for
                         // the remaining hotels.
@@ -581,7 +581,7 @@ namespace HotelSources
                                                     else if (CancellationNode[0]["fromDate"] == null && CancellationNode[0]["toDate"] != null)
                                                         cancellationDate[i] = Convert.ToDateTime(CancellationNode[0]["toDate"] != null ? CancellationNode[0]["toDate"].InnerText : DateTime.Now.ToString());
                                                     else
-                                                        cancellationDate[i] = Convert.ToDateTime(DateTime.Now);
+                                                        cancellationDate[i] = DateTime.Now;
                                                 }
 
                                             }
@@ -716,7 +716,7 @@ namespace HotelSources
                 string bid = string.Empty;
                 if (hotelId.Split('|').Count() > 2)
                     bid = !string.IsNullOrEmpty(hotelId.Split('|')[2]) ? hotelId.Split('|')[2] : "";
-                XmlNode amenity = null;
+                XmlNode nameAttribute = null;
 
                 HotelRoomRS rooms = new HotelRoomRS();
                 XmlDocument xmldocument = new XmlDocument();
@@ -801,10 +801,10 @@ namespace HotelSources
                                 if (string.IsNullOrEmpty(rooms.HotelName))
                                     continue;
                             }
-                            amenity = node.Attributes["name"];
+                            nameAttribute = node.Attributes["name"];
                             // The supplier's own name attribute is used only if neither static
                             // source gave a name.
-                            if (amenity != null && string.IsNullOrEmpty(rooms.HotelName)) rooms.HotelName = amenity.InnerText;
+                            if (nameAttribute != null && string.IsNullOrEmpty(rooms.HotelName)) rooms.HotelName = nameAttribute.InnerText;
                             HotelProperty.GetCityInfo(ref rooms, _searchRequest.Request.HotelCity);
                             rooms.GTCityId = _searchRequest.Request.HotelCity.GTCityId;
                             rooms.CountryCode = _searchRequest.Request.HotelCity.CountryCode;
@@ -852,9 +852,9 @@ namespace HotelSources
                     {
                         // DOTWHC is trimmed of outer commas, so it matches only when it holds a
                         // single hotel id.
-                        if (node.Attributes["id"].InnerText == pSearchRequest.Request.HotelCity.DOTWHC.ToString().TrimStart(',').TrimEnd(','))
+                        if (node.Attributes["id"].InnerText == pSearchRequest.Request.HotelCity.DOTWHC.TrimStart(',').TrimEnd(','))
                         {
-                            rooms.RoomTypes = GetRoomCombination(node, pSearchRequest.Request.HotelCity.DOTWHC.ToString().TrimStart(',').TrimEnd(','), ref RoomAmenities, ref OtherAmenities, bid, rooms.SourceId).ToArray();
+                            rooms.RoomTypes = GetRoomCombination(node, pSearchRequest.Request.HotelCity.DOTWHC.TrimStart(',').TrimEnd(','), ref RoomAmenities, ref OtherAmenities, bid, rooms.SourceId).ToArray();
                             root = Common.Serialize(rooms);
                         }
                     }
@@ -1122,7 +1122,7 @@ namespace HotelSources
                         foreach (var Rule in RBasis.CancellationRules.Rule)
                         {
                             // No-show rules are skipped and add no penalty period.
-                            if (Rule.NoShowPolicy != null && Rule.NoShowPolicy.ToString().ToLower() == "true")
+                            if (Rule.NoShowPolicy != null && Rule.NoShowPolicy.ToLower() == "true")
                             {
                             }
                             else
@@ -1155,7 +1155,7 @@ namespace HotelSources
 
                                 // A rule with no end runs up to check-in less the prepayment
                                 // deadline.
-                                CanPolicy.End = (Rule.ToDate == null) ? Convert.ToDateTime(_searchRequest.Request.StayDateRange.Start).AddDays(-_searchRequest.Agent.PrePaymentDeadline) : Convert.ToDateTime(Rule.ToDate).AddDays(-_searchRequest.Agent.PrePaymentDeadline);
+                                CanPolicy.End = (Rule.ToDate == null) ? _searchRequest.Request.StayDateRange.Start.AddDays(-_searchRequest.Agent.PrePaymentDeadline) : Convert.ToDateTime(Rule.ToDate).AddDays(-_searchRequest.Agent.PrePaymentDeadline);
 
 
 
@@ -1214,15 +1214,14 @@ namespace HotelSources
                     List<string> DateList = new List<string>();
                     for (int i = 0; i < cancelPolicy.Count(); i++)
                     {
-                        var data = cancelPolicy[i].Start.Date + "_" + cancelPolicy[i].End.Date;
-                        DateList.Add(data);
+                        DateList.Add(cancelPolicy[i].Start.Date + "_" + cancelPolicy[i].End.Date);
                     }
                     DateList = DateList.Distinct().ToList();
                     List<CancelPenaltyType> casPenList = new List<CancelPenaltyType>();
                     for (int i = 0; i < DateList.Count(); i++)
                     {
 
-                        var RecordSet = cancelPolicy.Where(o => o.Start.Date <= Convert.ToDateTime(DateList[i].ToString().Split('_')[0]).Date && o.End.Date >= Convert.ToDateTime(DateList[i].ToString().Split('_')[1]).Date).ToList();
+                        var RecordSet = cancelPolicy.Where(o => o.Start.Date <= Convert.ToDateTime(DateList[i].Split('_')[0]).Date && o.End.Date >= Convert.ToDateTime(DateList[i].Split('_')[1]).Date).ToList();
 
                         // A period is kept only when the number of policies spanning it equals the
                         // room count. Its amount is the sum across those policies. For example,
@@ -1236,11 +1235,11 @@ namespace HotelSources
                             _AmountPercent.Amount = RecordSet.Sum(o => o.Amount);
                             _AmountPercent.BasisType = AmountPercentTypeBasisType.Nights;
                             Cancel1.AmountPercent = _AmountPercent;
-                            Cancel1.Start = Convert.ToDateTime(DateList[i].ToString().Split('_')[0]).Date;
+                            Cancel1.Start = Convert.ToDateTime(DateList[i].Split('_')[0]).Date;
                             // The end is pulled back one day so it does not overlap the next
                             // period. The exception is when it already equals check-in less the
                             // prepayment deadline, which stays as the last payable day.
-                            Cancel1.End = (Convert.ToDateTime(_searchRequest.Request.StayDateRange.Start).AddDays(-_searchRequest.Agent.PrePaymentDeadline) == Convert.ToDateTime(DateList[i].ToString().Split('_')[1]).Date) ? Convert.ToDateTime(DateList[i].ToString().Split('_')[1]).Date : Convert.ToDateTime(DateList[i].ToString().Split('_')[1]).Date.AddDays(-1);
+                            Cancel1.End = (_searchRequest.Request.StayDateRange.Start.AddDays(-_searchRequest.Agent.PrePaymentDeadline) == Convert.ToDateTime(DateList[i].Split('_')[1]).Date) ? Convert.ToDateTime(DateList[i].Split('_')[1]).Date : Convert.ToDateTime(DateList[i].Split('_')[1]).Date.AddDays(-1);
                             if (Cancel1.End != DateTime.Now.Date && Cancel1.End.ToString("dd/MM/yyyy") == Cancel1.Start.ToString("dd/MM/yyyy"))
                                 Cancel1.End = Cancel1.End.AddDays(1);
 
@@ -1321,7 +1320,7 @@ namespace HotelSources
                         // forward by the prepayment deadline, is encrypted into the room code.
                         List<DateTime> validDate = cancelPolicy.Where(o => o.Amount == 0).Select(o => o.End).Distinct().ToList();
                         if (validDate.Count == 0)
-                            validDate.Add(cancelPolicy.Count > 0 ? cancelPolicy.Min(o => o.Start) : Convert.ToDateTime(_searchRequest.Request.StayDateRange.Start).AddDays(-_searchRequest.Agent.PrePaymentDeadline));
+                            validDate.Add(cancelPolicy.Count > 0 ? cancelPolicy.Min(o => o.Start) : _searchRequest.Request.StayDateRange.Start.AddDays(-_searchRequest.Agent.PrePaymentDeadline));
                         CancelExpDate = validDate[0];
                         CancelExpDate = CancelExpDate.AddDays(_searchRequest.Agent.PrePaymentDeadline).Date;
                         roomtype.CnxPolicy = "Free CXL until " + validDate[0].ToString("dd/MM/yyyy");
@@ -1812,7 +1811,7 @@ namespace HotelSources
                 #region make supplier interation
                 // The supplier is called only when the IsBookingLive app setting is "1". Any other
                 // value leads to the failure branch without a call.
-                if (BookingRequest != string.Empty && System.Convert.ToString(ConfigurationManager.AppSettings["IsBookingLive"]) == "1" && GetSupplierRS(BookingRequest, ref BookingResponse))
+                if (BookingRequest != string.Empty && ConfigurationManager.AppSettings["IsBookingLive"] == "1" && GetSupplierRS(BookingRequest, ref BookingResponse))
                 {
                     #region parse response
                     try
@@ -1861,123 +1860,123 @@ namespace HotelSources
             #endregion md5 password
 
             #region book request
-            StringBuilder bookingRS = new StringBuilder();
-            bookingRS.Append("<customer>");
-            bookingRS.Append("<username>" + _userName + "</username>");
-            bookingRS.Append("<password>" + Password + "</password>");
-            bookingRS.Append("<id>" + _ClientId + "</id>");
-            bookingRS.Append("<source>1</source>");
-            bookingRS.Append("<product>hotel</product>");
-            bookingRS.Append("<request command='confirmbooking'>");
-            bookingRS.Append("<bookingDetails>");
-            bookingRS.Append("<fromDate>" + BookRequest.StayDateRange.Start.ToString("yyyy-MM-dd") + "</fromDate>");
-            bookingRS.Append("<toDate>" + BookRequest.StayDateRange.End.ToString("yyyy-MM-dd") + "</toDate>");
-            bookingRS.Append("<currency>" + CurrencyCode("GBP") + "</currency>");
+            StringBuilder bookingRQ = new StringBuilder();
+            bookingRQ.Append("<customer>");
+            bookingRQ.Append("<username>" + _userName + "</username>");
+            bookingRQ.Append("<password>" + Password + "</password>");
+            bookingRQ.Append("<id>" + _ClientId + "</id>");
+            bookingRQ.Append("<source>1</source>");
+            bookingRQ.Append("<product>hotel</product>");
+            bookingRQ.Append("<request command='confirmbooking'>");
+            bookingRQ.Append("<bookingDetails>");
+            bookingRQ.Append("<fromDate>" + BookRequest.StayDateRange.Start.ToString("yyyy-MM-dd") + "</fromDate>");
+            bookingRQ.Append("<toDate>" + BookRequest.StayDateRange.End.ToString("yyyy-MM-dd") + "</toDate>");
+            bookingRQ.Append("<currency>" + CurrencyCode("GBP") + "</currency>");
             // As in CheckRatesRQ, the third '|' part from the end of the whole code is the hotel
             // id appended by GetRoomCombination.
-            bookingRS.Append("<productId>" + EscapeXml(BookRequest.Accommodation.RoomTypeCode.Split('|')[BookRequest.Accommodation.RoomTypeCode.Split('|').Length - 3]) + "</productId>");
+            bookingRQ.Append("<productId>" + EscapeXml(BookRequest.Accommodation.RoomTypeCode.Split('|')[BookRequest.Accommodation.RoomTypeCode.Split('|').Length - 3]) + "</productId>");
 
             string extrabed = string.Empty;
-            bookingRS.Append("<rooms no='" + BookRequest.Rooms.Count() + "'>");
+            bookingRQ.Append("<rooms no='" + BookRequest.Rooms.Count() + "'>");
             for (int j = 0; j <= BookRequest.Rooms.Length - 1; j++)
             {
                 extrabed = BookRequest.Accommodation.RoomTypeCode.Split('^')[j].Split('|')[4];
-                bookingRS.Append("<room runno='" + j + "'>");
-                bookingRS.Append("<roomTypeCode>" + EscapeXml(BookRequest.Accommodation.RoomTypeCode.Split('^')[j].Split('|')[2]) + "</roomTypeCode>");
-                bookingRS.Append("<selectedRateBasis>" + EscapeXml(BookRequest.Accommodation.RoomTypeCode.Split('^')[j].Split('|')[1]) + "</selectedRateBasis>");
-                bookingRS.Append("<allocationDetails>" + EscapeXml(BookRequest.Accommodation.RoomTypeCode.Split('^')[j].Split('|')[3]) + "</allocationDetails>");
-                bookingRS.Append("<adultsCode>" + ((extrabed != "") ? Convert.ToInt32(extrabed.Substring(0, 1)) : BookRequest.Rooms[j].TotalAdult) + "</adultsCode>");
-                bookingRS.Append("<actualAdults>" + BookRequest.Rooms[j].TotalAdult + "</actualAdults>");
+                bookingRQ.Append("<room runno='" + j + "'>");
+                bookingRQ.Append("<roomTypeCode>" + EscapeXml(BookRequest.Accommodation.RoomTypeCode.Split('^')[j].Split('|')[2]) + "</roomTypeCode>");
+                bookingRQ.Append("<selectedRateBasis>" + EscapeXml(BookRequest.Accommodation.RoomTypeCode.Split('^')[j].Split('|')[1]) + "</selectedRateBasis>");
+                bookingRQ.Append("<allocationDetails>" + EscapeXml(BookRequest.Accommodation.RoomTypeCode.Split('^')[j].Split('|')[3]) + "</allocationDetails>");
+                bookingRQ.Append("<adultsCode>" + ((extrabed != "") ? Convert.ToInt32(extrabed.Substring(0, 1)) : BookRequest.Rooms[j].TotalAdult) + "</adultsCode>");
+                bookingRQ.Append("<actualAdults>" + BookRequest.Rooms[j].TotalAdult + "</actualAdults>");
                 if (extrabed != "")
                 {
-                    bookingRS.Append("<children no='" + EscapeXml(extrabed.Split(',')[1]) + "'>");
+                    bookingRQ.Append("<children no='" + EscapeXml(extrabed.Split(',')[1]) + "'>");
                     if (extrabed.Split(',')[1] != "" && extrabed.Split(',')[1] != "0")
                     {
                         for (int l = 0; l <= Convert.ToInt32(extrabed.Split(',')[1]) - 1; l++)
                         {
-                            bookingRS.Append("<child runno='" + l + "'>" + EscapeXml(extrabed.Split(',')[2].Split('_')[l]) + "</child>");
+                            bookingRQ.Append("<child runno='" + l + "'>" + EscapeXml(extrabed.Split(',')[2].Split('_')[l]) + "</child>");
                         }
                     }
 
-                    bookingRS.Append("</children>");
+                    bookingRQ.Append("</children>");
                 }
                 else
                 {
-                    bookingRS.Append("<children no='" + BookRequest.Rooms[j].TotalChild + "'>");
+                    bookingRQ.Append("<children no='" + BookRequest.Rooms[j].TotalChild + "'>");
                     if (BookRequest.Rooms[j].Childs != null && BookRequest.Rooms[j].TotalChild > 0)
                     {
                         for (int l = 0; l <= BookRequest.Rooms[j].Childs.Length - 1; l++)
                         {
-                            bookingRS.Append("<child runno='" + l + "'>" + EscapeXml(BookRequest.Rooms[j].Childs[l].Age) + "</child>");
+                            bookingRQ.Append("<child runno='" + l + "'>" + EscapeXml(BookRequest.Rooms[j].Childs[l].Age) + "</child>");
                         }
                     }
 
-                    bookingRS.Append("</children>");
+                    bookingRQ.Append("</children>");
                 }
-                bookingRS.Append("<actualChildren no='" + BookRequest.Rooms[j].TotalChild + "'>");
+                bookingRQ.Append("<actualChildren no='" + BookRequest.Rooms[j].TotalChild + "'>");
                 if (BookRequest.Rooms[j].Childs != null && BookRequest.Rooms[j].TotalChild > 0)
                 {
                     for (int l = 0; l <= BookRequest.Rooms[j].Childs.Length - 1; l++)
                     {
-                        bookingRS.Append("<actualChild runno='" + l + "'>" + EscapeXml(BookRequest.Rooms[j].Childs[l].Age) + "</actualChild>");
+                        bookingRQ.Append("<actualChild runno='" + l + "'>" + EscapeXml(BookRequest.Rooms[j].Childs[l].Age) + "</actualChild>");
                     }
                 }
 
-                bookingRS.Append("</actualChildren>");
+                bookingRQ.Append("</actualChildren>");
 
                 if (extrabed != "")
                 {
-                    bookingRS.Append("<extraBed>" + EscapeXml(extrabed.Split(',')[3]) + "</extraBed>");
+                    bookingRQ.Append("<extraBed>" + EscapeXml(extrabed.Split(',')[3]) + "</extraBed>");
                 }
-                bookingRS.Append("<passengerNationality>" + GetCountry(BookRequest.GeneralInfo.ClientNationality) + "</passengerNationality>");
-                bookingRS.Append("<passengerCountryOfResidence>" + GetCountry(BookRequest.GeneralInfo.ClientCountry) + "</passengerCountryOfResidence>");
-                bookingRS.Append("<passengersDetails>");
+                bookingRQ.Append("<passengerNationality>" + GetCountry(BookRequest.GeneralInfo.ClientNationality) + "</passengerNationality>");
+                bookingRQ.Append("<passengerCountryOfResidence>" + GetCountry(BookRequest.GeneralInfo.ClientCountry) + "</passengerCountryOfResidence>");
+                bookingRQ.Append("<passengersDetails>");
                 for (int k = 0; k <= BookRequest.Rooms[j].Adults.Length - 1; k++)
                 {
                     if (k == 0)
                     {
-                        bookingRS.Append("<passenger leading='yes'>");
-                        bookingRS.Append("<salutation>" + getsalution(BookRequest.Rooms[j].Adults[k].Title) + "</salutation>");
-                        bookingRS.Append("<firstName>" + EscapeXml(BookRequest.Rooms[j].Adults[k].FirstName.Replace(" ", "")) + "</firstName>");
-                        bookingRS.Append("<lastName>" + EscapeXml(BookRequest.Rooms[j].Adults[k].LastName.Replace(" ", "")) + "</lastName>");
-                        bookingRS.Append("</passenger>");
+                        bookingRQ.Append("<passenger leading='yes'>");
+                        bookingRQ.Append("<salutation>" + getsalution(BookRequest.Rooms[j].Adults[k].Title) + "</salutation>");
+                        bookingRQ.Append("<firstName>" + EscapeXml(BookRequest.Rooms[j].Adults[k].FirstName.Replace(" ", "")) + "</firstName>");
+                        bookingRQ.Append("<lastName>" + EscapeXml(BookRequest.Rooms[j].Adults[k].LastName.Replace(" ", "")) + "</lastName>");
+                        bookingRQ.Append("</passenger>");
 
                     }
                     else
                     {
-                        bookingRS.Append("<passenger>");
-                        bookingRS.Append("<salutation>" + getsalution(BookRequest.Rooms[j].Adults[k].Title) + "</salutation>");
-                        bookingRS.Append("<firstName>" + EscapeXml(BookRequest.Rooms[j].Adults[k].FirstName.Replace(" ", "")) + "</firstName>");
-                        bookingRS.Append("<lastName>" + EscapeXml(BookRequest.Rooms[j].Adults[k].LastName.Replace(" ", "")) + "</lastName>");
-                        bookingRS.Append("</passenger>");
+                        bookingRQ.Append("<passenger>");
+                        bookingRQ.Append("<salutation>" + getsalution(BookRequest.Rooms[j].Adults[k].Title) + "</salutation>");
+                        bookingRQ.Append("<firstName>" + EscapeXml(BookRequest.Rooms[j].Adults[k].FirstName.Replace(" ", "")) + "</firstName>");
+                        bookingRQ.Append("<lastName>" + EscapeXml(BookRequest.Rooms[j].Adults[k].LastName.Replace(" ", "")) + "</lastName>");
+                        bookingRQ.Append("</passenger>");
                     }
                 }
                 if (BookRequest.Rooms[j].Childs != null && BookRequest.Rooms[j].Childs.Length > 0)
                 {
                     for (int k = 0; k <= BookRequest.Rooms[j].Childs.Length - 1; k++)
                     {
-                        bookingRS.Append("<passenger>");
-                        bookingRS.Append("<salutation>" + getsalution(BookRequest.Rooms[j].Childs[k].Title) + "</salutation>");
-                        bookingRS.Append("<firstName>" + EscapeXml(BookRequest.Rooms[j].Childs[k].FirstName.Replace(" ", "")) + "</firstName>");
-                        bookingRS.Append("<lastName>" + EscapeXml(BookRequest.Rooms[j].Childs[k].LastName.Replace(" ", "")) + "</lastName>");
-                        bookingRS.Append("</passenger>");
+                        bookingRQ.Append("<passenger>");
+                        bookingRQ.Append("<salutation>" + getsalution(BookRequest.Rooms[j].Childs[k].Title) + "</salutation>");
+                        bookingRQ.Append("<firstName>" + EscapeXml(BookRequest.Rooms[j].Childs[k].FirstName.Replace(" ", "")) + "</firstName>");
+                        bookingRQ.Append("<lastName>" + EscapeXml(BookRequest.Rooms[j].Childs[k].LastName.Replace(" ", "")) + "</lastName>");
+                        bookingRQ.Append("</passenger>");
                     }
                 }
-                bookingRS.Append("</passengersDetails>");
+                bookingRQ.Append("</passengersDetails>");
 
-                bookingRS.Append("<specialRequests count='0'>");
-                bookingRS.Append("</specialRequests>");
+                bookingRQ.Append("<specialRequests count='0'>");
+                bookingRQ.Append("</specialRequests>");
 
-                bookingRS.Append("<beddingPreference>0</beddingPreference>");
-                bookingRS.Append("</room>");
+                bookingRQ.Append("<beddingPreference>0</beddingPreference>");
+                bookingRQ.Append("</room>");
             }
-            bookingRS.Append("</rooms>");
-            bookingRS.Append("</bookingDetails>");
-            bookingRS.Append("</request>");
-            bookingRS.Append("</customer>");
+            bookingRQ.Append("</rooms>");
+            bookingRQ.Append("</bookingDetails>");
+            bookingRQ.Append("</request>");
+            bookingRQ.Append("</customer>");
             #endregion book request
 
-            return bookingRS.ToString();
+            return bookingRQ.ToString();
         }
 
 
@@ -2051,7 +2050,7 @@ namespace HotelSources
                 if (getCredentials(CancelRequest.AgentSupplierMapping))
                 {
                     string supref = CancelRequest.SupplierRef;
-                    foreach (string bookingRef in supref.ToString().Split('|'))
+                    foreach (string bookingRef in supref.Split('|'))
                     {
                         // "0" makes CancelRQ build the penalty query; it is reset for every
                         // booking code.
@@ -2204,7 +2203,7 @@ namespace HotelSources
                     else stream = new StreamReader(_httpResponse.GetResponseStream());
                     // The declaration is removed so logged responses can be wrapped in other
                     // elements, as the multi-city search does.
-                    pSearchRS = stream.ReadToEnd().ToString().Replace("<?xml version=\"1.0\" encoding=\"UTF-8\"?>", "");
+                    pSearchRS = stream.ReadToEnd().Replace("<?xml version=\"1.0\" encoding=\"UTF-8\"?>", "");
                     if (pSearchRS.Contains("<successful>FALSE</successful>"))
                         return false;
                 }
@@ -2966,9 +2965,7 @@ namespace HotelSources
         /// </summary>
         private string EncryptInfo(string total, string currency, DateTime dateTime)
         {
-            string encryptInfo = string.Empty;
-            encryptInfo = total + "|" + currency + "|" + dateTime.ToString("yyyy-MM-dd");
-            return EncryptDecryptData.Encode(encryptInfo);
+            return EncryptDecryptData.Encode(total + "|" + currency + "|" + dateTime.ToString("yyyy-MM-dd"));
         }
         #endregion Encryption
     }
