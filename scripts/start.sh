@@ -16,8 +16,8 @@ hub_start "$RUN"
 suppliers_start "$RUN"
 SITE=$RUN/site
 rm -rf "$SITE" && mkdir -p "$SITE/bin"
-cp "$HERE/005_HotelService/Service1.svc" "$HERE/005_HotelService/Web.config" "$SITE/"
-cp "$HERE/005_HotelService/bin/Debug/net48/"*.dll "$SITE/bin/"
+cp "$HERE/HotelService/Service1.svc" "$HERE/HotelService/Web.config" "$SITE/"
+cp "$HERE/HotelService/bin/Debug/net48/"*.dll "$SITE/bin/"
 # The folders the code writes its logs and its search and price state to.
 for d in Audit ErrorFiles BookingLog HotelXml/AllSupplier HotelXml/Rooms HotelXml/Client HotelXml/CommonRQ \
   HotelXml/{ASA,DOTW,Lantenix,RateHawk,WebbedsSunHotels}/{Search,Rooms,Booking,Cancel} \
