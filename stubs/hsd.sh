@@ -1,5 +1,5 @@
 # Stand-in for the HSD database server (SQL Server): a private MariaDB on 127.0.0.1:8743, its data,
-# socket, log and pid file under RUN, holding 006_Core/sql/HSD.sql and the sample rows of
+# socket, log and pid file under RUN, holding Core/sql/HSD.sql and the sample rows of
 # stubs/hsd_sample.sql. Installs nothing and touches no other server.
 # Source this file, then: db_start RUN / db_stop RUN (RUN: a writable folder for this run).
 # Connection string: Server=127.0.0.1;Port=8743;Database=HSD;User ID=hsd;Password=hsd
@@ -33,7 +33,7 @@ db_start() {
         CREATE USER IF NOT EXISTS 'hsd'@'localhost' IDENTIFIED BY 'hsd';
         CREATE USER IF NOT EXISTS 'hsd'@'%' IDENTIFIED BY 'hsd';
         GRANT ALL ON HSD.* TO 'hsd'@'localhost'; GRANT ALL ON HSD.* TO 'hsd'@'%';" \
-        && "${client[@]}" HSD <"$HSD_ROOT/006_Core/sql/HSD.sql" \
+        && "${client[@]}" HSD <"$HSD_ROOT/Core/sql/HSD.sql" \
         && "${client[@]}" HSD <"$HSD_ROOT/stubs/hsd_sample.sql" \
         || { echo "db_start: loading HSD failed" >&2; return 1; }
 }

@@ -1,4 +1,4 @@
--- Sample data for the stand-in HSD database (MariaDB, schema in 006_Core/sql/HSD.sql), which
+-- Sample data for the stand-in HSD database (MariaDB, schema in Core/sql/HSD.sql), which
 -- stands in for the real static hotel database. Same cities and hotels as stubs/inventory.json:
 -- every supplier's code of a city is its CityCode, every supplier's code of a hotel its GTHotelId.
 -- Load after HSD.sql: mariadb HSD < hsd_sample.sql
