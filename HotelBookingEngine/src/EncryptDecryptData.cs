@@ -11,9 +11,7 @@ namespace HotelBookingEngine
         /// </summary>
         public static string Encode(string data)
         {
-            byte[] bit = Encoding.UTF8.GetBytes(data);
-            string value1 = Convert.ToBase64String(bit);
-            return value1;
+            return Convert.ToBase64String(Encoding.UTF8.GetBytes(data));
         }
 
         public static string Decode(string data)

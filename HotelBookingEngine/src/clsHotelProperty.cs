@@ -315,8 +315,8 @@ namespace HotelBookingEngine
                         file.Refresh();
                         DateTime time = file.LastWriteTime;
                         // 2880 minutes is two days, measured against local time.
-                        DateTime now = DateTime.Now.AddMinutes(-2880);
-                        if (now > time)
+                        DateTime cutoff = DateTime.Now.AddMinutes(-2880);
+                        if (cutoff > time)
                         {
                             try
                             {
