@@ -97,8 +97,8 @@ namespace HotelCoordinator
         // Reads back the list written at the end of a SEARCH call under "AllSupplier/RS_" plus the
         // TraceId. A PRICE request must carry the same TraceId as the search it follows.
         hotelListXmlTemp = Audit.FetchHotelXml("AllSupplier/RS_" + pRequest.TraceId, "");
-            SerializeDeserialize<ArrayOfAllSupplier> obj = new SerializeDeserialize<ArrayOfAllSupplier>();
-            ArrayOfAllSupplier Result = obj.DeserializeData(hotelListXmlTemp);
+            SerializeDeserialize<ArrayOfAllSupplier> serializer = new SerializeDeserialize<ArrayOfAllSupplier>();
+            ArrayOfAllSupplier Result = serializer.DeserializeData(hotelListXmlTemp);
 
                         // Looks up the name of the requested HotelId in the list saved by the
                         // search step, then keeps every saved entry with exactly that name. One
@@ -151,7 +151,7 @@ namespace HotelCoordinator
                     xmlRoomRS_AllSupplier.LoadXml(Common.Serialize<HotelRoomRS>(roomRS_AllSupplier));
                    
 
-                    _sbCombineResult.Append(xmlRoomRS_AllSupplier.OuterXml.ToString());
+                    _sbCombineResult.Append(xmlRoomRS_AllSupplier.OuterXml);
                 }
 
 
@@ -206,7 +206,7 @@ namespace HotelCoordinator
                         // stay's comma-separated HotelFacility. The result is rebuilt as a
                         // comma-joined string with no leading comma.
                         var allHFacilityApply = response.HotelStays.Select(o => o.BasicPropertyInfo.HotelFacility).Distinct().ToList();
-                        var allHFilterList = response.Filter.BasicAmenities.ToString().Split(',').AsEnumerable().Distinct().ToList();
+                        var allHFilterList = response.Filter.BasicAmenities.Split(',').AsEnumerable().Distinct().ToList();
 
                         string allHFApply = string.Empty;
 
@@ -214,7 +214,7 @@ namespace HotelCoordinator
                         {
                             // The match is exact against the split tokens, so case or spacing
                             // differences do not count as a match.
-                            var checkIFExist = allHFacilityApply.Where(o => !string.IsNullOrEmpty(o) && o.ToString().Split(',').Contains(hfilter)).ToList();
+                            var checkIFExist = allHFacilityApply.Where(o => !string.IsNullOrEmpty(o) && o.Split(',').Contains(hfilter)).ToList();
                             if (checkIFExist.Count > 0)
                                 allHFApply = allHFApply + (string.IsNullOrEmpty(allHFApply) ? hfilter : "," + hfilter);
                         }
@@ -812,13 +812,12 @@ namespace HotelCoordinator
         }
 
         /// <summary>
-        /// Checks rates with the supplier chosen by the numeric source id. The request must be a
-        /// HotelBookRQ at runtime, because every access casts to it.
+        /// Checks rates with the supplier chosen by the numeric source id.
         /// </summary>
         public string CheckRates(CheckRatesRQ pRequest)
         {
             string xmlResult = string.Empty; ;
-            switch (Convert.ToString(((HotelBookRQ)pRequest).Accommodation.SourceId.ToString()))
+            switch (pRequest.Accommodation.SourceId.ToString())
             {
                 case "16":
                     DOTW DOTW = new DOTW();
@@ -828,7 +827,7 @@ namespace HotelCoordinator
                     }
                     catch (Exception ex)
                     {
-                        Audit.Add(((HotelBookRQ)pRequest).TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "DOTW");
+                        Audit.Add(pRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "DOTW");
 
                     }
                     break;
@@ -840,7 +839,7 @@ namespace HotelCoordinator
                     }
                     catch (Exception ex)
                     {
-                        Audit.Add(((HotelBookRQ)pRequest).TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "TotalStay");
+                        Audit.Add(pRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "TotalStay");
 
                     }
                     break;
@@ -852,7 +851,7 @@ namespace HotelCoordinator
                     }
                     catch (Exception ex)
                     {
-                        Audit.Add(((HotelBookRQ)pRequest).TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Olympia");
+                        Audit.Add(pRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Olympia");
 
                     }
                     break;
@@ -864,7 +863,7 @@ namespace HotelCoordinator
                     }
                     catch (Exception ex)
                     {
-                        Audit.Add(((HotelBookRQ)pRequest).TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "WebbedsSunHotels");
+                        Audit.Add(pRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "WebbedsSunHotels");
 
                     }
                     break;
@@ -876,7 +875,7 @@ namespace HotelCoordinator
                     }
                     catch (Exception ex)
                     {
-                        Audit.Add(((HotelBookRQ)pRequest).TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Stuba");
+                        Audit.Add(pRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Stuba");
 
                     }
                     break;
@@ -888,7 +887,7 @@ namespace HotelCoordinator
                     }
                     catch (Exception ex)
                     {
-                        Audit.Add(((HotelBookRQ)pRequest).TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "TBO");
+                        Audit.Add(pRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "TBO");
 
                     }
                     break;
@@ -900,25 +899,25 @@ namespace HotelCoordinator
                     }
                     catch (Exception ex)
                     {
-                        Audit.Add(((HotelBookRQ)pRequest).TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "YouTravel");
+                        Audit.Add(pRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "YouTravel");
 
                     }
                     break;
                 default:
                     // An unknown source id is logged and xmlResult stays empty.
-                    Audit.Add(((HotelBookRQ)pRequest).TraceId, EventType.Exception.ToString(), "No Supplier Found " + ((HotelRefType)((HotelBookRQ)pRequest).Accommodation).SourceId, Common.Serialize<CheckRatesRQ>(pRequest));
+                    Audit.Add(pRequest.TraceId, EventType.Exception.ToString(), "No Supplier Found " + pRequest.Accommodation.SourceId, Common.Serialize<CheckRatesRQ>(pRequest));
                     break;
             }
 
             // Markup is read from the request only after the supplier call, using the same rules
             // as search: first entry, non-zero, not agent 1083.
-            if (((HotelBookRQ)pRequest).Markup != null && ((HotelBookRQ)pRequest).Markup.Count > 0 && ((HotelBookRQ)pRequest).Markup[0].MarkupPercentage != 0 && ((HotelBookRQ)pRequest).Agent.AgentId != 1083)
-                Markup = ((HotelBookRQ)pRequest).Markup[0].MarkupPercentage;
+            if (pRequest.Markup != null && pRequest.Markup.Count > 0 && pRequest.Markup[0].MarkupPercentage != 0 && pRequest.Agent.AgentId != 1083)
+                Markup = pRequest.Markup[0].MarkupPercentage;
 
             // When the supplier call failed, xmlResult is empty and this step receives an empty
             // string.
             CheckRatesRS responseCheckRates = Common.Deserialize<CheckRatesRS>(xmlResult);
-                responseCheckRates.Currency = ((HotelBookRQ)pRequest).GeneralInfo.RequestedCurrency;
+                responseCheckRates.Currency = pRequest.GeneralInfo.RequestedCurrency;
                     if (Markup != 0)
                     {
                         if (responseCheckRates != null)
@@ -956,7 +955,7 @@ namespace HotelCoordinator
         public string Book(HotelBookRQ pRequest)
         {
             string xmlResult = string.Empty; ;
-            switch (Convert.ToString(((HotelRefType)pRequest.Accommodation).SourceId))
+            switch (Convert.ToString(pRequest.Accommodation.SourceId))
             {
                 case "1":
                     Lanvano lanvano = new Lanvano();
@@ -966,7 +965,7 @@ namespace HotelCoordinator
                     }
                     catch (Exception ex)
                     {
-                        Audit.Add(((HotelBookRQ)pRequest).TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Lanvano");
+                        Audit.Add(pRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Lanvano");
 
                     }
                     break;
@@ -978,7 +977,7 @@ namespace HotelCoordinator
                     }
                     catch (Exception ex)
                     {
-                        Audit.Add(((HotelBookRQ)pRequest).TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "ASA");
+                        Audit.Add(pRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "ASA");
 
                     }
                     break;
@@ -990,7 +989,7 @@ namespace HotelCoordinator
                     }
                     catch (Exception ex)
                     {
-                        Audit.Add(((HotelBookRQ)pRequest).TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "DOTW");
+                        Audit.Add(pRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "DOTW");
 
                     }
                     break;
@@ -1003,7 +1002,7 @@ namespace HotelCoordinator
                     }
                     catch (Exception ex)
                     {
-                        Audit.Add(((HotelBookRQ)pRequest).TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "TotalStay");
+                        Audit.Add(pRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "TotalStay");
 
                     }
                     break;
@@ -1016,7 +1015,7 @@ namespace HotelCoordinator
                     }
                     catch (Exception ex)
                     {
-                        Audit.Add(((HotelBookRQ)pRequest).TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "WebbedsSunHotels");
+                        Audit.Add(pRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "WebbedsSunHotels");
 
                     }
                     break;
@@ -1028,7 +1027,7 @@ namespace HotelCoordinator
                     }
                     catch (Exception ex)
                     {
-                        Audit.Add(((HotelBookRQ)pRequest).TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "RateHawk");
+                        Audit.Add(pRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "RateHawk");
 
                     }
                     break;
@@ -1040,7 +1039,7 @@ namespace HotelCoordinator
                     }
                     catch (Exception ex)
                     {
-                        Audit.Add(((HotelBookRQ)pRequest).TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Olympia");
+                        Audit.Add(pRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Olympia");
 
                     }
                     break;
@@ -1052,7 +1051,7 @@ namespace HotelCoordinator
                     }
                     catch (Exception ex)
                     {
-                        Audit.Add(((HotelBookRQ)pRequest).TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Lantenix");
+                        Audit.Add(pRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "Lantenix");
 
                     }
                     break;
@@ -1093,7 +1092,7 @@ namespace HotelCoordinator
                     }
                     break;
                 default:
-                    Audit.Add(pRequest.TraceId, EventType.Exception.ToString(), "No Supplier Found " + ((HotelRefType)pRequest.Accommodation).SourceId, Common.Serialize<HotelBookRQ>(pRequest));
+                    Audit.Add(pRequest.TraceId, EventType.Exception.ToString(), "No Supplier Found " + pRequest.Accommodation.SourceId, Common.Serialize<HotelBookRQ>(pRequest));
                     break;
             }
 
@@ -1112,12 +1111,12 @@ namespace HotelCoordinator
                     {
                         if (responseBooking.CancelPolicies != null && responseBooking.CancelPolicies.CancelPenalties != null && responseBooking.CancelPolicies.CancelPenalties.Count() > 0)
                         {
-                            for (int bookingMarkup = 0; bookingMarkup <= responseBooking.CancelPolicies.CancelPenalties.Count() - 1; bookingMarkup++)
+                            for (int j = 0; j <= responseBooking.CancelPolicies.CancelPenalties.Count() - 1; j++)
                             {
                                 // For example, a ChargeableRateInfo penalty of 80.00 at markup 5
                                 // becomes 84.00.
-                                if (responseBooking.CancelPolicies.CancelPenalties[bookingMarkup].AmountPercent.BasisType == AmountPercentTypeBasisType.ChargeableRateInfo)
-                                    responseBooking.CancelPolicies.CancelPenalties[bookingMarkup].AmountPercent.Amount = Math.Round(responseBooking.CancelPolicies.CancelPenalties[bookingMarkup].AmountPercent.Amount + (responseBooking.CancelPolicies.CancelPenalties[bookingMarkup].AmountPercent.Amount) * Markup / 100, 2);
+                                if (responseBooking.CancelPolicies.CancelPenalties[j].AmountPercent.BasisType == AmountPercentTypeBasisType.ChargeableRateInfo)
+                                    responseBooking.CancelPolicies.CancelPenalties[j].AmountPercent.Amount = Math.Round(responseBooking.CancelPolicies.CancelPenalties[j].AmountPercent.Amount + (responseBooking.CancelPolicies.CancelPenalties[j].AmountPercent.Amount) * Markup / 100, 2);
                             }
                         }
                     }
@@ -1126,7 +1125,7 @@ namespace HotelCoordinator
             }
             catch (Exception ex)
             {
-                Audit.Add(((HotelBookRQ)pRequest).TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "BookingMarkupError");
+                Audit.Add(pRequest.TraceId, EventType.Exception.ToString(), ex.Message, ex.ToString(), "BookingMarkupError");
 
             }
             return xmlResult;
