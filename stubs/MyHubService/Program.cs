@@ -1,6 +1,6 @@
 // Stand-in for the back-office service MyHubService, which can't be had here. A self-hosted WCF
 // service (BasicHttpBinding, http://127.0.0.1:8741/MyHubService.svc) implementing the very contract the
-// Handler calls (009_Handler/src/MyHubService/Reference.cs). Agents, supplier mappings, markups and
+// Handler calls (Handler/src/MyHubService/Reference.cs). Agents, supplier mappings, markups and
 // rates come from stubs/backoffice.json; the bookings, holds and supplier references it is given are
 // kept in memory and answered back; e-mails are appended to <run-folder>/mail.txt.
 // Usage: mono MyHubService.exe <run-folder>
