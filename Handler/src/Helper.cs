@@ -54,11 +54,11 @@ namespace Handler
 
         public static List<AgentSupplierMapping> GetAgentSupplierMapping(long AgentId)
         {
-            List<AgentSupplierMapping> CreditList = (List<AgentSupplierMapping>)WCFCache.Current["AgentSupplierMapping"];
-            if (CreditList == null || CreditList.Count == 0)
+            List<AgentSupplierMapping> mappings = (List<AgentSupplierMapping>)WCFCache.Current["AgentSupplierMapping"];
+            if (mappings == null || mappings.Count == 0)
             {
-                DataTable dtUser = new MyHubService.MyHubServiceClient().GetDMCAgentSupplierMapping(ApiUserName, ApiPassword).Tables[0];
-                CreditList = (from x in dtUser.AsEnumerable().Where(x => x.Field<int>("ComponentTypeId") == 1)
+                DataTable dtMapping = new MyHubService.MyHubServiceClient().GetDMCAgentSupplierMapping(ApiUserName, ApiPassword).Tables[0];
+                mappings = (from x in dtMapping.AsEnumerable().Where(x => x.Field<int>("ComponentTypeId") == 1)
                               select new AgentSupplierMapping
                               {
                                   AgentId = x.Field<long>("AgentId"),
@@ -71,11 +71,11 @@ namespace Handler
                                   LiveMiscellaneousField = x.Field<string>("MiscellaneousField")
                               }
                          ).ToList();
-                WCFCache.Current["AgentSupplierMapping"] = CreditList;
+                WCFCache.Current["AgentSupplierMapping"] = mappings;
             }
 
 
-            return CreditList.Where(x => x.AgentId == AgentId).ToList();
+            return mappings.Where(x => x.AgentId == AgentId).ToList();
         }
 
         public static List<Markup> GetMarkup(int MarkupLevel)
@@ -95,10 +95,10 @@ namespace Handler
 
         public static List<CurrencyConversion> GetConversionRate(string ToCurrency)
         {
-            List<CurrencyConversion> Markups = new List<CurrencyConversion>();
-            if (Markups == null || Markups.Count == 0)
+            List<CurrencyConversion> conversionRates = new List<CurrencyConversion>();
+            if (conversionRates == null || conversionRates.Count == 0)
             {
-                Markups = new List<CurrencyConversion>();
+                conversionRates = new List<CurrencyConversion>();
                 string CurrencyStr = (new MyHubService.MyHubServiceClient()).GetConversionRate(ApiUserName, ApiPassword);
 
                 XmlTextReader xmlSREdr = new XmlTextReader(new System.IO.StringReader(CurrencyStr));
@@ -110,7 +110,7 @@ namespace Handler
                 {
                     foreach (DataRow dr in Cds.Tables[0].Rows)
                     {
-                        Markups.Add(new CurrencyConversion()
+                        conversionRates.Add(new CurrencyConversion()
                         {
                             FromCurrency = Convert.ToString(dr["FromCurrency"]),
                             ToCurrency = Convert.ToString(dr["ToCurrency"]),
@@ -120,8 +120,7 @@ namespace Handler
                 }
 
             }
-            var CurrOBJ = Markups.Where(x => x.ToCurrency == ToCurrency).ToList();
-            return CurrOBJ;
+            return conversionRates.Where(x => x.ToCurrency == ToCurrency).ToList();
         }
 
         public static string SerializeError(string ShortText, string TraceId)

@@ -28,8 +28,7 @@ namespace Handler
             {
                 XmlDocument xDoc = new XmlDocument();
                 string RqName = string.Empty;
-                Guid traceId = Guid.NewGuid();
-                string _traceId = traceId.ToString();
+                string _traceId = Guid.NewGuid().ToString();
                 try
                 {
                     pRequest = pRequest.Trim().Replace(" & ", " &amp; ");
@@ -140,7 +139,7 @@ namespace Handler
                             break;
                         case "GetSupplierIdBySourceId":
                             GetSupplierIdBySourceId gs = Core.Common.Deserialize<GetSupplierIdBySourceId>(pRequest);
-                            data = Helper.GetAgentSupplierMapping(gs.AgentId).Where(x => x.SupplierCode.ToUpper() == ((HotelSource1)Convert.ToInt32(gs.SourceId)).ToString())
+                            data = Helper.GetAgentSupplierMapping(gs.AgentId).Where(x => x.SupplierCode.ToUpper() == ((HotelSource1)gs.SourceId).ToString())
                                    .FirstOrDefault().SupplierId.ToString();
                             break;
                     }
@@ -158,8 +157,7 @@ namespace Handler
             }
             else
             {
-                Guid traceId = Guid.NewGuid();
-                string _traceId = traceId.ToString();
+                string _traceId = Guid.NewGuid().ToString();
                 Core.Audit.Add(_traceId, Core.EventType.Exception.ToString(), "Request is blank", "", "", false, "", "", 0, 0);
                 data = Helper.SerializeError("Request is blank", _traceId);
             }
@@ -188,7 +186,7 @@ namespace Handler
                     {
 
                         HotelCity city = new HotelCity();
-                        pRequest.Request.HotelCity = city.Load(Convert.ToInt32(pRequest.Request.HotelCity.GTCityId), Convert.ToInt32(pRequest.Request.HotelCity.DestinationId), pRequest.Request.HotelRef != null && !string.IsNullOrEmpty(pRequest.Request.HotelRef.HotelId) ? pRequest.Request.HotelRef.HotelId.ToString().Contains('|') ? pRequest.EchoToken.ToString().ToUpper() == "PRICE" ? Convert.ToInt32(pRequest.Request.HotelRef.HotelId.ToString().Split('|')[0] == "" ? "0" : pRequest.Request.HotelRef.HotelId.ToString().Split('|')[0]) : 0 : Convert.ToInt32(pRequest.Request.HotelRef.HotelId) : 0, "");
+                        pRequest.Request.HotelCity = city.Load(pRequest.Request.HotelCity.GTCityId, pRequest.Request.HotelCity.DestinationId, pRequest.Request.HotelRef != null && !string.IsNullOrEmpty(pRequest.Request.HotelRef.HotelId) ? pRequest.Request.HotelRef.HotelId.ToString().Contains('|') ? pRequest.EchoToken.ToString().ToUpper() == "PRICE" ? Convert.ToInt32(pRequest.Request.HotelRef.HotelId.ToString().Split('|')[0] == "" ? "0" : pRequest.Request.HotelRef.HotelId.ToString().Split('|')[0]) : 0 : Convert.ToInt32(pRequest.Request.HotelRef.HotelId) : 0, "");
                     }
                     catch (Exception ex)
                     {
