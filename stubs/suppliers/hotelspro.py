@@ -1,4 +1,4 @@
-"""Stand-in for the HotelsPro (code PRO) JSON API, read by 010_HotelSources/src/HotelsProSupplier.cs
+"""Stand-in for the HotelsPro (code PRO) JSON API, read by HotelSources/HotelsPro/src/HotelsProSupplier.cs
 
 One operation: GET /hotelspro/search/?pax=..&checkin=..&checkout=..&{hotel_code=|destination_code=}..
 with Basic authentication, answered {"currency", "hotels": [{"hotel_code", "rooms": [...]}]}; each room
