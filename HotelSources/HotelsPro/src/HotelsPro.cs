@@ -26,7 +26,7 @@ namespace HotelSources
                 if (getCredentials(pSearchRequest.AgentSupplierMapping))
                 {
                     string searchRQ = string.Empty, searchRS = string.Empty;
-                    int sup_status_code=0,parse_status_code=0;
+                    int supplierCount=0,parseCount=0;
                     this._searchRequest = pSearchRequest;
                     traceid = _searchRequest.TraceId;
 
@@ -55,10 +55,10 @@ namespace HotelSources
                             {
                                 // parsing the supplier returned response using common Search Response
                                 Audit.SaveXml("HP/Search/RS_" + traceid, searchRS, "json");
-                                // GetSearchRS fills the status codes through ref, and the audit
+                                // GetSearchRS fills the counts through ref, and the audit
                                 // entry below records them.
-                                GetSearchRS(searchRS, ref response, ref sup_status_code, ref parse_status_code);
-                                Audit.Add(traceid, EventType.SearchRQHotel.ToString(), "successfull supplier interation", string.Empty, HotelSource.HotelsPro.ToString(), true, searchRQ, searchRS, sup_status_code, parse_status_code);
+                                GetSearchRS(searchRS, ref response, ref supplierCount, ref parseCount);
+                                Audit.Add(traceid, EventType.SearchRQHotel.ToString(), "successfull supplier interation", string.Empty, HotelSource.HotelsPro.ToString(), true, searchRQ, searchRS, supplierCount, parseCount);
                             }
                             catch (Exception ex)
                             {
@@ -91,12 +91,12 @@ namespace HotelSources
                 /* Retrieve the search RS for mealtype filter */
                 try
                 {
-                    int sup_status_code = 0, parse_status_code = 0;
+                    int supplierCount = 0, parseCount = 0;
                     // The key must match the one Search saves under, "HP/Search/RS_" plus the
                     // trace id. The trace id comes from the last Search or Price call on this
                     // instance.
                     searchRS = Audit.FetchHotelXml("HP/Search/RS_" + traceid, "json");
-                    GetSearchRS(searchRS, ref response, ref sup_status_code, ref parse_status_code);
+                    GetSearchRS(searchRS, ref response, ref supplierCount, ref parseCount);
 
                 }
                 catch (Exception ex)

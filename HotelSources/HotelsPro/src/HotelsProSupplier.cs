@@ -24,8 +24,8 @@ namespace HotelSources
         /// <returns>true when the agent is mapped to HotelsPro</returns>
         private bool getCredentials(List<AgentSupplierMapping> AgentSupplierMapping)
         {
-            string status = string.Empty;
-            return Credentials.getCredentials(AgentSupplierMapping, ref _userName, ref _password, ref status, traceid, "PRO", true);
+            string miscellaneousField = string.Empty;
+            return Credentials.getCredentials(AgentSupplierMapping, ref _userName, ref _password, ref miscellaneousField, traceid, "PRO", true);
         }
 
         /// <summary>
@@ -69,9 +69,9 @@ namespace HotelSources
         /// </summary>
         /// <param name="searchRS">supplier JSON answer</param>
         /// <param name="response">common search response</param>
-        /// <param name="supplierStatus">hotels the supplier returned</param>
-        /// <param name="parseStatus">hotels added</param>
-        private void GetSearchRS(string searchRS, ref HotelSearchRS response, ref int supplierStatus, ref int parseStatus)
+        /// <param name="supplierCount">hotels the supplier returned</param>
+        /// <param name="parseCount">hotels added</param>
+        private void GetSearchRS(string searchRS, ref HotelSearchRS response, ref int supplierCount, ref int parseCount)
         {
             try
             {
@@ -85,7 +85,7 @@ namespace HotelSources
                 }
                 foreach (HotelsProHotel hotel in results.hotels)
                 {
-                    supplierStatus++;
+                    supplierCount++;
                     HotelStay hotelStay = new HotelStay();
                     hotelStay.SourceId = (int)HotelSource.HotelsPro;
                     hotelStay.BasicPropertyInfo = new BasicPropertyInfoType();
@@ -118,7 +118,7 @@ namespace HotelSources
                         hotelStay.BasicPropertyInfo.CnxPolicy = CancelPolicy.getCnxPolicy(deadline, _searchRequest.Agent.PrePaymentDeadline);
                         hotelStay.BasicPropertyInfo.BedType = cheapestMeal;
                         hotelStay.TotalAmount = totalFare;
-                        parseStatus++;
+                        parseCount++;
                         response.HotelStays.Add(hotelStay);
                     }
                 }
@@ -141,9 +141,9 @@ namespace HotelSources
             string roomRS = string.Empty;
             try
             {
-                string[] hotelCode = hotelId.Split('|');
+                string[] hotelIdParts = hotelId.Split('|');
                 HotelsProSearchRS results = JsonConvert.DeserializeObject<HotelsProSearchRS>(searchRS);
-                HotelsProHotel hotel = results.hotels.FirstOrDefault(h => h.hotel_code == hotelCode[1]);
+                HotelsProHotel hotel = results.hotels.FirstOrDefault(h => h.hotel_code == hotelIdParts[1]);
                 if (hotel != null)
                 {
                     decimal conversionRate = results.currency == _searchRequest.GeneralInfo.RequestedCurrency ? 1 : _searchRequest.CurrencyConversion.Where(x => x.FromCurrency == results.currency).FirstOrDefault().CurrentConversionFactor;
@@ -156,7 +156,7 @@ namespace HotelSources
                     objHotelRoom.SourceId = (int)HotelSource.HotelsPro;
                     objHotelRoom.HotelCode = hotel.hotel_code;
                     HotelStaticData objStaticData = new HotelStaticData();
-                    objStaticData.GTHotelId = hotelCode[0];
+                    objStaticData.GTHotelId = hotelIdParts[0];
                     DataSet dsHotelData = objStaticData.GetHotelDetailByGTHotelId();
                     if (dsHotelData != null)
                         HotelProperty.GetHotelData(ref objHotelRoom, dsHotelData, ref objAmenities, ref otherAmenities);
