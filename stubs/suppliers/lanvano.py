@@ -1,5 +1,5 @@
 """Stand-in for Lanvano's SOAP 1.2 interface (MSIv7), as read by
-011_HotelSources/src/HotelSources/Lanvano.cs: hotelSearchRequest, hotelBookingRequest and
+HotelSources/Lanvano/src/Lanvano.cs: hotelSearchRequest, hotelBookingRequest and
 cancellationRequest, answered un-namespaced inside the SOAP envelope, errors in <errors>."""
 import xml.etree.ElementTree as ET
 from datetime import date, timedelta
