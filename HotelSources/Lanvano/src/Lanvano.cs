@@ -42,7 +42,6 @@ namespace HotelSources
 
         public Lanvano()
         {
-            HotelSearchRQ _searchRequest = new HotelSearchRQ();
         }
 
         public void Search(HotelSearchRQ pSearchRequest, ref HotelSearchRS response)
@@ -354,7 +353,7 @@ namespace HotelSources
                         {
                             sb.Append("<guest>");
                             sb.Append("<type>CHD</type>");
-                            sb.Append("<age>" + SecurityElement.Escape(_guest.Age.Split(',')[k].ToString()) + "</age>");
+                            sb.Append("<age>" + SecurityElement.Escape(_guest.Age.Split(',')[k]) + "</age>");
                             sb.Append("</guest>");
                         }
                     }
@@ -397,7 +396,7 @@ namespace HotelSources
                 doc.LoadXml(searchRS);
                 string meals = string.Empty;
                 XmlNodeList hotelList = doc.GetElementsByTagName("hotelSearchResponse");
-                XmlNode tmpErrorNode = null;
+                XmlNode infoNode = null;
                 // GetElementsByTagName never returns null, so this block always runs once LoadXml
                 // succeeds.
                 if (hotelList != null)
@@ -427,14 +426,14 @@ namespace HotelSources
                         HotelProperty.GetCommonHotelInfo(_searchRequest.dsHotelData, "Lanvano", ref response, ref stay);
                         // With a meal filter, the hotel code carries "|mealType". That is how the
                         // meal later reaches GetRoomRS as the third '|' part of the hotel id.
-                        stay.BasicPropertyInfo.HotelCode += !string.IsNullOrEmpty(_searchRequest.Request.MealType) ? "|" + _searchRequest.Request.MealType.ToString() : "";
-                        tmpErrorNode = node["hotelInfo"]["hotelName"];
-                        if (tmpErrorNode != null && string.IsNullOrEmpty(stay.BasicPropertyInfo.HotelName))
-                            stay.BasicPropertyInfo.HotelName = tmpErrorNode.InnerText;
-                        tmpErrorNode = node["hotelInfo"]["starRating"];
-                        if (tmpErrorNode != null && string.IsNullOrEmpty(stay.BasicPropertyInfo.StarRating))
+                        stay.BasicPropertyInfo.HotelCode += !string.IsNullOrEmpty(_searchRequest.Request.MealType) ? "|" + _searchRequest.Request.MealType : "";
+                        infoNode = node["hotelInfo"]["hotelName"];
+                        if (infoNode != null && string.IsNullOrEmpty(stay.BasicPropertyInfo.HotelName))
+                            stay.BasicPropertyInfo.HotelName = infoNode.InnerText;
+                        infoNode = node["hotelInfo"]["starRating"];
+                        if (infoNode != null && string.IsNullOrEmpty(stay.BasicPropertyInfo.StarRating))
                         {
-                            stay.BasicPropertyInfo.StarRating = HotelProperty.GetStarRating(tmpErrorNode.InnerText.Replace("*", "").Replace("+", "").Trim());
+                            stay.BasicPropertyInfo.StarRating = HotelProperty.GetStarRating(infoNode.InnerText.Replace("*", "").Replace("+", "").Trim());
                             // Ratings build a comma-separated list. Contains is a substring test,
                             // so a rating contained in one already listed is not added again.
                             if (response.Filter.HotelRating == null || !response.Filter.HotelRating.Contains(stay.BasicPropertyInfo.StarRating))
@@ -443,13 +442,13 @@ namespace HotelSources
                         hotelList = node.SelectNodes("alerts/alert");
                         if (hotelList != null && hotelList.Count > 0)
                         {
-                            foreach (XmlNode offer in hotelList)
+                            foreach (XmlNode alert in hotelList)
                             {
                                 // Supplier alerts become HTML in the description: each is a bold
                                 // title, an optional "from X to Y" range and the text, with
                                 // entries separated by <br/>. This assumes title and description
                                 // exist, and toDate whenever fromDate is present.
-                                stay.BasicPropertyInfo.HotelDescription += (!string.IsNullOrEmpty(stay.BasicPropertyInfo.HotelDescription) ? "<br/>" : "") + "<b>" + offer.SelectSingleNode("title").InnerText + (offer.SelectSingleNode("fromDate") != null ? " from " + offer.SelectSingleNode("fromDate").InnerText + " to " + offer.SelectSingleNode("toDate").InnerText : "") + "<b>:-" + offer.SelectSingleNode("description").InnerText;
+                                stay.BasicPropertyInfo.HotelDescription += (!string.IsNullOrEmpty(stay.BasicPropertyInfo.HotelDescription) ? "<br/>" : "") + "<b>" + alert.SelectSingleNode("title").InnerText + (alert.SelectSingleNode("fromDate") != null ? " from " + alert.SelectSingleNode("fromDate").InnerText + " to " + alert.SelectSingleNode("toDate").InnerText : "") + "<b>:-" + alert.SelectSingleNode("description").InnerText;
                             }
                         }
 
@@ -483,7 +482,7 @@ namespace HotelSources
                                     // A comma decimal separator is turned into a dot before
                                     // Convert.ToDecimal, which still parses using the current
                                     // culture.
-                                    price = Convert.ToString(rate.SelectSingleNode("roomTotalPrice/price").InnerText.Replace(",", "."));
+                                    price = rate.SelectSingleNode("roomTotalPrice/price").InnerText.Replace(",", ".");
                                     if (strRoomPrice1 == 0 || strRoomPrice1 > Convert.ToDecimal(price))
                                     {
                                         meals1 = HotelBookingEngine.MapHotelBoardBasis.GetMappedBoardBasis(rate.SelectSingleNode("mealBasis/@mealBasisCode").Value);
@@ -496,7 +495,7 @@ namespace HotelSources
                                 {
                                     if (rate.SelectNodes("roomNumbers/roomNumber").Cast<XmlNode>().Where(n => n.InnerText == "2").FirstOrDefault() != null)
                                     {
-                                        price = Convert.ToString(rate.SelectSingleNode("roomTotalPrice/price").InnerText.Replace(",", "."));
+                                        price = rate.SelectSingleNode("roomTotalPrice/price").InnerText.Replace(",", ".");
                                         if (strRoomPrice2 == 0 || strRoomPrice2 > Convert.ToDecimal(price))
                                         {
                                             meals2 = HotelBookingEngine.MapHotelBoardBasis.GetMappedBoardBasis(rate.SelectSingleNode("mealBasis/@mealBasisCode").Value);
@@ -509,7 +508,7 @@ namespace HotelSources
                                     {
                                         if (rate.SelectNodes("roomNumbers/roomNumber").Cast<XmlNode>().Where(n => n.InnerText == "3").FirstOrDefault() != null)
                                         {
-                                            price = Convert.ToString(rate.SelectSingleNode("roomTotalPrice/price").InnerText.Replace(",", "."));
+                                            price = rate.SelectSingleNode("roomTotalPrice/price").InnerText.Replace(",", ".");
                                             if (strRoomPrice3 == 0 || strRoomPrice3 > Convert.ToDecimal(price))
                                             {
                                                 meals3 = HotelBookingEngine.MapHotelBoardBasis.GetMappedBoardBasis(rate.SelectSingleNode("mealBasis/@mealBasisCode").Value);
@@ -523,7 +522,7 @@ namespace HotelSources
                                     {
                                         if (rate.SelectNodes("roomNumbers/roomNumber").Cast<XmlNode>().Where(n => n.InnerText == "4").FirstOrDefault() != null)
                                         {
-                                            price = Convert.ToString(rate.SelectSingleNode("roomTotalPrice/price").InnerText.Replace(",", "."));
+                                            price = rate.SelectSingleNode("roomTotalPrice/price").InnerText.Replace(",", ".");
                                             if (strRoomPrice4 == 0 || strRoomPrice4 > Convert.ToDecimal(price))
                                             {
                                                 meals4 = HotelBookingEngine.MapHotelBoardBasis.GetMappedBoardBasis(rate.SelectSingleNode("mealBasis/@mealBasisCode").Value);
@@ -610,7 +609,7 @@ namespace HotelSources
             try
             {
                 #region Initialization
-                string[] MultiUnit = hotelId.Split('|');
+                string[] hotelIdParts = hotelId.Split('|');
                 string meal = string.Empty;
                 if (hotelId.Split('|').Count() > 2)
                 {
@@ -654,7 +653,7 @@ namespace HotelSources
                         Category = string.Empty;
                         // Only the hotel whose productCode equals the second '|' part of hotelId
                         // is processed. If none matches, result stays empty.
-                        if (node.SelectSingleNode("productCode").InnerText == MultiUnit[1])
+                        if (node.SelectSingleNode("productCode").InnerText == hotelIdParts[1])
                         {
                             SerializeDeserialize<Hotel> hoteldetail = new SerializeDeserialize<Hotel>();
                             Hotel hoteldata = hoteldetail.DeserializeData(node.OuterXml);
@@ -663,7 +662,7 @@ namespace HotelSources
                             GTAHotelRoom.HotelCode = node.SelectSingleNode("productCode").InnerText;
 
                             HotelStaticData _hsd = new HotelStaticData();
-                            _hsd.GTHotelId = MultiUnit[0];
+                            _hsd.GTHotelId = hotelIdParts[0];
                             // dsHotelData is replaced with data for this one GT hotel, which
                             // overwrites the country-wide set cached during search.
                             _searchRequest.dsHotelData = _hsd.GetHotelDetailByGTHotelId();
@@ -680,7 +679,7 @@ namespace HotelSources
 
                             priceRSNode = node.SelectSingleNode("hotelInfo/cityName");
                             if (string.IsNullOrEmpty(GTAHotelRoom.CityName) && priceRSNode != null)
-                                GTAHotelRoom.CityName = Convert.ToString(priceRSNode.InnerText);
+                                GTAHotelRoom.CityName = priceRSNode.InnerText;
 
                             HotelProperty.GetCityInfo(ref GTAHotelRoom, _searchRequest.Request.HotelCity);
 
@@ -700,13 +699,13 @@ namespace HotelSources
                                     // Meal matching is case-insensitive and treats "&" and "AND"
                                     // as equal. "Bed & Breakfast" in the filter matches "Bed and
                                     // breakfast" from GetBoardBasis.
-                                    R1 = R1.Where(o => meal.ToString().ToUpper().Replace("&", "AND").Split(',').Contains(GetBoardBasis(o.MealBasis.MealBasisCode).ToUpper().Replace("&", "AND"))).ToList();
+                                    R1 = R1.Where(o => meal.ToUpper().Replace("&", "AND").Split(',').Contains(GetBoardBasis(o.MealBasis.MealBasisCode).ToUpper().Replace("&", "AND"))).ToList();
                                 }
-                                foreach (var RM1 in R1.AsEnumerable().Select(RM1 => new { RM1 }))
+                                foreach (var combo in R1.AsEnumerable().Select(RM1 => new { RM1 }))
                                 {
                                     List<RoomOption> RO = new List<RoomOption>();
 
-                                    RO.Add(RM1.RM1);
+                                    RO.Add(combo.RM1);
 
                                     TotalRoomOptions.Add(RO);
                                 }
@@ -717,19 +716,19 @@ namespace HotelSources
                                 List<RoomOption> R2 = hoteldata.RoomOptions.RoomOption.Where(o => o.RoomNumbers.RoomNumber.ToList().Contains("2")).OrderBy(o => Convert.ToDecimal(o.RoomTotalPrice.Price)).ToList();
                                 if (!string.IsNullOrEmpty(meal))
                                 {
-                                    R1 = R1.Where(o => meal.ToString().ToUpper().Replace("&", "AND").Split(',').Contains(GetBoardBasis(o.MealBasis.MealBasisCode).ToUpper().Replace("&", "AND"))).ToList();
-                                    R2 = R2.Where(o => meal.ToString().ToUpper().Replace("&", "AND").Split(',').Contains(GetBoardBasis(o.MealBasis.MealBasisCode).ToUpper().Replace("&", "AND"))).ToList();
+                                    R1 = R1.Where(o => meal.ToUpper().Replace("&", "AND").Split(',').Contains(GetBoardBasis(o.MealBasis.MealBasisCode).ToUpper().Replace("&", "AND"))).ToList();
+                                    R2 = R2.Where(o => meal.ToUpper().Replace("&", "AND").Split(',').Contains(GetBoardBasis(o.MealBasis.MealBasisCode).ToUpper().Replace("&", "AND"))).ToList();
                                 }
 
                                 // This is a cartesian product: 5 options for room 1 and 4 for room
                                 // 2 give 20 two-room combinations. An empty list for any room
                                 // yields none.
-                                foreach (var RM1 in R1.AsEnumerable().SelectMany(RM1 => R2.AsEnumerable(), (RM1, RM2) => new { RM1, RM2 }))
+                                foreach (var combo in R1.AsEnumerable().SelectMany(RM1 => R2.AsEnumerable(), (RM1, RM2) => new { RM1, RM2 }))
                                 {
                                     List<RoomOption> RO = new List<RoomOption>();
 
-                                    RO.Add(RM1.RM1);
-                                    RO.Add(RM1.RM2);
+                                    RO.Add(combo.RM1);
+                                    RO.Add(combo.RM2);
 
 
                                     TotalRoomOptions.Add(RO);
@@ -743,18 +742,18 @@ namespace HotelSources
                                 List<RoomOption> R3 = hoteldata.RoomOptions.RoomOption.Where(o => o.RoomNumbers.RoomNumber.ToList().Contains("3")).OrderBy(o => Convert.ToDecimal(o.RoomTotalPrice.Price)).ToList();
                                 if (!string.IsNullOrEmpty(meal))
                                 {
-                                    R1 = R1.Where(o => meal.ToString().ToUpper().Replace("&", "AND").Split(',').Contains(GetBoardBasis(o.MealBasis.MealBasisCode).ToUpper().Replace("&", "AND"))).ToList();
-                                    R2 = R2.Where(o => meal.ToString().ToUpper().Replace("&", "AND").Split(',').Contains(GetBoardBasis(o.MealBasis.MealBasisCode).ToUpper().Replace("&", "AND"))).ToList();
-                                    R3 = R3.Where(o => meal.ToString().ToUpper().Replace("&", "AND").Split(',').Contains(GetBoardBasis(o.MealBasis.MealBasisCode).ToUpper().Replace("&", "AND"))).ToList();
+                                    R1 = R1.Where(o => meal.ToUpper().Replace("&", "AND").Split(',').Contains(GetBoardBasis(o.MealBasis.MealBasisCode).ToUpper().Replace("&", "AND"))).ToList();
+                                    R2 = R2.Where(o => meal.ToUpper().Replace("&", "AND").Split(',').Contains(GetBoardBasis(o.MealBasis.MealBasisCode).ToUpper().Replace("&", "AND"))).ToList();
+                                    R3 = R3.Where(o => meal.ToUpper().Replace("&", "AND").Split(',').Contains(GetBoardBasis(o.MealBasis.MealBasisCode).ToUpper().Replace("&", "AND"))).ToList();
                                 }
 
-                                foreach (var RM1 in R1.AsEnumerable().SelectMany(RM1 => R2.AsEnumerable(), (RM1, RM2) => new { RM1, RM2 }).SelectMany(d => R3.AsEnumerable(), (d, RM3) => new { d.RM1, d.RM2, RM3 }))
+                                foreach (var combo in R1.AsEnumerable().SelectMany(RM1 => R2.AsEnumerable(), (RM1, RM2) => new { RM1, RM2 }).SelectMany(d => R3.AsEnumerable(), (d, RM3) => new { d.RM1, d.RM2, RM3 }))
                                 {
                                     List<RoomOption> RO = new List<RoomOption>();
 
-                                    RO.Add(RM1.RM1);
-                                    RO.Add(RM1.RM2);
-                                    RO.Add(RM1.RM3);
+                                    RO.Add(combo.RM1);
+                                    RO.Add(combo.RM2);
+                                    RO.Add(combo.RM3);
 
                                     TotalRoomOptions.Add(RO);
                                 }
@@ -767,23 +766,23 @@ namespace HotelSources
                                 List<RoomOption> R4 = hoteldata.RoomOptions.RoomOption.Where(o => o.RoomNumbers.RoomNumber.ToList().Contains("4")).OrderBy(o => Convert.ToDecimal(o.RoomTotalPrice.Price)).ToList();
                                 if (!string.IsNullOrEmpty(meal))
                                 {
-                                    R1 = R1.Where(o => meal.ToString().ToUpper().Replace("&", "AND").Split(',').Contains(GetBoardBasis(o.MealBasis.MealBasisCode).ToUpper().Replace("&", "AND"))).ToList();
-                                    R2 = R2.Where(o => meal.ToString().ToUpper().Replace("&", "AND").Split(',').Contains(GetBoardBasis(o.MealBasis.MealBasisCode).ToUpper().Replace("&", "AND"))).ToList();
-                                    R3 = R3.Where(o => meal.ToString().ToUpper().Replace("&", "AND").Split(',').Contains(GetBoardBasis(o.MealBasis.MealBasisCode).ToUpper().Replace("&", "AND"))).ToList();
-                                    R4 = R4.Where(o => meal.ToString().ToUpper().Replace("&", "AND").Split(',').Contains(GetBoardBasis(o.MealBasis.MealBasisCode).ToUpper().Replace("&", "AND"))).ToList();
+                                    R1 = R1.Where(o => meal.ToUpper().Replace("&", "AND").Split(',').Contains(GetBoardBasis(o.MealBasis.MealBasisCode).ToUpper().Replace("&", "AND"))).ToList();
+                                    R2 = R2.Where(o => meal.ToUpper().Replace("&", "AND").Split(',').Contains(GetBoardBasis(o.MealBasis.MealBasisCode).ToUpper().Replace("&", "AND"))).ToList();
+                                    R3 = R3.Where(o => meal.ToUpper().Replace("&", "AND").Split(',').Contains(GetBoardBasis(o.MealBasis.MealBasisCode).ToUpper().Replace("&", "AND"))).ToList();
+                                    R4 = R4.Where(o => meal.ToUpper().Replace("&", "AND").Split(',').Contains(GetBoardBasis(o.MealBasis.MealBasisCode).ToUpper().Replace("&", "AND"))).ToList();
                                 }
 
-                                foreach (var RM1 in R1.AsEnumerable()
+                                foreach (var combo in R1.AsEnumerable()
                                   .SelectMany(RM1 => R2.AsEnumerable(), (RM1, RM2) => new { RM1, RM2 })
                                   .SelectMany(d => R3.AsEnumerable(), (d, RM3) => new { d.RM1, d.RM2, RM3 })
                                   .SelectMany(d => R4.AsEnumerable(), (d, RM4) => new { d.RM1, d.RM2, d.RM3, RM4 }))
                                 {
                                     List<RoomOption> RO = new List<RoomOption>();
 
-                                    RO.Add(RM1.RM1);
-                                    RO.Add(RM1.RM2);
-                                    RO.Add(RM1.RM3);
-                                    RO.Add(RM1.RM4);
+                                    RO.Add(combo.RM1);
+                                    RO.Add(combo.RM2);
+                                    RO.Add(combo.RM3);
+                                    RO.Add(combo.RM4);
 
                                     TotalRoomOptions.Add(RO);
                                 }
@@ -798,7 +797,7 @@ namespace HotelSources
                             foreach (List<RoomOption> RoomObject in TotalRoomOptions)
                             {
                                 RoomsType roomtype = new RoomsType();
-                                decimal output = 0;
+                                decimal fixedChargeTotal = 0;
                                 int strRoomno = 0;
 
                                 string strCanxvar = string.Empty;
@@ -837,41 +836,41 @@ namespace HotelSources
                                         #region Cancellation Policy
                                         List<CancelPenaltyType> cancelPenaltyLst = new List<CancelPenaltyType>();
                                         int count = 0;
-                                        foreach (CancellationPolicy node1 in RO.CancellationPolicies.CancellationPolicy)
+                                        foreach (CancellationPolicy policy in RO.CancellationPolicies.CancellationPolicy)
                                         {
                                             CommonCancelPolicy chkCommonObj = new CommonCancelPolicy();
                                             CancelPenaltyType cnxStpbl = new CancelPenaltyType();
                                             cnxStpbl.AmountPercent = new AmountPercentType();
                                             cnxStpbl.AmountPercent.BasisType = AmountPercentTypeBasisType.Cancellation;
-                                            if (node1.FullStay != null && node1.FullStay == "true" && node1.CancellationCharge.Amount == null || node1.CancellationCharge.Percentage != null)
+                                            if (policy.FullStay != null && policy.FullStay == "true" && policy.CancellationCharge.Amount == null || policy.CancellationCharge.Percentage != null)
                                             {
                                                 cnxStpbl.AmountPercent.BasisType = AmountPercentTypeBasisType.FullStayCost;
-                                                cnxStpbl.AmountPercent.Percent = Math.Round(Convert.ToDecimal(node1.CancellationCharge.Percentage.Replace(",", ".")), 2);
+                                                cnxStpbl.AmountPercent.Percent = Math.Round(Convert.ToDecimal(policy.CancellationCharge.Percentage.Replace(",", ".")), 2);
                                                 // Percentage charges apply to the converted room
                                                 // price. At 200.00 with a factor of 1 and 25%, the
                                                 // charge is 200.00 × 25.00 / 100 = 50.00. This
                                                 // branch is also taken when FullStay is false but a
                                                 // Percentage exists.
-                                                chkCommonObj.Amount = Math.Round(perRoomPrice * ConversionRate, 2) * Math.Round(Convert.ToDecimal(node1.CancellationCharge.Percentage.Replace(",", ".")), 2) / Math.Round(Convert.ToDecimal(100));
+                                                chkCommonObj.Amount = Math.Round(perRoomPrice * ConversionRate, 2) * Math.Round(Convert.ToDecimal(policy.CancellationCharge.Percentage.Replace(",", ".")), 2) / Math.Round(Convert.ToDecimal(100));
                                             }
-                                            else if (node1.CancellationCharge.Amount != null)
+                                            else if (policy.CancellationCharge.Amount != null)
                                             {
                                                 cnxStpbl.AmountPercent.BasisType = AmountPercentTypeBasisType.Cancellation;
-                                                // output keeps adding fixed amounts across this
+                                                // fixedChargeTotal keeps adding fixed amounts across this
                                                 // combination's policies and rooms. The penalty
                                                 // shows the running sum, while chkCommonObj holds
                                                 // just this policy's amount.
-                                                output += Math.Round(Convert.ToDecimal(node1.CancellationCharge.Amount.Replace(",", ".")), 2);
-                                                cnxStpbl.AmountPercent.Amount = output;
-                                                chkCommonObj.Amount = Math.Round(Convert.ToDecimal(node1.CancellationCharge.Amount.Replace(",", ".")) * ConversionRate, 2);
+                                                fixedChargeTotal += Math.Round(Convert.ToDecimal(policy.CancellationCharge.Amount.Replace(",", ".")), 2);
+                                                cnxStpbl.AmountPercent.Amount = fixedChargeTotal;
+                                                chkCommonObj.Amount = Math.Round(Convert.ToDecimal(policy.CancellationCharge.Amount.Replace(",", ".")) * ConversionRate, 2);
                                             }
                                             // Windows are shifted earlier by the agent's
                                             // prepayment deadline. With check-in on the 20th and a
                                             // deadline of 3, End is the 17th. An appliesFrom of
                                             // the 15th gives Start on the 12th, or today if that
                                             // is already past.
-                                            chkCommonObj.End = Convert.ToDateTime(_searchRequest.Request.StayDateRange.Start).AddDays(-_searchRequest.Agent.PrePaymentDeadline);//expriy date
-                                            chkCommonObj.Start = Convert.ToDateTime(node1.AppliesFrom).AddDays(-_searchRequest.Agent.PrePaymentDeadline).Date >= DateTime.Now.Date ? Convert.ToDateTime(node1.AppliesFrom).AddDays(-_searchRequest.Agent.PrePaymentDeadline) : DateTime.Now.Date;
+                                            chkCommonObj.End = _searchRequest.Request.StayDateRange.Start.AddDays(-_searchRequest.Agent.PrePaymentDeadline);//expriy date
+                                            chkCommonObj.Start = Convert.ToDateTime(policy.AppliesFrom).AddDays(-_searchRequest.Agent.PrePaymentDeadline).Date >= DateTime.Now.Date ? Convert.ToDateTime(policy.AppliesFrom).AddDays(-_searchRequest.Agent.PrePaymentDeadline) : DateTime.Now.Date;
                                             chkCommonObj.Room = strRoomno.ToString();
                                             lstComnCnxPol.Add(chkCommonObj);
                                             // count only lets the first policy of each room into
@@ -882,7 +881,7 @@ namespace HotelSources
                                                 strCanxvar = strCanxvar + "Room" + strRoomno + " " + chkCommonObj.Start.ToString("dd/MM/yyyy") + " Amount " + chkCommonObj.Amount.ToString() + " ";
                                                 count++;
                                             }
-                                            CancelPolicy.getCancelPolicyDeadLine(ref cnxStpbl, _searchRequest.Agent, Convert.ToDateTime(node1.AppliesFrom), Convert.ToDateTime(_searchRequest.Request.StayDateRange.Start) < Convert.ToDateTime(node1.AppliesFrom) ? Convert.ToDateTime(node1.AppliesFrom) : Convert.ToDateTime(_searchRequest.Request.StayDateRange.Start), traceid, "Lanvano", ref cancelPenaltyLst);
+                                            CancelPolicy.getCancelPolicyDeadLine(ref cnxStpbl, _searchRequest.Agent, Convert.ToDateTime(policy.AppliesFrom), _searchRequest.Request.StayDateRange.Start < Convert.ToDateTime(policy.AppliesFrom) ? Convert.ToDateTime(policy.AppliesFrom) : _searchRequest.Request.StayDateRange.Start, traceid, "Lanvano", ref cancelPenaltyLst);
                                             strCanxStpbl.CancelPenalties = cancelPenaltyLst.ToArray();
                                         }
                                         #endregion Cancellation Policy
@@ -893,8 +892,8 @@ namespace HotelSources
                                         // room price from now until check-in.
                                         CommonCancelPolicy chkCommonObj = new CommonCancelPolicy();
                                         chkCommonObj.Amount = Math.Round(Convert.ToDecimal(RO.RoomTotalPrice.Price.ToString()) * ConversionRate, 2);
-                                        chkCommonObj.End = Convert.ToDateTime(_searchRequest.Request.StayDateRange.Start);
-                                        chkCommonObj.Start = Convert.ToDateTime(DateTime.Now);
+                                        chkCommonObj.End = _searchRequest.Request.StayDateRange.Start;
+                                        chkCommonObj.Start = DateTime.Now;
                                         chkCommonObj.Room = strRoomno.ToString();
                                         lstComnCnxPol.Add(chkCommonObj);
                                         CancelPolicy.getDefaultCancelPolicy(ref strCanxStpbl, _searchRequest.Request.StayDateRange.End);
@@ -922,15 +921,14 @@ namespace HotelSources
 
                                 // A policy that has already started and has a non-zero charge
                                 // makes the whole combination "Non Refundable" below.
-                                List<CommonCancelPolicy> freeCnxList = lstComnCnxPol.Where(o => o.Start.Date <= DateTime.Now.Date && o.Amount != 0).ToList();
+                                List<CommonCancelPolicy> chargedNowList = lstComnCnxPol.Where(o => o.Start.Date <= DateTime.Now.Date && o.Amount != 0).ToList();
                                 lstComnCnxPol = lstComnCnxPol.OrderBy(o => o.Start).ToList();
                                 List<string> DateList = new List<string>();
                                 for (int i = 0; i < lstComnCnxPol.Count(); i++)
                                 {
                                     // Windows are keyed by start and end dates. Identical windows
                                     // from several rooms become one entry after Distinct.
-                                    string dates = lstComnCnxPol[i].Start.Date + "_" + lstComnCnxPol[i].End.Date;
-                                    DateList.Add(dates);
+                                    DateList.Add(lstComnCnxPol[i].Start.Date + "_" + lstComnCnxPol[i].End.Date);
                                 }
                                 DateList = DateList.Distinct().ToList();
                                 List<CancelPenaltyType> CancelList = new List<CancelPenaltyType>();
@@ -940,19 +938,19 @@ namespace HotelSources
                                     // This collects, for each room, its last-starting policy whose
                                     // window covers this window (the tier then in force). Their
                                     // amounts add up to the charge for the period.
-                                    List<CommonCancelPolicy> tmpCnxPeri = lstComnCnxPol.Where(o => o.Start.Date <= Convert.ToDateTime(DateList[i].ToString().Split('_')[0]).Date && o.End.Date >= Convert.ToDateTime(DateList[i].ToString().Split('_')[1]).Date).GroupBy(o => o.Room).Select(g => g.Last()).ToList();
+                                    List<CommonCancelPolicy> tmpCnxPeri = lstComnCnxPol.Where(o => o.Start.Date <= Convert.ToDateTime(DateList[i].Split('_')[0]).Date && o.End.Date >= Convert.ToDateTime(DateList[i].Split('_')[1]).Date).GroupBy(o => o.Room).Select(g => g.Last()).ToList();
                                     // When some rooms are already chargeable and not all rooms
                                     // cover this window, the period ends the day before the next
                                     // window's start, or on the last window at its own end.
-                                    if (freeCnxList.Count > 0 && _searchRequest.Request.Rooms.Count() != tmpCnxPeri.Count())
+                                    if (chargedNowList.Count > 0 && _searchRequest.Request.Rooms.Count() != tmpCnxPeri.Count())
                                     {
                                         CancelPenaltyType strCanxStpbl = new CancelPenaltyType();
                                         AmountPercentType percentTypeNonRefund = new AmountPercentType();
                                         percentTypeNonRefund.Amount = tmpCnxPeri.Sum(o => o.Amount);
                                         percentTypeNonRefund.BasisType = AmountPercentTypeBasisType.Cancellation;
                                         strCanxStpbl.AmountPercent = percentTypeNonRefund;
-                                        strCanxStpbl.Start = Convert.ToDateTime(DateList[i].ToString().Split('_')[0]).Date;
-                                        strCanxStpbl.End = i + 1 < DateList.Count() ? Convert.ToDateTime(DateList[i + 1].ToString().Split('_')[0]).Date.AddDays(-1) : Convert.ToDateTime(DateList[i].ToString().Split('_')[1]).Date;
+                                        strCanxStpbl.Start = Convert.ToDateTime(DateList[i].Split('_')[0]).Date;
+                                        strCanxStpbl.End = i + 1 < DateList.Count() ? Convert.ToDateTime(DateList[i + 1].Split('_')[0]).Date.AddDays(-1) : Convert.ToDateTime(DateList[i].Split('_')[1]).Date;
 
                                         CancelList.Add(strCanxStpbl);
                                     }
@@ -963,14 +961,14 @@ namespace HotelSources
                                         percentTypeNonRefund.Amount = tmpCnxPeri.Sum(o => o.Amount);
                                         percentTypeNonRefund.BasisType = AmountPercentTypeBasisType.Cancellation;
                                         strCanxStpbl.AmountPercent = percentTypeNonRefund;
-                                        strCanxStpbl.Start = Convert.ToDateTime(DateList[i].ToString().Split('_')[0]).Date;
-                                        strCanxStpbl.End = Convert.ToDateTime(DateList[i].ToString().Split('_')[1]).Date;
+                                        strCanxStpbl.Start = Convert.ToDateTime(DateList[i].Split('_')[0]).Date;
+                                        strCanxStpbl.End = Convert.ToDateTime(DateList[i].Split('_')[1]).Date;
 
                                         CancelList.Add(strCanxStpbl);
                                     }
                                 }
                                 // A single window that starts in the future gets a zero-charge
-                                // period from today to the day before it. Line 848 later drops
+                                // period from today to the day before it. The penalties are stored without
                                 // zero-amount entries, so this period is only seen in strCanxvar.
                                 if (DateList.Count() == 1 && CancelList.Count() == 1 && CancelList[0].Start.Date > DateTime.Now.Date)
                                 {
@@ -979,8 +977,8 @@ namespace HotelSources
                                     percentTypeNonRefund.Amount = 0;
                                     percentTypeNonRefund.BasisType = AmountPercentTypeBasisType.Cancellation;
                                     strCanxStpbl.AmountPercent = percentTypeNonRefund;
-                                    strCanxStpbl.Start = Convert.ToDateTime(DateTime.Now.Date);
-                                    strCanxStpbl.End = Convert.ToDateTime(CancelList[0].Start).Date.AddDays(-1);
+                                    strCanxStpbl.Start = DateTime.Now.Date;
+                                    strCanxStpbl.End = CancelList[0].Start.Date.AddDays(-1);
                                     CancelList.Add(strCanxStpbl);
                                 }
                                 CancelList = CancelList.OrderBy(o => o.Start).ToList();
@@ -991,7 +989,7 @@ namespace HotelSources
                                 }
                                 DateTime freeCanxDate = new DateTime();
 
-                                if (freeCnxList.Count() > 0)
+                                if (chargedNowList.Count() > 0)
                                 {
                                     roomtype.CnxPolicy = "Non Refundable"; freeCanxDate = DateTime.Now.Date;
                                 }
@@ -1000,7 +998,7 @@ namespace HotelSources
                                     List<DateTime> startDates = lstComnCnxPol.Select(o => o.Start).Distinct().ToList();
                                     // The free-cancellation date sent in the encoded info is the
                                     // earliest window start plus the prepayment deadline, undoing
-                                    // the shift applied at 734.
+                                    // the shift applied to each window's start.
                                     freeCanxDate = startDates[0]; freeCanxDate = freeCanxDate.AddDays(_searchRequest.Agent.PrePaymentDeadline).Date;
                                     roomtype.CnxPolicy = "Free CXL until " + startDates[0].ToString("dd/MM/yyyy");
                                 }
@@ -1236,7 +1234,7 @@ namespace HotelSources
                     {
                         sb.Append("<guest>");
                         sb.Append("<type>CHD</type>");
-                        sb.Append("<age>" + SecurityElement.Escape(Convert.ToString(BookRequest.Rooms[x].Childs[y].Age)) + "</age>");
+                        sb.Append("<age>" + SecurityElement.Escape(BookRequest.Rooms[x].Childs[y].Age) + "</age>");
                         sb.Append("<paxName>");
                         sb.Append("<firstName>" + SecurityElement.Escape(BookRequest.Rooms[x].Childs[y].FirstName) + "</firstName>");
                         sb.Append("<lastName>" + SecurityElement.Escape(BookRequest.Rooms[x].Childs[y].LastName) + "</lastName>");
@@ -1475,9 +1473,7 @@ namespace HotelSources
         /// </summary>
         private string EncryptInfo(string total, string currency, DateTime dateTime)
         {
-            string result = string.Empty;
-            result = total + "|" + currency + "|" + dateTime.ToString("yyyy-MM-dd");
-            return (EncryptDecryptData.Encode(result));
+            return EncryptDecryptData.Encode(total + "|" + currency + "|" + dateTime.ToString("yyyy-MM-dd"));
         }
     }
 }
