@@ -1,5 +1,5 @@
 """Stand-in for Olympia's OTA2014Compact interface (NewAvailabilityServlet/<op>/OTA2014Compact), as read
-by 012_HotelSources/src/Olympia.cs: hotelavail (OTA_HotelAvailRQ), hotelres (OTA_HotelResRQ, by its
+by HotelSources/Olympia/src/Olympia.cs: hotelavail (OTA_HotelAvailRQ), hotelres (OTA_HotelResRQ, by its
 Transaction: PreBooking checks the rate, Booking books) and hotelcancel (OTA_CancelRQ). Requests come
 in a SOAP 1.1 envelope with a wsse:Security header; answers are bare OTA roots."""
 import xml.etree.ElementTree as ET
