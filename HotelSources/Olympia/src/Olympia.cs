@@ -248,8 +248,8 @@ namespace HotelSources
             searchRQ.Append("<soap-env:Body>");
             searchRQ.Append("<OTA_HotelAvailRQ xmlns='http://parsec.es/hotelapi/OTA2014Compact' DetailLevel='2' CancelPenalties='1'>");
             searchRQ.Append("<HotelSearch AvailableOnly='1'>");
-            searchRQ.Append("<Currency Code='" + SecurityElement.Escape(Convert.ToString(_searchRequest.GeneralInfo.RequestedCurrency)) + "'/>");
-            searchRQ.Append("<GuestCountry Code='" + SecurityElement.Escape(Convert.ToString(_searchRequest.GeneralInfo.ClientCountry)) + "'/>");
+            searchRQ.Append("<Currency Code='" + SecurityElement.Escape(_searchRequest.GeneralInfo.RequestedCurrency) + "'/>");
+            searchRQ.Append("<GuestCountry Code='" + SecurityElement.Escape(_searchRequest.GeneralInfo.ClientCountry) + "'/>");
 
             if (!string.IsNullOrEmpty(_searchRequest.Request.HotelCity.OlympiaHC))
                 searchRQ.Append("<HotelRef HotelCode='" + SecurityElement.Escape(_searchRequest.Request.HotelCity.OlympiaHC.Remove(_searchRequest.Request.HotelCity.OlympiaHC.Length - 1).Substring(1)) + "'/>");
@@ -312,7 +312,7 @@ namespace HotelSources
                         ConversionRate = _searchRequest.CurrencyConversion.Where(x => x.FromCurrency == "GBP").FirstOrDefault().CurrentConversionFactor;
 
                     decimal roomCombinationTotal = 0, roomCombinationPrice = 0;
-                    string currency = string.Empty, boardBasis = string.Empty, bedtype = string.Empty;
+                    string rateAmount = string.Empty, boardBasis = string.Empty, bedtype = string.Empty;
                     if (_searchRequest.dsHotelData == null)
                     {
                         HotelStaticData htlData = new HotelStaticData();
@@ -329,7 +329,7 @@ namespace HotelSources
                         ht.BasicPropertyInfo = new BasicPropertyInfoType();
                         ht.BasicPropertyInfo.HotelCode = hotel["Info"].Attributes["HotelCode"].Value;
                         HotelProperty.GetCommonHotelInfo(_searchRequest.dsHotelData, "Olympia", ref response, ref ht);
-                        ht.BasicPropertyInfo.HotelCode += !string.IsNullOrEmpty(_searchRequest.Request.MealType) ? "|" + _searchRequest.Request.MealType.ToString() : "";
+                        ht.BasicPropertyInfo.HotelCode += !string.IsNullOrEmpty(_searchRequest.Request.MealType) ? "|" + _searchRequest.Request.MealType : "";
                         node1 = hotel["Info"].Attributes["HotelName"];
                         if (node1 != null && string.IsNullOrEmpty(ht.BasicPropertyInfo.HotelName))
                             ht.BasicPropertyInfo.HotelName = hotel["Info"].Attributes["HotelName"].Value;
@@ -342,7 +342,7 @@ namespace HotelSources
                         }
                         node1 = hotel.SelectSingleNode("Info/Image");
                         if (string.IsNullOrEmpty(ht.BasicPropertyInfo.HotelPictures) && node1 != null)
-                            ht.BasicPropertyInfo.HotelPictures = Convert.ToString(node1.InnerText);
+                            ht.BasicPropertyInfo.HotelPictures = node1.InnerText;
                         node1 = hotel.SelectSingleNode("Info/Address");
                         if (node1 != null && node1.SelectSingleNode("AddressLine") != null && (ht.BasicPropertyInfo.Address == null || ht.BasicPropertyInfo.Address.AddressLines == null))
                         {
@@ -357,7 +357,7 @@ namespace HotelSources
                             ht.BasicPropertyInfo.Longitude = node1.Attributes["Lon"].Value;
                         }
                         roomCombinationTotal = 0; roomCombinationPrice = 0;
-                        currency = string.Empty; boardBasis = string.Empty; bedtype = string.Empty;
+                        rateAmount = string.Empty; boardBasis = string.Empty; bedtype = string.Empty;
                         int roomSeq = 1;
                         foreach (RoomStayCandidatesType RM in _searchRequest.Request.Rooms)
                         {
@@ -376,13 +376,13 @@ namespace HotelSources
                                         if (ht.BasicPropertyInfo.Meals == null || !ht.BasicPropertyInfo.Meals.Contains(boardBasis))
                                             ht.BasicPropertyInfo.Meals += (!string.IsNullOrEmpty(ht.BasicPropertyInfo.Meals) ? "," : "") + boardBasis;
 
-                                        currency = item.SelectSingleNode("Total/@Amount").InnerText;
-                                        if (roomCombinationPrice == 0 || roomCombinationPrice > Convert.ToDecimal(currency))
+                                        rateAmount = item.SelectSingleNode("Total/@Amount").InnerText;
+                                        if (roomCombinationPrice == 0 || roomCombinationPrice > Convert.ToDecimal(rateAmount))
                                         {
                                             bedtype = MapHotelBoardBasis.GetMappedBoardBasis(item.Attributes["MealPlan"].InnerText);
                                             if (ht.BasicPropertyInfo.BedType == null || !ht.BasicPropertyInfo.BedType.Contains(bedtype))
                                                 ht.BasicPropertyInfo.BedType += (!string.IsNullOrEmpty(ht.BasicPropertyInfo.BedType) ? "," : "") + bedtype;
-                                            roomCombinationPrice = Math.Round(Convert.ToDecimal(currency), 2);
+                                            roomCombinationPrice = Math.Round(Convert.ToDecimal(rateAmount), 2);
                                             CancelPenaltiesType cnxpenalties = new CancelPenaltiesType();
                                             XmlNodeList cnx = item.SelectNodes("CancelPenalties/CancelPenalty");
                                             if (cnx != null && cnx.Count > 0)
@@ -450,7 +450,7 @@ namespace HotelSources
             string response = string.Empty;
             try
             {
-                string[] value = hotelId.Split('|');
+                string[] hotelIdParts = hotelId.Split('|');
                 string meal = string.Empty;
                 if (hotelId.Split('|').Count() > 2)
                 {
@@ -458,8 +458,8 @@ namespace HotelSources
                 }
                 var result = new HotelRoomRS();
                 List<RoomsType> roomList = new List<RoomsType>();
-                BasicAmenity OtherAmenities = new BasicAmenity();
-                string hotelName = string.Empty;
+                BasicAmenity roomAmenities = new BasicAmenity();
+                string otherFacilities = string.Empty;
                 List<HotelBookingEngine.RoomsType> lstRoomInfo = new List<HotelBookingEngine.RoomsType>();
                 List<HotelBookingEngine.RoomsType> lstRoomInfoMealType = new List<HotelBookingEngine.RoomsType>();
                 List<HotelBookingEngine.Image> lstHotelPics = new List<HotelBookingEngine.Image>();
@@ -485,14 +485,14 @@ namespace HotelSources
                 {
                     foreach (XmlNode hotel in hotels.SelectNodes("//Hotel"))
                     {
-                        if (hotel["Info"].Attributes["HotelCode"].InnerText == value[1])
+                        if (hotel["Info"].Attributes["HotelCode"].InnerText == hotelIdParts[1])
                         {
                             result.HotelCode = hotel["Info"].Attributes["HotelCode"].Value;
                             HotelBookingEngine.HotelStaticData htlData = new HotelBookingEngine.HotelStaticData();
-                            htlData.GTHotelId = value[0];
+                            htlData.GTHotelId = hotelIdParts[0];
                             _searchRequest.dsHotelData = htlData.GetHotelDetailByGTHotelId();
                             if (_searchRequest.dsHotelData != null)
-                                HotelProperty.GetHotelData(ref result, _searchRequest.dsHotelData, ref OtherAmenities, ref hotelName);
+                                HotelProperty.GetHotelData(ref result, _searchRequest.dsHotelData, ref roomAmenities, ref otherFacilities);
                             XmlNode node = hotel["Info"].Attributes["HotelName"];
                             if (node != null && string.IsNullOrEmpty(result.HotelName))
                                 result.HotelName = hotel["Info"].Attributes["HotelName"].Value;
@@ -507,33 +507,33 @@ namespace HotelSources
                             if (node != null && string.IsNullOrEmpty(result.Address))
                             {
                                 if (string.IsNullOrEmpty(result.Address) && node.SelectSingleNode("AddressLine") != null)
-                                    result.Address = Convert.ToString(node.SelectSingleNode("AddressLine").InnerText);
+                                    result.Address = node.SelectSingleNode("AddressLine").InnerText;
                                 if (string.IsNullOrEmpty(result.CityName) && node.SelectSingleNode("CityName") != null)
-                                    result.CityName = Convert.ToString(node.SelectSingleNode("CityName").InnerText);
+                                    result.CityName = node.SelectSingleNode("CityName").InnerText;
                                 if (string.IsNullOrEmpty(result.CountryName) && node.SelectSingleNode("CountryName") != null)
-                                    result.CountryName = Convert.ToString(node.SelectSingleNode("CountryName").InnerText);
+                                    result.CountryName = node.SelectSingleNode("CountryName").InnerText;
                                 if (node.SelectSingleNode("PostalCode") != null)
-                                    result.PostCode = Convert.ToString(node.SelectSingleNode("PostalCode").InnerText);
+                                    result.PostCode = node.SelectSingleNode("PostalCode").InnerText;
                             }
                             HotelProperty.GetCityInfo(ref result, _searchRequest.Request.HotelCity);
                             node = hotel.SelectSingleNode("Info/Contacts");
                             if (node != null && string.IsNullOrEmpty(result.PhoneNo))
                             {
                                 if (node.Attributes["Phone"] != null && node.Attributes["Phone"].InnerText != "")
-                                    result.PhoneNo = Convert.ToString(node.Attributes["Phone"].Value);
+                                    result.PhoneNo = node.Attributes["Phone"].Value;
                                 if (node.Attributes["Fax"] != null && node.Attributes["Fax"].InnerText != "")
-                                    result.FaxNo = Convert.ToString(node.Attributes["Fax"].Value);
+                                    result.FaxNo = node.Attributes["Fax"].Value;
                             }
                             node = hotel.SelectSingleNode("Info/Policy");
                             if (node != null)
                             {
                                 if (node.Attributes["CheckInTime"] != null && node.Attributes["CheckInTime"].InnerText != "")
-                                    result.CheckInTime = Convert.ToString(node.Attributes["CheckInTime"].Value);
+                                    result.CheckInTime = node.Attributes["CheckInTime"].Value;
                                 if (node.Attributes["CheckOutTime"] != null && node.Attributes["CheckOutTime"].InnerText != "")
-                                    result.CheckOutTime = Convert.ToString(node.Attributes["CheckOutTime"].Value);
+                                    result.CheckOutTime = node.Attributes["CheckOutTime"].Value;
                             }
 
-                            roomList.AddRange(GetRoomCombination(hotel, value[1], OtherAmenities, hotelName, meal, result.SourceId));
+                            roomList.AddRange(GetRoomCombination(hotel, hotelIdParts[1], roomAmenities, otherFacilities, meal, result.SourceId));
                             roomList = roomList.GroupBy(o => new { o.TotalPrice }).Select(p => p.FirstOrDefault()).Distinct().ToList();
                             result.RoomTypes = roomList.ToArray();
                             response = Common.Serialize(result);
@@ -574,10 +574,10 @@ namespace HotelSources
                 {
                     if (!string.IsNullOrEmpty(rInfo.RPH))
                     {
-                        for (int i = 0; i < rInfo.RPH.ToString().Split(',').Count(); i++)
+                        for (int i = 0; i < rInfo.RPH.Split(',').Count(); i++)
                         {
                             RoomRate rm = new RoomRate();
-                            rm.RPH = rInfo.RPH.ToString().Split(',')[i];
+                            rm.RPH = rInfo.RPH.Split(',')[i];
                             rm.Special = rInfo.RoomType.Special;
                             rm.Name = rInfo.RoomType.Name;
                             rm.BookingCode = rate.BookingCode;
@@ -601,18 +601,18 @@ namespace HotelSources
             var SeparateRoomList = new List<List<RoomRate>>();
             foreach (RoomStayCandidatesType room in RoomTypes)
             {
-                var roomList1 = roomInfo.OrderBy(o => Convert.ToDecimal(o.Total.Amount)).ToList().AsEnumerable().Where(y => Convert.ToInt32(y.RPH) == Convert.ToInt32(roomCount)).ToList();
+                var roomRates = roomInfo.OrderBy(o => Convert.ToDecimal(o.Total.Amount)).ToList().AsEnumerable().Where(y => Convert.ToInt32(y.RPH) == roomCount).ToList();
                 roomCount++;
-                SeparateRoomList.Add(roomList1);
+                SeparateRoomList.Add(roomRates);
             }
             if (RoomTypes.Length == 1)
             {
-                var prod = from dt1 in SeparateRoomList[0].AsEnumerable()
+                var combinations = from dt1 in SeparateRoomList[0].AsEnumerable()
                            select new { dt1 };
 
-                var prod3 = prod.ToList();
+                var combinationList = combinations.ToList();
                 SeparateRoomList.Clear();
-                foreach (var item in prod3)
+                foreach (var item in combinationList)
                 {
                     roomInfo = new List<RoomRate>();
                     roomInfo.Add(item.dt1);
@@ -622,13 +622,13 @@ namespace HotelSources
             }
             if (RoomTypes.Length == 2)
             {
-                var prod1 = from dt1 in SeparateRoomList[0].AsEnumerable()
+                var combinations = from dt1 in SeparateRoomList[0].AsEnumerable()
                             from dt2 in SeparateRoomList[1].AsEnumerable()
                             select new { dt1, dt2 };
 
-                var prod3 = prod1.ToList();
+                var combinationList = combinations.ToList();
                 SeparateRoomList.Clear();
-                foreach (var item in prod3)
+                foreach (var item in combinationList)
                 {
                     roomInfo = new List<RoomRate>();
                     roomInfo.Add(item.dt1);
@@ -641,14 +641,14 @@ namespace HotelSources
             }
             if (RoomTypes.Length == 3)
             {
-                var prod1 = from dt1 in SeparateRoomList[0].AsEnumerable()
+                var combinations = from dt1 in SeparateRoomList[0].AsEnumerable()
                             from dt2 in SeparateRoomList[1].AsEnumerable()
                             from dt3 in SeparateRoomList[2].AsEnumerable()
                             select new { dt1, dt2, dt3 };
 
-                var prod3 = prod1.ToList();
+                var combinationList = combinations.ToList();
                 SeparateRoomList.Clear();
-                foreach (var item in prod3)
+                foreach (var item in combinationList)
                 {
                     roomInfo = new List<RoomRate>();
                     roomInfo.Add(item.dt1);
@@ -661,14 +661,14 @@ namespace HotelSources
             }
             if (RoomTypes.Length == 4)
             {
-                var prod1 = from RM1 in SeparateRoomList[0].AsEnumerable()
+                var combinations = from RM1 in SeparateRoomList[0].AsEnumerable()
                             from RM2 in SeparateRoomList[1].AsEnumerable()
                             from RM3 in SeparateRoomList[2].AsEnumerable()
                             from RM4 in SeparateRoomList[3].AsEnumerable()
                             select new { RM1, RM2, RM3, RM4 };
-                var prod3 = prod1.ToList();
+                var combinationList = combinations.ToList();
                 SeparateRoomList.Clear();
-                foreach (var item in prod3)
+                foreach (var item in combinationList)
                 {
                     roomInfo = new List<RoomRate>();
                     roomInfo.Add(item.RM1);
@@ -691,7 +691,7 @@ namespace HotelSources
                     roomtype.RoomType += (string.IsNullOrEmpty(roomtype.RoomType) ? "" : "^") + rinfo.Name; ;
                     if (string.IsNullOrEmpty(roomtype.Offer) || !roomtype.Offer.Contains("offer"))
                         roomtype.Offer += (string.IsNullOrEmpty(roomtype.Offer) ? "" : "<br/>") + rinfo.Special;
-                    roomtype.BoardBasis += (string.IsNullOrEmpty(roomtype.BoardBasis) ? "" : ",") + MealInfo(rinfo.MealPlan).ToString();
+                    roomtype.BoardBasis += (string.IsNullOrEmpty(roomtype.BoardBasis) ? "" : ",") + MealInfo(rinfo.MealPlan);
                     roomtype.RoomTypeCode += (!string.IsNullOrEmpty(roomtype.RoomTypeCode) ? "^" : "") + rinfo.BookingCode;
                     roomtype.TotalPrice += Math.Round(((rinfo.Total.Amount != null ? Convert.ToDecimal(rinfo.Total.Amount) : Convert.ToDecimal(12)) / Convert.ToInt16(1)), 2);
 
@@ -714,15 +714,15 @@ namespace HotelSources
                             var StartDate = _searchRequest.Request.StayDateRange.Start;
                             if (CancelPenalty.Deadline.Units != null)
                             {
-                                StartDate = Convert.ToDateTime(_searchRequest.Request.StayDateRange.Start.AddDays(-Convert.ToInt32(CancelPenalty.Deadline.Units))).AddDays(-1);
+                                StartDate = _searchRequest.Request.StayDateRange.Start.AddDays(-Convert.ToInt32(CancelPenalty.Deadline.Units)).AddDays(-1);
                             }
                             if (string.IsNullOrEmpty(DeadlinestartDate))
                             {
                                 DeadlinestartDate = Convert.ToString(_searchRequest.Request.StayDateRange.Start.AddDays(-Convert.ToInt32(CancelPenalty.Deadline.Units)));
                             }
                             HotelBookingEngine.CancelPolicy.getCancelPolicyDeadLine(ref cp1, _searchRequest.Agent, _searchRequest.Request.StayDateRange.Start.AddDays(-Convert.ToInt32(CancelPenalty.Deadline.Units)), StartDate, traceid, "Olympia", ref cancel);
-                            comcan.End = Convert.ToDateTime(_searchRequest.Request.StayDateRange.Start).AddDays(-_searchRequest.Agent.PrePaymentDeadline);
-                            comcan.Start = Convert.ToDateTime(_searchRequest.Request.StayDateRange.Start.AddDays(-Convert.ToInt32(CancelPenalty.Deadline.Units))).AddDays(-_searchRequest.Agent.PrePaymentDeadline) < DateTime.Now.Date ? DateTime.Now.Date : Convert.ToDateTime(_searchRequest.Request.StayDateRange.Start.AddDays(-Convert.ToInt32(CancelPenalty.Deadline.Units))).AddDays(-_searchRequest.Agent.PrePaymentDeadline);
+                            comcan.End = _searchRequest.Request.StayDateRange.Start.AddDays(-_searchRequest.Agent.PrePaymentDeadline);
+                            comcan.Start = _searchRequest.Request.StayDateRange.Start.AddDays(-Convert.ToInt32(CancelPenalty.Deadline.Units)).AddDays(-_searchRequest.Agent.PrePaymentDeadline) < DateTime.Now.Date ? DateTime.Now.Date : _searchRequest.Request.StayDateRange.Start.AddDays(-Convert.ToInt32(CancelPenalty.Deadline.Units)).AddDays(-_searchRequest.Agent.PrePaymentDeadline);
                             comcan.Room = room.ToString();
                             listCmnCP.Add(comcan);
                             if (i == 0)
@@ -738,8 +738,8 @@ namespace HotelSources
                     {
                         var comcan = new CommonCancelPolicy();
                         comcan.Amount = Math.Round((Convert.ToDecimal(rinfo.Total.Amount ?? (object)12) / Convert.ToInt16(1)) * ConversionRate, 2);
-                        comcan.End = Convert.ToDateTime(_searchRequest.Request.StayDateRange.Start);
-                        comcan.Start = Convert.ToDateTime(DateTime.Now);
+                        comcan.End = _searchRequest.Request.StayDateRange.Start;
+                        comcan.Start = DateTime.Now;
                         comcan.Room = room.ToString();
                         listCmnCP.Add(comcan);
                         CancelPolicy.getDefaultCancelPolicy(ref cp, _searchRequest.Request.StayDateRange.End);
@@ -763,44 +763,43 @@ namespace HotelSources
                 roomtype.OtherFacilities = OtherAmenities;
 
 
-                var CommonCancel = listCmnCP.Where(o => o.Start.Date <= DateTime.Now.Date && o.Amount != 0).ToList();
+                var chargedNowList = listCmnCP.Where(o => o.Start.Date <= DateTime.Now.Date && o.Amount != 0).ToList();
                 List<CancelPenaltyType> lsCancel = new List<CancelPenaltyType>();
                 List<CommonCancelPolicy> comcancellist = new List<CommonCancelPolicy>();
                 List<string> DateList = new List<string>();
 
                 for (int i = 0; i < listCmnCP.Count(); i++)
                 {
-                    string dates = listCmnCP[i].Start.Date + "_" + listCmnCP[i].End.Date;
-                    DateList.Add(dates);
+                    DateList.Add(listCmnCP[i].Start.Date + "_" + listCmnCP[i].End.Date);
                 }
-                if (CommonCancel.Count == 0)
+                if (chargedNowList.Count == 0)
                 {
-                    var EqualiTy = listCmnCP.OrderBy(i => i.Start).Select(o => o.Start).Distinct().ToList();
-                    if (EqualiTy[0].Date > DateTime.Now.Date)
+                    var startDates = listCmnCP.OrderBy(i => i.Start).Select(o => o.Start).Distinct().ToList();
+                    if (startDates[0].Date > DateTime.Now.Date)
                     {
                         var cs = new HotelBookingEngine.CancelPenaltyType();
                         var amtPer = new HotelBookingEngine.AmountPercentType();
                         amtPer.Amount = 0M;
                         amtPer.BasisType = AmountPercentTypeBasisType.FlatValue;
                         cs.AmountPercent = amtPer;
-                        cs.Start = Convert.ToDateTime(DateTime.Now.Date);
-                        cs.End = Convert.ToDateTime(EqualiTy[0].Date).Date.AddDays(-1);
+                        cs.Start = DateTime.Now.Date;
+                        cs.End = startDates[0].Date.AddDays(-1);
                         lsCancel.Add(cs);
                     }
                 }
                 DateList = DateList.Distinct().ToList();
                 for (int i = 0; i < DateList.Count(); i++)
                 {
-                    var boardList3 = listCmnCP.Where(o => o.Start.Date <= Convert.ToDateTime(DateList[i].ToString().Split('_')[0]).Date && o.End.Date >= Convert.ToDateTime(DateList[i].ToString().Split('_')[1]).Date).ToList();
-                    if (RoomTypes.Length == boardList3.Count())
+                    var coveringPolicies = listCmnCP.Where(o => o.Start.Date <= Convert.ToDateTime(DateList[i].Split('_')[0]).Date && o.End.Date >= Convert.ToDateTime(DateList[i].Split('_')[1]).Date).ToList();
+                    if (RoomTypes.Length == coveringPolicies.Count())
                     {
                         var cs = new HotelBookingEngine.CancelPenaltyType();
                         var amtPer = new HotelBookingEngine.AmountPercentType();
-                        amtPer.Amount = boardList3.Sum(o => o.Amount);
+                        amtPer.Amount = coveringPolicies.Sum(o => o.Amount);
                         amtPer.BasisType = AmountPercentTypeBasisType.FlatValue;
                         cs.AmountPercent = amtPer;
-                        cs.Start = Convert.ToDateTime(DateList[i].ToString().Split('_')[0]).Date;
-                        cs.End = Convert.ToDateTime(DateList[i].ToString().Split('_')[1]).Date;
+                        cs.Start = Convert.ToDateTime(DateList[i].Split('_')[0]).Date;
+                        cs.End = Convert.ToDateTime(DateList[i].Split('_')[1]).Date;
                         lsCancel.Add(cs);
                     }
                 }
@@ -809,34 +808,34 @@ namespace HotelSources
                 DateInfo = string.Empty;
                 for (int i = 0; i < lsCancel.Count(); i++)
                 {
-                    if (CommonCancel.Count > 0 && lsCancel.Count() == 1)
+                    if (chargedNowList.Count > 0 && lsCancel.Count() == 1)
                     {
                         var canpolicy = new HotelBookingEngine.CancelPenaltyType();
                         var amtPer1 = new HotelBookingEngine.AmountPercentType();
                         amtPer1.Amount = lsCancel[0].AmountPercent.Amount;
                         amtPer1.BasisType = AmountPercentTypeBasisType.FlatValue;
                         canpolicy.AmountPercent = amtPer1;
-                        canpolicy.Start = Convert.ToDateTime(DateTime.Now.Date);
-                        canpolicy.End = Convert.ToDateTime(DateList[i].ToString().Split('_')[1]).Date;
+                        canpolicy.Start = DateTime.Now.Date;
+                        canpolicy.End = Convert.ToDateTime(DateList[i].Split('_')[1]).Date;
                         lsCancel.Clear();
                         lsCancel.Add(canpolicy);
                     }
                     DateInfo += " " + lsCancel[i].Start.Date.ToString("dd/MM/yyyy") + " - " + lsCancel[i].End.Date.ToString("dd/MM/yyyy") +" - "+ lsCancel[i].AmountPercent.Amount + " ";
                 }
-                DateTime pre = new DateTime();
-                if (CommonCancel.Count() > 0)
+                DateTime freeCanxDate = new DateTime();
+                if (chargedNowList.Count() > 0)
                 {
                     roomtype.CnxPolicy = "Non Refundable";
-                    pre = DateTime.Now.Date;
+                    freeCanxDate = DateTime.Now.Date;
                 }
                 else
                 {
                     var stdate = listCmnCP.Select(o => o.Start).Distinct().ToList();
-                    pre = stdate[0];
-                    pre = pre.AddDays(_searchRequest.Agent.PrePaymentDeadline).Date;
+                    freeCanxDate = stdate[0];
+                    freeCanxDate = freeCanxDate.AddDays(_searchRequest.Agent.PrePaymentDeadline).Date;
                     roomtype.CnxPolicy = "Free CXL until " + stdate[0].ToString("dd/MM/yyyy");
                 }
-                roomtype.RoomTypeCode = roomtype.RoomTypeCode + "|" + SourceId + "|" + EncryptInfo(Convert.ToString(roomtype.TotalPrice), roominfo[0].Total.Currency, pre);
+                roomtype.RoomTypeCode = roomtype.RoomTypeCode + "|" + SourceId + "|" + EncryptInfo(Convert.ToString(roomtype.TotalPrice), roominfo[0].Total.Currency, freeCanxDate);
                 roomtype.TotalPrice = Math.Round(roomtype.TotalPrice * ConversionRate, 2);
                 var cpt = new HotelBookingEngine.CancelPenaltiesType();
                 if (lsCancel != null && lsCancel.Count > 0)
@@ -960,9 +959,9 @@ namespace HotelSources
                 CheckRatesRS response = new CheckRatesRS();
                 XmlNode hotelResponse = xmlDoc.SelectSingleNode("OTA_BookingInfoRS");
                 response.TraceId = traceid;
-                ((HotelBookRS)response).Status = "Fail";
+                response.Status = "Fail";
                 if (hotelResponse.SelectSingleNode("Success").InnerText == "Successful operation")
-                    ((HotelBookRS)response).Status = "Success";
+                    response.Status = "Success";
 
                 result = Common.Serialize(response);
             }
@@ -1000,7 +999,7 @@ namespace HotelSources
                 {
                     Audit.HotelBookingLog(traceid, EventType.HotelBook.ToString(), "Olympia Book:- error while generating book request: Exception- " + ex.Message, "", "", false);
                 }
-                if (bookingrq != string.Empty && Convert.ToString(ConfigurationManager.AppSettings["IsBookingLive"]) == "1" && GetSupplierRS(bookingrq, HotelActionURL + "hotelres", ref bookingrs))
+                if (bookingrq != string.Empty && ConfigurationManager.AppSettings["IsBookingLive"] == "1" && GetSupplierRS(bookingrq, HotelActionURL + "hotelres", ref bookingrs))
                 {
                     try
                     {
@@ -1052,7 +1051,7 @@ namespace HotelSources
             for (int i = 0; i <= BookRequest.Rooms.Length - 1; i++)
             {
                 bookingRQ.Append("<Room>");
-                bookingRQ.Append("<RoomRate BookingCode='" + SecurityElement.Escape(BookRequest.Accommodation.RoomTypeCode.ToString().Split('^')[i].Split('|')[0]) + "'/>");
+                bookingRQ.Append("<RoomRate BookingCode='" + SecurityElement.Escape(BookRequest.Accommodation.RoomTypeCode.Split('^')[i].Split('|')[0]) + "'/>");
                 #region GuestInformation
                 bookingRQ.Append("<Guests>");
                 for (int j = 0; j <= BookRequest.Rooms[i].Adults.Length - 1; j++)
@@ -1062,8 +1061,8 @@ namespace HotelSources
                         bookingRQ.Append("<Guest AgeCode='A' LeadGuest='1'>");
                         bookingRQ.Append("<PersonName>");
                         bookingRQ.Append("<NamePrefix>" + getsalution(BookRequest.Rooms[i].Adults[j].Title) + "</NamePrefix>");
-                        bookingRQ.Append("<GivenName>" + SecurityElement.Escape(Convert.ToString(BookRequest.Rooms[i].Adults[j].FirstName)) + "</GivenName>");
-                        bookingRQ.Append("<Surname>" + SecurityElement.Escape(Convert.ToString(BookRequest.Rooms[i].Adults[j].LastName)) + "</Surname>");
+                        bookingRQ.Append("<GivenName>" + SecurityElement.Escape(BookRequest.Rooms[i].Adults[j].FirstName) + "</GivenName>");
+                        bookingRQ.Append("<Surname>" + SecurityElement.Escape(BookRequest.Rooms[i].Adults[j].LastName) + "</Surname>");
                         bookingRQ.Append("</PersonName>");
                         bookingRQ.Append("</Guest>");
                     }
@@ -1072,8 +1071,8 @@ namespace HotelSources
                         bookingRQ.Append("<Guest AgeCode='A'>");
                         bookingRQ.Append("<PersonName>");
                         bookingRQ.Append("<NamePrefix>" + getsalution(BookRequest.Rooms[i].Adults[j].Title) + "</NamePrefix>");
-                        bookingRQ.Append("<GivenName>" + SecurityElement.Escape(Convert.ToString(BookRequest.Rooms[i].Adults[j].FirstName)) + "</GivenName>");
-                        bookingRQ.Append("<Surname>" + SecurityElement.Escape(Convert.ToString(BookRequest.Rooms[i].Adults[j].LastName)) + "</Surname>");
+                        bookingRQ.Append("<GivenName>" + SecurityElement.Escape(BookRequest.Rooms[i].Adults[j].FirstName) + "</GivenName>");
+                        bookingRQ.Append("<Surname>" + SecurityElement.Escape(BookRequest.Rooms[i].Adults[j].LastName) + "</Surname>");
                         bookingRQ.Append("</PersonName>");
                         bookingRQ.Append("</Guest>");
                     }
@@ -1082,11 +1081,11 @@ namespace HotelSources
                 {
                     for (int j = 0; j <= BookRequest.Rooms[i].Childs.Length - 1; j++)
                     {
-                        bookingRQ.Append("<Guest AgeCode='C' Age='" + SecurityElement.Escape(Convert.ToString(BookRequest.Rooms[i].Childs[j].Age)) + "'>");
+                        bookingRQ.Append("<Guest AgeCode='C' Age='" + SecurityElement.Escape(BookRequest.Rooms[i].Childs[j].Age) + "'>");
                         bookingRQ.Append("<PersonName>");
                         bookingRQ.Append("<NamePrefix>" + getsalution(BookRequest.Rooms[i].Childs[j].Title) + "</NamePrefix>");
-                        bookingRQ.Append("<GivenName>" + SecurityElement.Escape(Convert.ToString(BookRequest.Rooms[i].Childs[j].FirstName)) + "</GivenName>");
-                        bookingRQ.Append("<Surname>" + SecurityElement.Escape(Convert.ToString(BookRequest.Rooms[i].Childs[j].LastName)) + "</Surname>");
+                        bookingRQ.Append("<GivenName>" + SecurityElement.Escape(BookRequest.Rooms[i].Childs[j].FirstName) + "</GivenName>");
+                        bookingRQ.Append("<Surname>" + SecurityElement.Escape(BookRequest.Rooms[i].Childs[j].LastName) + "</Surname>");
                         bookingRQ.Append("</PersonName>");
                         bookingRQ.Append("</Guest>");
                     }
@@ -1131,7 +1130,7 @@ namespace HotelSources
                         XmlNodeList book = xmlDoc.SelectNodes("OTA_BookingInfoRS/ResGlobalInfo/ResIDs/ResID");
                         foreach (XmlNode node in book)
                         {
-                            response.SupplierRef += (string.IsNullOrEmpty(response.SupplierRef) ? "" : "|") + Convert.ToString(node.Attributes["ID"].InnerText);
+                            response.SupplierRef += (string.IsNullOrEmpty(response.SupplierRef) ? "" : "|") + node.Attributes["ID"].InnerText;
                         }
                         var cps = new CancelPenaltiesType();
                         XmlNodeList cancellation = hotelbookingResponse.SelectNodes("Rooms/Room");
@@ -1314,7 +1313,7 @@ namespace HotelSources
             cancelbookingrq.Append("</wsse:Security>");
             cancelbookingrq.Append("</soap-env:Header>");
             cancelbookingrq.Append("<soap-env:Body>");
-            cancelbookingrq.Append("<OTA_CancelRQ xmlns='http://parsec.es/hotelapi/OTA2014Compact' EchoToken='" + SecurityElement.Escape(Convert.ToString(PreCancelRequest.TraceId)) + "' Transaction='PreCancel'>");
+            cancelbookingrq.Append("<OTA_CancelRQ xmlns='http://parsec.es/hotelapi/OTA2014Compact' EchoToken='" + SecurityElement.Escape(PreCancelRequest.TraceId) + "' Transaction='PreCancel'>");
             cancelbookingrq.Append("<UniqueID Type='Reservation' ID='" + SecurityElement.Escape(PreCancelRequest.SupplierRef.Split('|')[0]) + "'/>");
             cancelbookingrq.Append("</OTA_CancelRQ>");
             cancelbookingrq.Append("</soap-env:Body>");
@@ -1453,11 +1452,7 @@ namespace HotelSources
 
         private string EncryptInfo(string total, string currency, DateTime dateTime)
         {
-            string Infostring = string.Empty;
-            Infostring = total + "|" + currency + "|" + dateTime.ToString("yyyy-MM-dd");
-
-            return EncryptDecryptData.Encode(Infostring);
-
+            return EncryptDecryptData.Encode(total + "|" + currency + "|" + dateTime.ToString("yyyy-MM-dd"));
         }
 
         #endregion
