@@ -1,4 +1,4 @@
-"""Stand-in for the RateHawk (code RHK) JSON API, read by 013_HotelSources/src/RateHawk.cs.
+"""Stand-in for the RateHawk (code RHK) JSON API, read by HotelSources/RateHawk/src/RateHawk.cs.
 
 Basic authentication; JSON answered compactly (the adapter looks for "total_hotels":0):
 POST /ratehawk/api/b2b/v2/hotel/rates (search, JSON body), GET v2/region/hotel/list?data=,
