@@ -52,11 +52,11 @@ namespace HotelSources
                                 // and the counters passed by ref are written under a lock.
                                 Parallel.ForEach(pSearchRequest.Request.HotelCity.RateHawkCode.Split(','), CityCode =>
                                 {
-                                    string HotelIdFiles = GetHotelIdByDestCodeRQ(CityCode);
+                                    string hotelIdBatches = GetHotelIdByDestCodeRQ(CityCode);
                                     // GetHotelIdByDestCodeRQ returns batches separated by '^' and
                                     // ids separated by ','. On failure it returns a sentinel text,
                                     // which is then searched as though it were a hotel id.
-                                    Parallel.ForEach(HotelIdFiles.Split('^'), HotelCode =>
+                                    Parallel.ForEach(hotelIdBatches.Split('^'), HotelCode =>
                                     {
                                         string requestTxt = GetSearchRQ(HotelCode, CityCode), batchRS = string.Empty;
                                         if (GetSupplierRS(requestTxt, "hotel/rates?data=", ref batchRS))
@@ -260,7 +260,7 @@ namespace HotelSources
         {
             Request objSearchRQ = _searchRequest.Request;
             StringBuilder sb = new StringBuilder();
-            string RegionId = string.Empty;
+            string HotelIds = string.Empty;
             // For a PRICE request, the part of HotelRef.HotelId after '|' (the supplier hotel id)
             // is placed in front of "?data=" and becomes the URL path for the hotelpage call.
             if ((_searchRequest.Request.HotelRef != null && !string.IsNullOrEmpty(_searchRequest.Request.HotelRef.HotelId) && _searchRequest.EchoToken.ToUpper() == "PRICE"))
@@ -271,13 +271,13 @@ namespace HotelSources
                 // With no configured hotel list (RateHawkHC), the Code argument is used as the
                 // ids. With a list, blank entries are dropped. For example, "a,,b" becomes "a,b".
                 if (string.IsNullOrEmpty(objSearchRQ.HotelCity.RateHawkHC))
-                    RegionId = Code;
+                    HotelIds = Code;
                 else
                 {
                     for (int i = 0; i < objSearchRQ.HotelCity.RateHawkHC.Split(',').Length; i++)
                     {
                         if (!string.IsNullOrEmpty(objSearchRQ.HotelCity.RateHawkHC.Split(',')[i]))
-                            RegionId = RegionId + (string.IsNullOrEmpty(RegionId) ? "" : ",") + objSearchRQ.HotelCity.RateHawkHC.Split(',')[i];
+                            HotelIds = HotelIds + (string.IsNullOrEmpty(HotelIds) ? "" : ",") + objSearchRQ.HotelCity.RateHawkHC.Split(',')[i];
                     }
                 }
             }
@@ -291,9 +291,9 @@ namespace HotelSources
                 if(_searchRequest.EchoToken.ToUpper() != "PRICE")
                 {
                     sb.Append("\"ids\":[");
-                    for (int i = 0; i < RegionId.Split(',').Length; i++)
+                    for (int i = 0; i < HotelIds.Split(',').Length; i++)
                     {
-                        sb.Append(i == 0 ? "\"" + RegionId.Split(',')[i] + "\"" : ",\"" + RegionId.Split(',')[i] + "\"");
+                        sb.Append(i == 0 ? "\"" + HotelIds.Split(',')[i] + "\"" : ",\"" + HotelIds.Split(',')[i] + "\"");
                     }
                     sb.Append("],");
                 }
@@ -392,7 +392,7 @@ namespace HotelSources
                             {
                                 // Single quotes in the id are doubled because the DataTable.Select
                                 // filter uses quoted string literals.
-                                DataRow dr = ds.Tables[0].Select("HotelCode='" + Convert.ToString(Hotel.id).Replace("'", "''") + "'").FirstOrDefault();
+                                DataRow dr = ds.Tables[0].Select("HotelCode='" + Hotel.id.Replace("'", "''") + "'").FirstOrDefault();
                                 if (dr != null)
                                 {
                                     hotelDetails_HotelWise.BasicPropertyInfo.HotelName = Convert.ToString(dr["HotelName"]);
@@ -451,9 +451,9 @@ namespace HotelSources
                         decimal TotalFare = 0;
                         DateTime[] StartDate = new DateTime[1];
 
-                        foreach (var rooms in Hotel.rates)
+                        foreach (var rate in Hotel.rates)
                         {
-                            string Meal = MapHotelBoardBasis.GetMappedBoardBasis(rooms.meal.Replace("nomeal", "Room Only").ToString());
+                            string Meal = MapHotelBoardBasis.GetMappedBoardBasis(rate.meal.Replace("nomeal", "Room Only").ToString());
                             // With a meal filter, only rates whose mapped board basis appears in
                             // the comma-separated upper-case MealType list are counted.
                             if (string.IsNullOrEmpty(_searchRequest.Request.MealType) || _searchRequest.Request.MealType.ToUpper().Split(',').Contains(Meal))
@@ -466,13 +466,13 @@ namespace HotelSources
                                 if (hotelDetails_HotelWise.BasicPropertyInfo.Meals == null || !hotelDetails_HotelWise.BasicPropertyInfo.Meals.Contains(Meal))
                                     hotelDetails_HotelWise.BasicPropertyInfo.Meals = hotelDetails_HotelWise.BasicPropertyInfo.Meals + (!string.IsNullOrEmpty(hotelDetails_HotelWise.BasicPropertyInfo.Meals) ? "," : "") + Meal;
 
-                                Rates = rooms.rate_price.ToString();
+                                Rates = rate.rate_price.ToString();
                                 // Keeps the cheapest matching rate. Its cancellation deadline goes
                                 // into StartDate[0], or now if there is no free-cancellation date.
                                 if (TotalFare == 0 || TotalFare > Convert.ToDecimal(Rates))
                                 {
                                     Meals = MapHotelBoardBasis.GetMappedBoardBasis(Meal.ToString());
-                                    StartDate[0] = (rooms.cancellation_info.free_cancellation_before.HasValue) ? Convert.ToDateTime(rooms.cancellation_info.free_cancellation_before) : DateTime.Now;
+                                    StartDate[0] = (rate.cancellation_info.free_cancellation_before.HasValue) ? Convert.ToDateTime(rate.cancellation_info.free_cancellation_before) : DateTime.Now;
                                     TotalFare = Math.Round(Convert.ToDecimal(Rates), 2);
                                 }
                             }
@@ -580,7 +580,7 @@ namespace HotelSources
                                         // Uses [0] instead of FirstOrDefault, so a missing row
                                         // throws and is logged rather than reaching the null
                                         // check.
-                                        DataRow dr = ds.Tables[0].Select("HotelCode='" + Convert.ToString(objHotelRoom.HotelCode).Replace("'", "''") + "'")[0];
+                                        DataRow dr = ds.Tables[0].Select("HotelCode='" + objHotelRoom.HotelCode.Replace("'", "''") + "'")[0];
                                         if (dr != null)
                                         {
                                             objHotelRoom.HotelCode = "0|" + hotel.id.ToString();
@@ -662,18 +662,18 @@ namespace HotelSources
                                     {
                                         objHotelRoom.Images = new Image[_myDeserializedClass.data.images.Count];
                                         objHotelRoom.Images[0] = new Image();
-                                        objHotelRoom.Images[0].Url = Convert.ToString(img.ToString().Replace("{size}", "1024x768"));
+                                        objHotelRoom.Images[0].Url = img.ToString().Replace("{size}", "1024x768");
                                         imageIndex = imageIndex + 1;
                                     }
                                     else
                                     {
                                         objHotelRoom.Images[imageIndex] = new Image();
-                                        objHotelRoom.Images[imageIndex].Url = Convert.ToString(img.ToString().Replace("{size}", "1024x768"));
+                                        objHotelRoom.Images[imageIndex].Url = img.ToString().Replace("{size}", "1024x768");
                                         imageIndex = imageIndex + 1;
                                     }
                                 }
                                 #region RoomAmenities
-                                string OtherAmenties1 = string.Empty;
+                                string taxNotes = string.Empty;
                                 string ameniti = string.Empty;
                                 // Facilities are rebuilt from the supplier amenity groups,
                                 // discarding the ones built from static data.
@@ -693,7 +693,7 @@ namespace HotelSources
                                         {
                                             objHotelRoom.Facilities.Add(new HotelFacilities()
                                             {
-                                                Type = Convert.ToString(group.group_name),
+                                                Type = group.group_name,
                                                 Description = amenites,
                                                 Value = amenites,
                                             });
@@ -715,32 +715,32 @@ namespace HotelSources
                                 RoomsType RoomAdditionalDetail = new RoomsType();
 
                                 #region Original count of rooms create for request
-                                foreach (var rooms1 in hotel.rates)
+                                foreach (var rate in hotel.rates)
 
                                 #endregion
                                 {
                                     RoomAdditionalDetail = new RoomsType();
                                     rooms = new List<string>();
                                     mealBasiss = new List<string>();
-                                    OtherAmenties1 = string.Empty;
+                                    taxNotes = string.Empty;
 
                                     // Each rate's room name and meal are repeated once per
                                     // requested room, so the room and board text covers every
                                     // room.
                                     for (int i = 0; i < _searchRequest.Request.Rooms.Length; i++)
                                     {
-                                        if (rooms1.room_name != null)
-                                            rooms.Add(rooms1.room_name);
-                                        if (rooms1.meal != null)
-                                            mealBasiss.Add(rooms1.meal.Replace("nomeal", "Room Only").ToString().Replace("breakfast", "Bed & Breakfast"));
+                                        if (rate.room_name != null)
+                                            rooms.Add(rate.room_name);
+                                        if (rate.meal != null)
+                                            mealBasiss.Add(rate.meal.Replace("nomeal", "Room Only").ToString().Replace("breakfast", "Bed & Breakfast"));
                                     }
-                                    foreach (var rooms2 in rooms1.payment_options.payment_types)
+                                    foreach (var paymentType in rate.payment_options.payment_types)
                                     {
-                                        if (rooms2.tax_data.taxes != null)
+                                        if (paymentType.tax_data.taxes != null)
                                         {
 
 
-                                            foreach (var tax in rooms2.tax_data.taxes)
+                                            foreach (var tax in paymentType.tax_data.taxes)
                                             {
 
                                                 #region building taxes information in case of Ratehawk
@@ -751,15 +751,15 @@ namespace HotelSources
                                                 if (tax.included_by_supplier)
                                                 {
 
-                                                    OtherAmenties1 += string.IsNullOrEmpty(OtherAmenties1) ? "" : "<br/>";
-                                                    OtherAmenties1 += tax.currency_code + " " + tax.amount + "-- " + tax.trans_key.Replace("_", " ") + " is included in the room rate.";
+                                                    taxNotes += string.IsNullOrEmpty(taxNotes) ? "" : "<br/>";
+                                                    taxNotes += tax.currency_code + " " + tax.amount + "-- " + tax.trans_key.Replace("_", " ") + " is included in the room rate.";
 
 
                                                 }
                                                 else
                                                 {
-                                                    OtherAmenties1 += string.IsNullOrEmpty(OtherAmenties1) ? "" : "<br/>";
-                                                    OtherAmenties1 += "" + tax.currency_code + " " + tax.amount + "-- " + tax.trans_key.Replace("_", " ") + " is not included in the room rate & is payable to the hotel in the local currency";
+                                                    taxNotes += string.IsNullOrEmpty(taxNotes) ? "" : "<br/>";
+                                                    taxNotes += "" + tax.currency_code + " " + tax.amount + "-- " + tax.trans_key.Replace("_", " ") + " is not included in the room rate & is payable to the hotel in the local currency";
                                                 }
 
                                                 #endregion
@@ -767,21 +767,21 @@ namespace HotelSources
                                             }
                                         }
                                     }
-                                    if (OtherAmenties1 != null)
-                                        RoomAdditionalDetail.AdditionalDetails += OtherAmenties1;
+                                    if (taxNotes != null)
+                                        RoomAdditionalDetail.AdditionalDetails += taxNotes;
                                     // Always true, because every entry comes from the same rate's
                                     // meal.
-                                    if (mealBasiss.All(x => x.Contains(rooms1.meal.ToString())))
+                                    if (mealBasiss.All(x => x.Contains(rate.meal.ToString())))
                                     {
-                                        RoomAdditionalDetail.FilterMealType = MapHotelBoardBasis.GetMappedBoardBasis(rooms1.meal.ToString()).ToUpper();
+                                        RoomAdditionalDetail.FilterMealType = MapHotelBoardBasis.GetMappedBoardBasis(rate.meal.ToString()).ToUpper();
                                     }
                                     RoomAdditionalDetail.RoomType = HotelRoomsInfo.GetHotelRoomInfo(rooms);
                                     RoomAdditionalDetail.BoardBasis = HotelRoomsInfo.GetHotelRoomInfo(mealBasiss);
 
                                     // Only the exact string "true" sets NonRefundable.
-                                    RoomAdditionalDetail.NonRefundable = (rooms1.non_refundable != null && rooms1.non_refundable.ToString() == "true") ? true : false;
+                                    RoomAdditionalDetail.NonRefundable = (rate.non_refundable != null && rate.non_refundable.ToString() == "true") ? true : false;
 
-                                    RoomAdditionalDetail.TotalPrice = Math.Round(Convert.ToDecimal(rooms1.rate_price), 2);
+                                    RoomAdditionalDetail.TotalPrice = Math.Round(Convert.ToDecimal(rate.rate_price), 2);
                                     RoomAdditionalDetail.RoomAmenities = objAmeneties;
                                     RoomAdditionalDetail.OtherFacilities = OtherAmenties;
                                     {
@@ -790,14 +790,14 @@ namespace HotelSources
                                         AmountPercentType basis = new AmountPercentType();
                                         CancelPenaltyType cancelPenaltyType = new CancelPenaltyType();
                                         List<CancelPenaltyType> lstCancelPenaltyType = new List<CancelPenaltyType>();
-                                        var policies = rooms1.cancellation_info.policies;
+                                        var policies = rate.cancellation_info.policies;
                                         var SupplierDeadline = string.Empty;
                                         // SupplierDeadline has just been set to empty, so this
                                         // always runs. It becomes the free-cancellation date as
                                         // yyyy-MM-dd, or empty if there is none.
                                         if (string.IsNullOrEmpty(SupplierDeadline))
-                                            SupplierDeadline = ((rooms1.cancellation_info.free_cancellation_before.HasValue) ? Convert.ToDateTime(rooms1.cancellation_info.free_cancellation_before).ToString("yyyy-MM-dd") : "");
-                                        if (rooms1.cancellation_info.free_cancellation_before.HasValue)
+                                            SupplierDeadline = ((rate.cancellation_info.free_cancellation_before.HasValue) ? Convert.ToDateTime(rate.cancellation_info.free_cancellation_before).ToString("yyyy-MM-dd") : "");
+                                        if (rate.cancellation_info.free_cancellation_before.HasValue)
                                         {
                                             if (policies != null && policies.Count > 0)
                                             {
@@ -806,7 +806,7 @@ namespace HotelSources
                                                 foreach (var policy in policies)
                                                 {
                                                     CommonCancelPolicy CommonCnxPolicies = new CommonCancelPolicy();
-                                                    DateTime CancelationCharges = new DateTime();
+                                                    DateTime EndDate = new DateTime();
                                                     DateTime StartDate = new DateTime();
 
                                                     CancelPenaltyType _cancelPolicyDetail = new CancelPenaltyType();
@@ -820,9 +820,9 @@ namespace HotelSources
                                                     else
                                                         StartDate = Convert.ToDateTime(policy.start_at);
                                                     if (policy.end_at == null && policy.start_at != null)
-                                                        CancelationCharges = _searchRequest.Request.StayDateRange.Start;
+                                                        EndDate = _searchRequest.Request.StayDateRange.Start;
                                                     else
-                                                        CancelationCharges = Convert.ToDateTime(policy.end_at);
+                                                        EndDate = Convert.ToDateTime(policy.end_at);
                                                     if (cancelPolicyList.Count > 0 && indexcount != cancelPolicyList.Count - 1)
                                                         StartDate = Convert.ToDateTime(policy.start_at).AddDays(1);
                                                     CommonCnxPolicies.Amount = Convert.ToDecimal(policy.penalty.amount.ToString());
@@ -830,8 +830,8 @@ namespace HotelSources
                                                     // PrePaymentDeadline days and never starts before
                                                     // now. For example, with a start 10 days away and a
                                                     // deadline of 3, the start becomes 7 days away.
-                                                    CommonCnxPolicies.Start = (policy.start_at != null) ? ((Convert.ToDateTime(StartDate).AddDays(-_searchRequest.Agent.PrePaymentDeadline) > DateTime.Now) ? Convert.ToDateTime(StartDate).AddDays(-_searchRequest.Agent.PrePaymentDeadline) : DateTime.Now) : DateTime.Now;
-                                                    CommonCnxPolicies.End = (policy.end_at != null) ? ((Convert.ToDateTime(CancelationCharges).AddDays(-_searchRequest.Agent.PrePaymentDeadline) > DateTime.Now) ? Convert.ToDateTime(CancelationCharges).AddDays(-_searchRequest.Agent.PrePaymentDeadline) : DateTime.Now) : _searchRequest.Request.StayDateRange.Start;
+                                                    CommonCnxPolicies.Start = (policy.start_at != null) ? ((StartDate.AddDays(-_searchRequest.Agent.PrePaymentDeadline) > DateTime.Now) ? StartDate.AddDays(-_searchRequest.Agent.PrePaymentDeadline) : DateTime.Now) : DateTime.Now;
+                                                    CommonCnxPolicies.End = (policy.end_at != null) ? ((EndDate.AddDays(-_searchRequest.Agent.PrePaymentDeadline) > DateTime.Now) ? EndDate.AddDays(-_searchRequest.Agent.PrePaymentDeadline) : DateTime.Now) : _searchRequest.Request.StayDateRange.Start;
                                                     // A window that would begin and end on the same day
                                                     // is extended by one day, unless it ends exactly at
                                                     // today's midnight.
@@ -841,7 +841,7 @@ namespace HotelSources
                                                     }
                                                     CommonCnxPolicies.Room = "0";
                                                     CommonCnxPolicies1.Add(CommonCnxPolicies);
-                                                    CancelPolicy.getCancelPolicyDeadLine(ref _cancelPolicyDetail, _searchRequest.Agent, StartDate, CancelationCharges, traceid, HotelSource.RateHawk.ToString(), ref cancelPolicyList);
+                                                    CancelPolicy.getCancelPolicyDeadLine(ref _cancelPolicyDetail, _searchRequest.Agent, StartDate, EndDate, traceid, HotelSource.RateHawk.ToString(), ref cancelPolicyList);
                                                     indexcount++;
                                                 }
                                                 cancelPenaltiesType.CancelPenalties = cancelPolicyList.ToArray();
@@ -850,7 +850,7 @@ namespace HotelSources
                                             {
                                                 CommonCancelPolicy CommonCnxPolicies = new CommonCancelPolicy();
                                                 CancelPenaltyType _cancelPolicyDetail = new CancelPenaltyType();
-                                                CommonCnxPolicies.Amount = Math.Round(Convert.ToDecimal(RoomAdditionalDetail.TotalPrice), 2);
+                                                CommonCnxPolicies.Amount = Math.Round(RoomAdditionalDetail.TotalPrice, 2);
                                                 CommonCnxPolicies.End = _searchRequest.Request.StayDateRange.Start;
                                                 CommonCnxPolicies.Start = DateTime.Now;
                                                 CommonCnxPolicies.Room = "0";
@@ -865,7 +865,7 @@ namespace HotelSources
                                         {
                                             CommonCancelPolicy CommonCnxPolicies = new CommonCancelPolicy();
                                             CancelPenaltyType _cancelPolicyDetail = new CancelPenaltyType();
-                                            CommonCnxPolicies.Amount = Math.Round(Convert.ToDecimal(RoomAdditionalDetail.TotalPrice), 2);
+                                            CommonCnxPolicies.Amount = Math.Round(RoomAdditionalDetail.TotalPrice, 2);
                                             CommonCnxPolicies.End = _searchRequest.Request.StayDateRange.Start;
                                             CommonCnxPolicies.Start = DateTime.Now;
                                             CommonCnxPolicies.Room = "0";
@@ -881,8 +881,7 @@ namespace HotelSources
                                             List<string> DateList = new List<string>();
                                             for (int i = 0; i < CommonCnxPolicies1.Count(); i++)
                                             {
-                                                string myDateString = CommonCnxPolicies1[i].Start.Date + "_" + CommonCnxPolicies1[i].End.Date;
-                                                DateList.Add(myDateString);
+                                                DateList.Add(CommonCnxPolicies1[i].Start.Date + "_" + CommonCnxPolicies1[i].End.Date);
                                             }
                                             DateList = DateList.Distinct().ToList();
                                             for (int i = 0; i < DateList.Count(); i++)
@@ -894,9 +893,9 @@ namespace HotelSources
                                                 AmountPercentType _normalPolicy = new AmountPercentType();
                                                 CancelPenaltyType _cancelPolicyDetail1 = new CancelPenaltyType();
                                                 _normalPolicy.Amount = LstNewCommonCancelPolicy.Sum(o => o.Amount);
-                                                if (Math.Round(Convert.ToDecimal(RoomAdditionalDetail.TotalPrice), 2) < Math.Round(Convert.ToDecimal(_normalPolicy.Amount), 2))
+                                                if (Math.Round(RoomAdditionalDetail.TotalPrice, 2) < Math.Round(_normalPolicy.Amount, 2))
                                                 {
-                                                    _normalPolicy.Amount = Math.Round(Convert.ToDecimal(RoomAdditionalDetail.TotalPrice), 2);
+                                                    _normalPolicy.Amount = Math.Round(RoomAdditionalDetail.TotalPrice, 2);
                                                 }
                                                 _normalPolicy.BasisType = AmountPercentTypeBasisType.Item3;
                                                 _cancelPolicyDetail1.AmountPercent = _normalPolicy;
@@ -958,7 +957,7 @@ namespace HotelSources
                                         // The pipe-separated RoomTypeCode holds book_hash,
                                         // SourceId and the encoded price|currency|deadline; Book
                                         // reads field 0 as the book_hash.
-                                        RoomAdditionalDetail.RoomTypeCode = rooms1.book_hash + "|" + objHotelRoom.SourceId + "|" + GetInfo(rooms1.rate_price, rooms1.rate_currency.ToString(), SupplierDeadline);
+                                        RoomAdditionalDetail.RoomTypeCode = rate.book_hash + "|" + objHotelRoom.SourceId + "|" + GetInfo(rate.rate_price, rate.rate_currency.ToString(), SupplierDeadline);
                                     }
                                     roomsType.Add(RoomAdditionalDetail);
                                 }
@@ -1069,7 +1068,7 @@ namespace HotelSources
                             // later splits on the first dash to get the partner id back.
                             if (bookResponse.Result.status.ToUpper() == "OK")
                             {
-                                objHotelBookRS.SupplierRef = Convert.ToString(bookResponse.Result.partner_order_id.ToUpper() + "-" + bookResponse.Result.order_id);
+                                objHotelBookRS.SupplierRef = bookResponse.Result.partner_order_id.ToUpper() + "-" + bookResponse.Result.order_id;
                                 status = true;
                                 objHotelBookRS.Status = "Success";
                             }
@@ -1335,11 +1334,9 @@ namespace HotelSources
         #region Cryptography
         private string GetInfo(string total, string currency, string supplierdeadline)
         {
-            string tempValue = string.Empty;
             // The deadline falls back to today when empty, for example "120.50|USD|2024-01-31"
             // before encoding.
-            tempValue = total + "|" + currency + "|" + ((supplierdeadline != string.Empty) ? supplierdeadline : DateTime.Now.ToString("yyyy-MM-dd"));
-            return EncryptDecryptData.Encode(tempValue);
+            return EncryptDecryptData.Encode(total + "|" + currency + "|" + ((supplierdeadline != string.Empty) ? supplierdeadline : DateTime.Now.ToString("yyyy-MM-dd")));
         }
         #endregion
     }
