@@ -1,4 +1,4 @@
-"""Stand-in for the Stuba (code STU) RXL XML service, read by 014_HotelSources/src/Stuba.cs.
+"""Stand-in for the Stuba (code STU) RXL XML service, read by HotelSources/Stuba/src/Stuba.cs.
 
 One POST endpoint (StubaUrl, /stuba/RXLServices/ASMX/XmlService.asmx) taking XML in the namespace
 http://www.reservwire.com/namespace/WebServices/Xml; the root names the operation: AvailabilitySearch
