@@ -239,10 +239,10 @@ namespace HotelSources
                                     }
                                 }
                                 PriceRoom = Convert.ToDecimal(roomnode.SelectSingleNode("Price/@amt").InnerText);
-                                totalroomprice = totalroomprice + Convert.ToDecimal(PriceRoom);
+                                totalroomprice = totalroomprice + PriceRoom;
                             }
-                            if (lowestHotelPrice == 0 || lowestHotelPrice > Convert.ToDecimal(totalroomprice))
-                                lowestHotelPrice = Math.Round(Convert.ToDecimal(totalroomprice), 2);
+                            if (lowestHotelPrice == 0 || lowestHotelPrice > totalroomprice)
+                                lowestHotelPrice = Math.Round(totalroomprice, 2);
                             
                         }
 
@@ -265,7 +265,7 @@ namespace HotelSources
             string response = string.Empty;
             List<string> otherrooms = new List<string>(), mealList = new List<string>();
             BasicAmenity ObjBasicAmenity = new BasicAmenity();
-            string HotelFacilityCodes = string.Empty, otherFacilities = string.Empty, moreinfo = string.Empty, shortdescription = string.Empty;
+            string quoteId = string.Empty, otherFacilities = string.Empty, moreinfo = string.Empty, shortdescription = string.Empty;
             HotelRoomRS roomRS = new HotelRoomRS();
             List<RoomsType> lstRooms = new List<RoomsType>();
             List<RoomsType> rooms = null;
@@ -348,9 +348,8 @@ namespace HotelSources
                                 }
                                 room.RoomType = HotelRoomsInfo.GetHotelRoomInfo(otherrooms);
                                 room.BoardBasis = HotelRoomsInfo.GetHotelRoomInfo(mealList);
-                                HotelFacilityCodes = string.Empty;
-                                HotelFacilityCodes = roomAvail.Attributes["id"].InnerText;
-                                room.RoomTypeCode += (string.IsNullOrEmpty(room.RoomTypeCode) ? "" : "^") + HotelFacilityCodes + "|" + roomRS.SourceId + "|" + GetInfo(room.TotalPrice, priceResponse.SelectSingleNode("AvailabilitySearchResult/Currency").InnerText, DateTime.Now.ToString());
+                                quoteId = roomAvail.Attributes["id"].InnerText;
+                                room.RoomTypeCode += (string.IsNullOrEmpty(room.RoomTypeCode) ? "" : "^") + quoteId + "|" + roomRS.SourceId + "|" + GetInfo(room.TotalPrice, priceResponse.SelectSingleNode("AvailabilitySearchResult/Currency").InnerText, DateTime.Now.ToString());
                                 room.RoomAmenities = ObjBasicAmenity;
                                 room.OtherFacilities = otherFacilities;
                                 rooms.Add(room);
@@ -651,8 +650,7 @@ namespace HotelSources
                 {
                     try
                     {
-                        string TraceId = CheckRatesRequest.Accommodation.RoomTypeCode;
-                        CheckRatesService.TraceId = TraceId;
+                        CheckRatesService.TraceId = CheckRatesRequest.Accommodation.RoomTypeCode;
                         decimal total = 0;
                         XmlNodeList Prices = BookingCreateResult.SelectNodes("HotelBooking/Room/TotalSellingPrice/@amt");
                         foreach (XmlNode Price in Prices)
@@ -684,7 +682,7 @@ namespace HotelSources
                             CheckRatesService.Payable_By.Name = BookingCreateResult.SelectSingleNode("PayableBy").InnerText;
                             CheckRatesService.Payable_By.Locator = BookingCreateResult.SelectSingleNode("VoucherRef").InnerText;
                         }
-                        CheckRatesService.TotalAmount = Convert.ToString(Math.Round(Convert.ToDecimal(total), 2));
+                        CheckRatesService.TotalAmount = Convert.ToString(Math.Round(total, 2));
                         CheckRatesService.Status = "Success";
                     }
                     catch (Exception ex)
@@ -779,9 +777,7 @@ namespace HotelSources
         }
         private string GetInfo(decimal total, string currency, string Cancelpolicy)
         {
-            string HResultId = string.Empty;
-            HResultId = total + "|" + currency + "|" + Cancelpolicy;//shortinfo
-            return EncryptDecryptData.Encode(HResultId);
+            return EncryptDecryptData.Encode(total + "|" + currency + "|" + Cancelpolicy);
         }
         private static string XmlEscape(object value)
         {
