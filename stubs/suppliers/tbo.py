@@ -1,5 +1,5 @@
 """Stand-in for TBO's SOAP 1.2 hotel API (hotelapi_v7/hotelservice.svc), as read by
-015_HotelSources/src/TBO.cs: HotelSearch, AvailableHotelRooms, AvailabilityAndPricing, HotelBook,
+HotelSources/TBO/src/TBO.cs: HotelSearch, AvailableHotelRooms, AvailabilityAndPricing, HotelBook,
 HotelCancel and HotelBookingDetail, chosen by the WS-Addressing Action, credentials in the
 hot:Credentials header. Every answer carries Status/StatusCode, 01 meaning success; an unknown action
 answers 02. Children are priced only at the rate check (AvailabilityAndPricing): each adds CHILD_NIGHT a
