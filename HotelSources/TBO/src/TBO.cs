@@ -164,9 +164,9 @@ namespace HotelSources
                 string key = string.Empty;
                 XmlDocument xmldoc = new XmlDocument();
                 xmldoc.LoadXml(searchRS);
-                XmlNode httpResults = xmldoc.SelectSingleNode("HotelSearchResponse/HotelResultList/HotelResult");
+                XmlNode firstHotelResult = xmldoc.SelectSingleNode("HotelSearchResponse/HotelResultList/HotelResult");
 
-                if (httpResults != null)
+                if (firstHotelResult != null)
                 {
                     List<string> traceId = new List<string>();
                     if (_searchRequest.dsHotelData == null)
@@ -176,16 +176,16 @@ namespace HotelSources
                         _searchRequest.dsHotelData = hsd.GetHotelDetail();
                     }
 
-                    foreach (XmlNode httpResults1 in xmldoc.SelectNodes("HotelSearchResponse/HotelResultList/HotelResult"))
+                    foreach (XmlNode hotelResultNode in xmldoc.SelectNodes("HotelSearchResponse/HotelResultList/HotelResult"))
                     {
                         HotelStay hotelResults = new HotelStay();
                         hotelResults.SourceId = (int)HotelSource.TBO;
                         key = string.Empty;
-                        XmlNode basicPropertyInfo = httpResults1.SelectSingleNode("HotelInfo");
+                        XmlNode basicPropertyInfo = hotelResultNode.SelectSingleNode("HotelInfo");
                         hotelResults.BasicPropertyInfo = new BasicPropertyInfoType();
                         if (basicPropertyInfo.SelectSingleNode("HotelPromotion") != null)
                             hotelResults.BasicPropertyInfo.Offer = basicPropertyInfo.SelectSingleNode("HotelPromotion").InnerText;
-                        hotelResults.BasicPropertyInfo.HotelCode = basicPropertyInfo.SelectSingleNode("HotelCode").InnerText + "a" + httpResults1.SelectSingleNode("ResultIndex").InnerText;
+                        hotelResults.BasicPropertyInfo.HotelCode = basicPropertyInfo.SelectSingleNode("HotelCode").InnerText + "a" + hotelResultNode.SelectSingleNode("ResultIndex").InnerText;
                         HotelProperty.GetCommonHotelInfo(_searchRequest.dsHotelData, "TBO", ref response, ref hotelResults);
 
                         XmlNode hotelname = basicPropertyInfo.SelectSingleNode("HotelName");
@@ -220,7 +220,7 @@ namespace HotelSources
                             hotelResults.BasicPropertyInfo.HotelPictures = hotelname.InnerText;
                         decimal TotalAmount = 0;
                         string BedType = string.Empty;
-                        XmlNodeList roomTypes = httpResults1.SelectNodes("RoomDetails/Room");
+                        XmlNodeList roomTypes = hotelResultNode.SelectNodes("RoomDetails/Room");
                         foreach (XmlNode roomTypeBasic in roomTypes)
                         {
                             BedType = roomTypeBasic.Attributes["RoomType"].InnerText.ToUpper();
@@ -232,7 +232,7 @@ namespace HotelSources
                                 hotelResults.BasicPropertyInfo.BedType += (!string.IsNullOrEmpty(hotelResults.BasicPropertyInfo.BedType) ? "," : "") + BedType;
                         }
 
-                        XmlNode roomRateInfoNode = httpResults1.SelectSingleNode("MinHotelPrice");
+                        XmlNode roomRateInfoNode = hotelResultNode.SelectSingleNode("MinHotelPrice");
                         decimal amount = Convert.ToDecimal(roomRateInfoNode.Attributes["PrefPrice"] != null ? roomRateInfoNode.Attributes["PrefPrice"].Value : roomRateInfoNode.Attributes["OriginalPrice"].Value);
                         hotelResults.TotalAmount = Math.Round(amount, 2);
 
@@ -307,9 +307,9 @@ namespace HotelSources
                         HotelProperty.GetCityInfo(ref response, _searchRequest.Request.HotelCity);
 
 
-                        XmlDocument doc1 = new XmlDocument();
+                        XmlDocument priceDoc = new XmlDocument();
 
-                        doc1.LoadXml(pPriceRS);
+                        priceDoc.LoadXml(pPriceRS);
                         RoomsType roomtype = new RoomsType();
                         List<string> roomInfo = new List<string>();
                         List<string> boardBasicList = new List<string>();
@@ -317,7 +317,7 @@ namespace HotelSources
                         RoomsType roomfinals = new RoomsType();
                         int RoomIndex = 1;
                         XmlNode offer = null;
-                        foreach (XmlNode roomNode in doc1.SelectNodes("HotelRoomAvailabilityResponse/OptionsForBooking/RoomCombination"))
+                        foreach (XmlNode roomNode in priceDoc.SelectNodes("HotelRoomAvailabilityResponse/OptionsForBooking/RoomCombination"))
                         {
                             roomfinals = new RoomsType();
                             roomInfo = new List<string>();
@@ -329,7 +329,7 @@ namespace HotelSources
 
                             foreach (XmlNode roomData in roomNode.SelectNodes("RoomIndex"))
                             {
-                                XmlNode hotelRoom = doc1.SelectNodes("HotelRoomAvailabilityResponse/HotelRooms/HotelRoom").Cast<XmlNode>().Where(n => n.SelectSingleNode("RoomIndex").InnerText == roomData.InnerText).FirstOrDefault();
+                                XmlNode hotelRoom = priceDoc.SelectNodes("HotelRoomAvailabilityResponse/HotelRooms/HotelRoom").Cast<XmlNode>().Where(n => n.SelectSingleNode("RoomIndex").InnerText == roomData.InnerText).FirstOrDefault();
                                 roomInfo.Add(hotelRoom.SelectSingleNode("RoomTypeName").InnerText);
                                 offer = hotelRoom.SelectSingleNode("RoomPromtion");
                                 if (offer != null && (roomfinals.Offer == null || !roomfinals.Offer.Contains(offer.InnerText)))
@@ -338,11 +338,10 @@ namespace HotelSources
                                 offer = hotelRoom.SelectSingleNode("Inclusion");
                                 if (offer != null && !string.IsNullOrEmpty(offer.InnerText))
                                     boardBasicList.Add(offer.InnerText);
-                                decimal amount1 = default(decimal);
                                 offer = hotelRoom.SelectSingleNode("RoomRate");
-                                amount1 = Convert.ToDecimal(offer.Attributes["PrefPrice"] != null ? offer.Attributes["PrefPrice"].Value : offer.Attributes["TotalFare"].Value);
-                                roomfinals.TotalPrice += Math.Round(amount1, 2);
-                                roomfinals.RoomTypeCode += (!string.IsNullOrEmpty(roomfinals.RoomTypeCode) ? "^" : "") + roomData.InnerText + (string.IsNullOrEmpty(roomfinals.RoomTypeCode) ? "|" + basicNode.SelectSingleNode("ResultIndex").InnerText + "|" + doc.SelectSingleNode("HotelSearchResponse/SessionId").InnerText + "|" + BasicPropertyInfo.SelectSingleNode("HotelCode").InnerText + "|" + doc1.SelectSingleNode("HotelRoomAvailabilityResponse/OptionsForBooking/FixedFormat").InnerText + "|" + BasicPropertyInfo.SelectSingleNode("HotelName").InnerText + "|GETINFO" : "");
+                                decimal roomAmount = Convert.ToDecimal(offer.Attributes["PrefPrice"] != null ? offer.Attributes["PrefPrice"].Value : offer.Attributes["TotalFare"].Value);
+                                roomfinals.TotalPrice += Math.Round(roomAmount, 2);
+                                roomfinals.RoomTypeCode += (!string.IsNullOrEmpty(roomfinals.RoomTypeCode) ? "^" : "") + roomData.InnerText + (string.IsNullOrEmpty(roomfinals.RoomTypeCode) ? "|" + basicNode.SelectSingleNode("ResultIndex").InnerText + "|" + doc.SelectSingleNode("HotelSearchResponse/SessionId").InnerText + "|" + BasicPropertyInfo.SelectSingleNode("HotelCode").InnerText + "|" + priceDoc.SelectSingleNode("HotelRoomAvailabilityResponse/OptionsForBooking/FixedFormat").InnerText + "|" + BasicPropertyInfo.SelectSingleNode("HotelName").InnerText + "|GETINFO" : "");
 
                                 string supplierdeadline = string.Empty;
                                 CancelPenaltiesType cancelPenalty = new CancelPenaltiesType();
@@ -816,7 +815,7 @@ namespace HotelSources
             string IsVoucherd = "false";
             traceid = BookRequest.TraceId;
             string ClientRefNo = DateTime.Now.ToString("ddMMyyHHmmssfff") + "#brabeza";
-            bool apichanged = false;
+            bool isBooked = false;
             if (getCredentials(BookRequest.AgentSupplierMapping))
             {
                 string bookRequest;
@@ -840,9 +839,9 @@ namespace HotelSources
                         Audit.SaveXml("TBO/Cert/HotelBookRS_" + traceid, status);
                         try
                         {
-                            response = GetBookingRS(request, status, BookRequest, ClientRefNo, ref apichanged);
+                            response = GetBookingRS(request, status, BookRequest, ClientRefNo, ref isBooked);
                             Audit.Add(traceid, EventType.HotelBook.ToString(), "Booking Disabled", "Booking Disabled for UsedId:-" + _userName, "TBO", true);
-                            Audit.InsertBookingDetail(BookRequest.FileBookingId, BookRequest.TraceId, "TBO", BookRequest.Agent.UserName, apichanged.ToString(), bookRequest, status, Core.Common.Serialize<HotelBookRQ>(BookRequest), response, "TBO");
+                            Audit.InsertBookingDetail(BookRequest.FileBookingId, BookRequest.TraceId, "TBO", BookRequest.Agent.UserName, isBooked.ToString(), bookRequest, status, Core.Common.Serialize<HotelBookRQ>(BookRequest), response, "TBO");
                         }
                         catch (Exception ex)
                         {
@@ -891,12 +890,12 @@ namespace HotelSources
                         response.Payable_By = new Payable_By();
                         response.Payable_By.Locator = response.SupplierRef;
                         doc.LoadXml(PreBookingRS);
-                        XmlNode root1 = doc.SelectSingleNode("AvailabilityAndPricingResponse");
+                        XmlNode preBookingRoot = doc.SelectSingleNode("AvailabilityAndPricingResponse");
                         CancelPenaltiesType cancelPenalty = new CancelPenaltiesType();
-                        XmlNode node = root1.SelectSingleNode("HotelCancellationPolicies/HotelNorms");
+                        XmlNode node = preBookingRoot.SelectSingleNode("HotelCancellationPolicies/HotelNorms");
                         if (node != null)
                             response.ImportantInfo = node.InnerText;
-                        XmlNode CnxData = root1.SelectSingleNode("HotelCancellationPolicies/CancelPolicies");
+                        XmlNode CnxData = preBookingRoot.SelectSingleNode("HotelCancellationPolicies/CancelPolicies");
                         if (CnxData.Attributes["PolicyFormat"].Value == "Nodes")
                         {
                             XmlNodeList cnxPolicy = CnxData.SelectNodes("CancelPolicy");
@@ -1004,16 +1003,16 @@ namespace HotelSources
         {
             XmlDocument doc = new XmlDocument();
             doc.LoadXml(PreBookingRS);
-            XmlNode doc1 = null;
-            doc1 = doc.SelectSingleNode("AvailabilityAndPricingResponse");
-            if (doc1 != null && doc1.SelectSingleNode("PriceVerification/@PriceChanged").Value == "true")
+            XmlNode roomsNode = null;
+            roomsNode = doc.SelectSingleNode("AvailabilityAndPricingResponse");
+            if (roomsNode != null && roomsNode.SelectSingleNode("PriceVerification/@PriceChanged").Value == "true")
             {
-                doc1 = doc1.SelectSingleNode("PriceVerification/HotelRooms");
+                roomsNode = roomsNode.SelectSingleNode("PriceVerification/HotelRooms");
             }
             else
             {
                 doc.LoadXml(Core.Audit.FetchHotelXml("TBO/Cert/HotelRoomAvailabilityRS_" + traceid));
-                doc1 = doc.SelectSingleNode("HotelRoomAvailabilityResponse/HotelRooms");
+                roomsNode = doc.SelectSingleNode("HotelRoomAvailabilityResponse/HotelRooms");
             }
             string[] data = BookRequest.Accommodation.RoomTypeCode.Split('^');
             StringBuilder sXML = new StringBuilder();
@@ -1064,7 +1063,7 @@ namespace HotelSources
                 sXML.Append("<hot:HotelRooms>");
                 for (int i = 0; i <= data.Length - 1; i++)
                 {
-                    var room = doc1.SelectNodes("HotelRoom").Cast<XmlNode>().Where(n => n.SelectSingleNode("RoomIndex").InnerText == data[i].Split('|')[0]).FirstOrDefault();
+                    var room = roomsNode.SelectNodes("HotelRoom").Cast<XmlNode>().Where(n => n.SelectSingleNode("RoomIndex").InnerText == data[i].Split('|')[0]).FirstOrDefault();
                     sXML.Append("<hot:HotelRoom>");
                     sXML.Append("<hot:RoomIndex>" + data[i].Split('|')[0] + "</hot:RoomIndex>");
                     sXML.Append("<hot:RoomTypeName>" + System.Security.SecurityElement.Escape(room.SelectSingleNode("RoomTypeName").InnerText) + "</hot:RoomTypeName>");
@@ -1210,8 +1209,8 @@ namespace HotelSources
                 {
                     if (response.Headers.Get("Content-Encoding") != null && response.Headers.Get("Content-Encoding").ToLower() == "gzip")
                     {
-                        StreamReader reader2 = new StreamReader(new GZipStream(response.GetResponseStream(), CompressionMode.Decompress));
-                        pSearchRS = reader2.ReadToEnd().Replace(@"<s:Envelope xmlns:s=""http://www.w3.org/2003/05/soap-envelope"" xmlns:a=""http://www.w3.org/2005/08/addressing""><s:Header><a:Action s:mustUnderstand=""1"">http://TekTravel/HotelBookingApi/IHotelService/" + MethodName + @"Response</a:Action></s:Header><s:Body xmlns:xsi=""http://www.w3.org/2001/XMLSchema-instance"" xmlns:xsd=""http://www.w3.org/2001/XMLSchema"">", "").Replace(@"xmlns=""http://TekTravel/HotelBookingApi""", "").Replace(@"</s:Body></s:Envelope>", "").Replace(@" xsi:nil=""true""", "");
+                        StreamReader gzipReader = new StreamReader(new GZipStream(response.GetResponseStream(), CompressionMode.Decompress));
+                        pSearchRS = gzipReader.ReadToEnd().Replace(@"<s:Envelope xmlns:s=""http://www.w3.org/2003/05/soap-envelope"" xmlns:a=""http://www.w3.org/2005/08/addressing""><s:Header><a:Action s:mustUnderstand=""1"">http://TekTravel/HotelBookingApi/IHotelService/" + MethodName + @"Response</a:Action></s:Header><s:Body xmlns:xsi=""http://www.w3.org/2001/XMLSchema-instance"" xmlns:xsd=""http://www.w3.org/2001/XMLSchema"">", "").Replace(@"xmlns=""http://TekTravel/HotelBookingApi""", "").Replace(@"</s:Body></s:Envelope>", "").Replace(@" xsi:nil=""true""", "");
                     }
                     else
                     {
@@ -1241,9 +1240,7 @@ namespace HotelSources
 
         private string GetInfo(decimal total, string currency, CancelPenaltyType Cancelpolicy)
         {
-            string info = string.Empty;
-            info = total + "|" + currency + "|" + Cancelpolicy.Start;
-            return EncryptDecryptData.Encode(info);
+            return EncryptDecryptData.Encode(total + "|" + currency + "|" + Cancelpolicy.Start);
         }
 
         private string GetStar(string Rating)
