@@ -1,4 +1,4 @@
-"""Stand-in for the TotalStay (code TOT) XML API, read by 016_HotelSources/src/TotalStay.cs.
+"""Stand-in for the TotalStay (code TOT) XML API, read by HotelSources/TotalStay/src/TotalStay.cs.
 
 One URL (TotalStayUrl, /totalstay/xml/book.aspx?) taking a form POST whose body is "Data=" and the raw
 request XML; the root names the operation: SearchRequest (a RegionID, or PropertyReferenceIDs),
