@@ -723,7 +723,7 @@ namespace HotelSources
                                         currentHotelPrice = Convert.ToDecimal(localprice);
                                     roomtype.TotalPrice += Math.Round(currentHotelPrice, 2);
                                     #endregion
-                                    roomtype.RoomTypeCode += "|" + (int)RoomRS.SourceId + "|" + GetInfo(roomtype.TotalPrice.ToString(), _searchRequest.GeneralInfo.RequestedCurrency);                               
+                                    roomtype.RoomTypeCode += "|" + RoomRS.SourceId + "|" + GetInfo(roomtype.TotalPrice.ToString(), _searchRequest.GeneralInfo.RequestedCurrency);                               
 
                                     #endregion
                                 }
@@ -1045,8 +1045,8 @@ namespace HotelSources
                             AmntPercentType.Amount = Math.Round(Convert.ToDecimal(checkRateshotel.TotalAmount),2);
                             AmntPercentType.BasisType = AmountPercentTypeBasisType.Amount;
                             CanpnlType.AmountPercent = AmntPercentType;
-                            CanpnlType.Start = Convert.ToDateTime(DateTime.Now.Date);
-                            CanpnlType.End = Convert.ToDateTime(CheckRatesRequest.StayDateRange.Start).Date.AddDays(-1);
+                            CanpnlType.Start = DateTime.Now.Date;
+                            CanpnlType.End = CheckRatesRequest.StayDateRange.Start.Date.AddDays(-1);
                             CanPenaList.Add(CanpnlType);
                             supplierdeadline = DateTime.Now.ToString("yyyy-MM-dd");
                             CancelPolicy.getDefaultCancelPolicy(ref CP, CheckRatesRequest.StayDateRange.End);
@@ -1156,7 +1156,7 @@ namespace HotelSources
             bool isBooked = false;
             string pBookingRS = string.Empty;
             string searchhRS = string.Empty;
-            string pSearchRS = string.Empty;
+            string prebookRS = string.Empty;
             traceid = BookRequest.TraceId;
             if (getCredentials(BookRequest.AgentSupplierMapping))
             {
@@ -1165,8 +1165,8 @@ namespace HotelSources
                 try
                 {
                     #region RecieveXml
-                    pSearchRS = Audit.FetchHotelXml("TS/Booking/CheckRates_RS_" + traceid, "");
-                    brqXml = GetBookingRQ(BookRequest, pSearchRS);
+                    prebookRS = Audit.FetchHotelXml("TS/Booking/CheckRates_RS_" + traceid, "");
+                    brqXml = GetBookingRQ(BookRequest, prebookRS);
                     if (!string.IsNullOrEmpty(brqXml)) Audit.SaveXml("TS/Booking/RQ_" + traceid, HideCredentials(brqXml), "");
                     else Audit.HotelBookingLog(traceid, EventType.Book.ToString(), "Request Not Generated", "Request Not Generated", "TotalStay", false);
 
@@ -1181,7 +1181,7 @@ namespace HotelSources
                 {
                     try
                     {
-                        hotelBookRS = GetBookingRS(pBookingRS, pSearchRS, BookRequest, ref isBooked);
+                        hotelBookRS = GetBookingRS(pBookingRS, prebookRS, BookRequest, ref isBooked);
                         Audit.Add(traceid, EventType.Book.ToString(), "successfull supplier interation", string.Empty, "TotalStay", true, HideCredentials(brqXml), pBookingRS, 0, 0);
                         Audit.InsertBookingDetail(BookRequest.FileBookingId, BookRequest.TraceId, "TotalStay", BookRequest.Agent.UserName, isBooked.ToString(), HideCredentials(brqXml), pBookingRS, Common.Serialize<HotelBookRQ>(BookRequest), hotelBookRS, "TotalStay");
                     }
@@ -1213,15 +1213,15 @@ namespace HotelSources
         {
             StringBuilder bookingRq = new StringBuilder();
             string PreBookingToken = string.Empty;
-            XmlDocument cancelRSxlm = new XmlDocument();
-            cancelRSxlm.LoadXml(prebookRS);
+            XmlDocument prebookRSxml = new XmlDocument();
+            prebookRSxml.LoadXml(prebookRS);
 
             #region BookingRQNode
-            if (cancelRSxlm != null)
+            if (prebookRSxml != null)
             {
-                XmlNode Success = cancelRSxlm.SelectSingleNode("PreBookResponse/ReturnStatus");
+                XmlNode Success = prebookRSxml.SelectSingleNode("PreBookResponse/ReturnStatus");
                 if (Success != null && Convert.ToBoolean(Success.InnerText))
-                    PreBookingToken = cancelRSxlm.SelectSingleNode(@"PreBookResponse/PreBookingToken").InnerText;
+                    PreBookingToken = prebookRSxml.SelectSingleNode(@"PreBookResponse/PreBookingToken").InnerText;
                 if (!string.IsNullOrEmpty(PreBookingToken))
                 {
                     string[] rommTyps = BookRequest.Accommodation.RoomTypeCode.Split('^');
@@ -1347,9 +1347,9 @@ namespace HotelSources
                                 AmntPercentType = new AmountPercentType();
                                 CancelPenaltyType canPenalty = new CancelPenaltyType();
                                 canPenalty.AmountPercent = new AmountPercentType();
-                                DateTime EndDate = Convert.ToDateTime(node["StartDate"].InnerText);
+                                DateTime CanStartDate = Convert.ToDateTime(node["StartDate"].InnerText);
                                 if (cnc.Count > 0 && recent > 0 && recent != cnc.Count-1 )
-                                EndDate = Convert.ToDateTime(cnc[recent-1]["EndDate"].InnerText);
+                                CanStartDate = Convert.ToDateTime(cnc[recent-1]["EndDate"].InnerText);
                                 canPenalty.AmountPercent.Amount = Math.Round(Convert.ToDecimal(node["Penalty"].InnerText) * ConversionRate,2);
                                 canPenalty.AmountPercent.BasisType = AmountPercentTypeBasisType.Amount;                               
                                 AmntPercentType.Amount = Math.Round(Convert.ToDecimal(node["Penalty"].InnerText) * ConversionRate, 2);
@@ -1358,7 +1358,7 @@ namespace HotelSources
                                 CanpnlType.Start = Convert.ToDateTime(node["StartDate"].InnerText).AddDays(-BookingRQ.Agent.PrePaymentDeadline) <= DateTime.Now.Date ? DateTime.Now.Date : Convert.ToDateTime(node["StartDate"].InnerText).AddDays(-BookingRQ.Agent.PrePaymentDeadline);
                                 CanpnlType.End = Convert.ToDateTime(cnc[recent]["EndDate"].InnerText).Date.AddDays(-BookingRQ.Agent.PrePaymentDeadline);
                                 CanPenaList.Add(CanpnlType);
-                                CancelPolicy.getCancelPolicyDeadLine(ref canPenalty, BookingRQ.Agent, EndDate, Convert.ToDateTime(node["EndDate"].InnerText) >= BookingRQ.StayDateRange.End ? Convert.ToDateTime(BookingRQ.StayDateRange.End) : Convert.ToDateTime(node["EndDate"].InnerText), traceid, "TotalStay", ref CPenaltyFinal);
+                                CancelPolicy.getCancelPolicyDeadLine(ref canPenalty, BookingRQ.Agent, CanStartDate, Convert.ToDateTime(node["EndDate"].InnerText) >= BookingRQ.StayDateRange.End ? BookingRQ.StayDateRange.End : Convert.ToDateTime(node["EndDate"].InnerText), traceid, "TotalStay", ref CPenaltyFinal);
                                 recent++;
                             }
                             CP.CancelPenalties = CPenaltyFinal.ToArray();
@@ -1372,8 +1372,8 @@ namespace HotelSources
                             AmntPercentType.Amount = Math.Round(Convert.ToDecimal(BookingRSxlm.SelectSingleNode("PreBookResponse/TotalPrice").InnerText) * ConversionRate,2);
                             AmntPercentType.BasisType = AmountPercentTypeBasisType.Amount;
                             CanpnlType.AmountPercent = AmntPercentType;
-                            CanpnlType.Start = Convert.ToDateTime(DateTime.Now.Date);
-                            CanpnlType.End = Convert.ToDateTime(BookingRQ.StayDateRange.Start).Date;
+                            CanpnlType.Start = DateTime.Now.Date;
+                            CanpnlType.End = BookingRQ.StayDateRange.Start.Date;
                             CanPenaList.Add(CanpnlType);
                             CancelPolicy.getDefaultCancelPolicy(ref CP, BookingRQ.StayDateRange.End);
                         }
@@ -1905,8 +1905,8 @@ namespace HotelSources
         /// <returns>Getting Credentials</returns>
         private bool getCredentials(List<AgentSupplierMapping> AgentSupplierMapping)
         {
-            string status = string.Empty;
-            return Credentials.getCredentials(AgentSupplierMapping, ref _userName, ref _password, ref status, traceid, "TOT",true);
+            string miscellaneousField = string.Empty;
+            return Credentials.getCredentials(AgentSupplierMapping, ref _userName, ref _password, ref miscellaneousField, traceid, "TOT",true);
         }
 
         /// <summary>
@@ -1933,28 +1933,26 @@ namespace HotelSources
         /// <returns>Encoding Result</returns>
         private string GetInfo(string total, string currency)
         {
-            string info = string.Empty;
-            info = total + "|" + currency + "|supplierdeadline";
-            return HotelBookingEngine.EncryptDecryptData.Encode(info);
+            return HotelBookingEngine.EncryptDecryptData.Encode(total + "|" + currency + "|supplierdeadline");
         }
         private string GetRoomTypeCode(string code, string sup_Date)
         {
-            string RoomTypeCode2 = string.Empty;
-            string RoomTypeCode3 = string.Empty;
+            string result = string.Empty;
+            string codeWithoutInfo = string.Empty;
             string[] roomtype = code.Split('^');
             for (int i = 0; i < roomtype.Length; i++)
             {
-                RoomTypeCode3 = string.Empty;
-                string[] RoomTypeCode1 = roomtype[i].Split('|');
-                for (int j = 0; j < RoomTypeCode1.Length - 1; j++)
+                codeWithoutInfo = string.Empty;
+                string[] codeParts = roomtype[i].Split('|');
+                for (int j = 0; j < codeParts.Length - 1; j++)
                 {
-                    RoomTypeCode3 += (string.IsNullOrEmpty(RoomTypeCode3) ? "" : "|") + RoomTypeCode1[j];
+                    codeWithoutInfo += (string.IsNullOrEmpty(codeWithoutInfo) ? "" : "|") + codeParts[j];
                 }
 
-                RoomTypeCode2 += (string.IsNullOrEmpty(RoomTypeCode2) ? "" : "^") + RoomTypeCode3 + "|" + EncryptDecryptData.Encode(EncryptDecryptData.Decode(roomtype[i].Split('|')[6]).Replace("supplierdeadline", sup_Date));
+                result += (string.IsNullOrEmpty(result) ? "" : "^") + codeWithoutInfo + "|" + EncryptDecryptData.Encode(EncryptDecryptData.Decode(roomtype[i].Split('|')[6]).Replace("supplierdeadline", sup_Date));
 
             }
-            return RoomTypeCode2;
+            return result;
         }
         #endregion
     }
