@@ -1,4 +1,4 @@
-"""Stand-in for the WebbedsSunHotels (code WBS) XML API, read by 017_HotelSources/src/WebbedsSunHotels.cs.
+"""Stand-in for the WebbedsSunHotels (code WBS) XML API, read by HotelSources/WebbedsSunHotels/src/WebbedsSunHotels.cs.
 
 GET query strings answered in un-namespaced XML without a declaration:
 /webbeds/1/PostGet/NonStaticXMLAPI.asmx/Search and /GetRoomTypes (WebbedsSunHotelsUrl),
