@@ -253,7 +253,7 @@ namespace HotelSources
             else
                 SearchRQ += "childrenAges=&";
             SearchRQ += "infant=0&sortBy=&sortOrder=&exactDestinationMatch=&blockSuperdeal=&showTransfer=&mealIds=&showCoordinates=&showReviews=&referencePointLatitude=&referencePointLongitude=&maxDistanceFromReferencePoint=&minStarRating=&maxStarRating=&featureIds=&minPrice=&maxPrice=&themeIds=&excludeSharedRooms=&excludeSharedFacilities=&prioritizedHotelIds=&totalRoomsInBatch=&paymentMethodId=&CustomerCountry=" + _searchRequest.GeneralInfo.ClientNationality + "&b2c=0";
-            return SearchRQ.ToString();
+            return SearchRQ;
         }
 
         /// <summary>
@@ -396,7 +396,7 @@ namespace HotelSources
                 roomInfoRSList.TransactionIdentifier = traceid;
                 roomInfoRSList.TimeStamp = DateTime.Now;
                 roomInfoRSList.SourceId = (byte)HotelSource.WebbedsSunHotels;
-                BasicAmenity amity = new BasicAmenity();
+                BasicAmenity amenities = new BasicAmenity();
                 string OtherAmenities = string.Empty;
                 XmlNode varhotel = hotelDetail.SelectSingleNode("//searchresult/hotels/hotel");
                 if (varhotel != null)
@@ -408,9 +408,9 @@ namespace HotelSources
                         {
                             roomInfoRSList.HotelCode = hotelNode.SelectSingleNode("hotel.id").InnerText;
                             HotelStaticData hsd = new HotelStaticData();
-                            hsd.GTHotelId = hotelIDs[0].ToString();
+                            hsd.GTHotelId = hotelIDs[0];
                             _searchRequest.dsHotelData = hsd.GetHotelDetailByGTHotelId();
-                            if (_searchRequest.dsHotelData != null) HotelProperty.GetHotelData(ref roomInfoRSList, _searchRequest.dsHotelData, ref amity, ref OtherAmenities);
+                            if (_searchRequest.dsHotelData != null) HotelProperty.GetHotelData(ref roomInfoRSList, _searchRequest.dsHotelData, ref amenities, ref OtherAmenities);
                             if (string.IsNullOrEmpty(roomInfoRSList.HotelName))
                             {
                                 DataSet dsHotelInfo = new DataSet();
@@ -502,7 +502,7 @@ namespace HotelSources
                                             else CancelPolicy.getDefaultCancelPolicy(ref cancelPenaltiesType, _searchRequest.Request.StayDateRange.End);
                                             roomInfoType.CancelPolicies = cancelPenaltiesType;
                                             roomInfoType.CnxPolicy = CancelPolicy.getCnxPolicy(roomInfoType.CancelPolicies.CancelPenalties);
-                                            roomInfoType.RoomAmenities = amity;
+                                            roomInfoType.RoomAmenities = amenities;
                                             roomInfoType.OtherFacilities = OtherAmenities;
                                             lstAllRoomType.Add(roomInfoType);
                                         }
@@ -613,7 +613,7 @@ namespace HotelSources
                         "&infant=0&";
             preBookRQ += "mealId=" + CheckRequest.Accommodation.RoomTypeCode.Split('|')[1] + "&CustomerCountry=" + CheckRequest.GeneralInfo.ClientNationality + "&b2c=0&searchPrice=" + CheckRequest.Accommodation.RoomTypeCode.Split('|')[2];
 
-            return preBookRQ.ToString();
+            return preBookRQ;
         }
 
         private string CheckRatesRS(string PreBookingRS, CheckRatesRQ CheckRatesRequest)
@@ -786,53 +786,53 @@ namespace HotelSources
                     ChildCount = ChildCount + BookRequest.Rooms[i].TotalChild;
                 }
             }
-            string actionUrl = string.Empty;
-            actionUrl += "Book?userName=" + _userName +
+            string bookRQ = string.Empty;
+            bookRQ += "Book?userName=" + _userName +
                                     "&password=" + _password +
                                     "&currency=" + BookRequest.GeneralInfo.RequestedCurrency +
                                     "&language=en&email=" + EncodeQueryValue(BookRequest.EmailId) + "&";
-            actionUrl += "checkInDate=" + BookRequest.StayDateRange.Start.ToString("yyyy-MM-dd") + "&checkOutDate=" + BookRequest.StayDateRange.End.ToString("yyyy-MM-dd") + "&";
-            actionUrl += "roomId=" + BookRequest.Accommodation.RoomTypeCode.Split('|')[0] + "&rooms=" + BookRequest.Rooms.Length + "&";
-            actionUrl += "adults=" + AdultCount + "&children=" + (ChildCount) + "&infant=0&yourRef=" + BookRequest.FileBookingId + "&specialrequest=" + EncodeQueryValue(BookRequest.Remarks) + "&";
-            actionUrl += "mealId=" + BookRequest.Accommodation.RoomTypeCode.Split('|')[1];
+            bookRQ += "checkInDate=" + BookRequest.StayDateRange.Start.ToString("yyyy-MM-dd") + "&checkOutDate=" + BookRequest.StayDateRange.End.ToString("yyyy-MM-dd") + "&";
+            bookRQ += "roomId=" + BookRequest.Accommodation.RoomTypeCode.Split('|')[0] + "&rooms=" + BookRequest.Rooms.Length + "&";
+            bookRQ += "adults=" + AdultCount + "&children=" + (ChildCount) + "&infant=0&yourRef=" + BookRequest.FileBookingId + "&specialrequest=" + EncodeQueryValue(BookRequest.Remarks) + "&";
+            bookRQ += "mealId=" + BookRequest.Accommodation.RoomTypeCode.Split('|')[1];
             /*Adults*/
-            int i1 = 1; int j2 = 1;
+            int adultGuestNo = 1; int childGuestNo = 1;
             for (int i = 0; i < BookRequest.Rooms.Length; i++)
             {
                 for (int j = 0; j < BookRequest.Rooms[i].Adults.Length; j++)
                 {
-                    actionUrl = actionUrl + "&adultGuest" + i1 + "FirstName=" + EncodeQueryValue(BookRequest.Rooms[i].Adults[j].FirstName.ToUpper()) +
-                                "&adultGuest" + i1 + "LastName=" + EncodeQueryValue(BookRequest.Rooms[i].Adults[j].LastName.ToUpper());
-                    i1++;
+                    bookRQ = bookRQ + "&adultGuest" + adultGuestNo + "FirstName=" + EncodeQueryValue(BookRequest.Rooms[i].Adults[j].FirstName.ToUpper()) +
+                                "&adultGuest" + adultGuestNo + "LastName=" + EncodeQueryValue(BookRequest.Rooms[i].Adults[j].LastName.ToUpper());
+                    adultGuestNo++;
                 }
                 if (BookRequest.Rooms[i].Childs != null)
                 {
                     for (int j = 0; j < BookRequest.Rooms[i].Childs.Length; j++)
                     {
-                        actionUrl = actionUrl + "&childrenGuest" + j2 + "FirstName=" + EncodeQueryValue(BookRequest.Rooms[i].Childs[j].FirstName.ToUpper()) +
-                                   "&childrenGuest" + j2 + "LastName=" + EncodeQueryValue(BookRequest.Rooms[i].Childs[j].LastName.ToUpper()) +
-                                   "&childrenGuestAge" + j2 + "=" + BookRequest.Rooms[i].Childs[j].Age;
-                        j2++;
+                        bookRQ = bookRQ + "&childrenGuest" + childGuestNo + "FirstName=" + EncodeQueryValue(BookRequest.Rooms[i].Childs[j].FirstName.ToUpper()) +
+                                   "&childrenGuest" + childGuestNo + "LastName=" + EncodeQueryValue(BookRequest.Rooms[i].Childs[j].LastName.ToUpper()) +
+                                   "&childrenGuestAge" + childGuestNo + "=" + BookRequest.Rooms[i].Childs[j].Age;
+                        childGuestNo++;
                     }
                 }
             }
             for (int i = 1; i <= 9; i++)
             {
                 if (i > AdultCount)
-                    actionUrl = actionUrl + "&adultGuest" + i + "FirstName=&adultGuest" + i + "LastName=";
+                    bookRQ = bookRQ + "&adultGuest" + i + "FirstName=&adultGuest" + i + "LastName=";
             }
             for (int i = 1; i <= 9; i++)
             {
                 if (i > ChildCount)
-                    actionUrl = actionUrl + "&childrenGuest" + i + "FirstName=&childrenGuest" + i + "LastName=&childrenGuestAge" + i + "=";
+                    bookRQ = bookRQ + "&childrenGuest" + i + "FirstName=&childrenGuest" + i + "LastName=&childrenGuestAge" + i + "=";
             }
-            actionUrl += "&paymentMethodId=1&creditCardType=&creditCardNumber=&creditCardHolder=&creditCardCVV2=&creditCardExpYear=&creditCardExpMonth=";
-            actionUrl = actionUrl + "&customerEmail=" + EncodeQueryValue(BookRequest.EmailId) + "&invoiceRef=&commissionAmountInHotelCurrency=";
+            bookRQ += "&paymentMethodId=1&creditCardType=&creditCardNumber=&creditCardHolder=&creditCardCVV2=&creditCardExpYear=&creditCardExpMonth=";
+            bookRQ = bookRQ + "&customerEmail=" + EncodeQueryValue(BookRequest.EmailId) + "&invoiceRef=&commissionAmountInHotelCurrency=";
 
-            actionUrl += "&CustomerCountry=" + BookRequest.GeneralInfo.ClientNationality.ToLower() + "&b2c=0&preBookCode=" + doc.SelectSingleNode("preBookResult/PreBookCode").InnerText;
+            bookRQ += "&CustomerCountry=" + BookRequest.GeneralInfo.ClientNationality.ToLower() + "&b2c=0&preBookCode=" + doc.SelectSingleNode("preBookResult/PreBookCode").InnerText;
 
 
-            return actionUrl.ToString();
+            return bookRQ;
         }
         /// <summary>
         /// To parse the Booking Response of Sun Hotels service
@@ -940,9 +940,9 @@ namespace HotelSources
                     string cancelRQ = "CancelBooking?userName=" + _userName +
                                       "&password=" + _password +
                                       "&bookingID=" + CancelRequest.SupplierRef + "&language=en ";
-                    Audit.SaveXml("WebbedsSunHotels/Cancel/RQ_" + traceid, HidePassword(cancelRQ.ToString()), "");
+                    Audit.SaveXml("WebbedsSunHotels/Cancel/RQ_" + traceid, HidePassword(cancelRQ), "");
                     string action_Url = ConfigurationManager.AppSettings["WebbedsSunHotelsBookUrl"] ?? "http://book.fitruums.com/1/PostGet/Booking.asmx/";
-                    if (GetSupplierRS(cancelRQ.ToString(), action_Url, ref response))
+                    if (GetSupplierRS(cancelRQ, action_Url, ref response))
                     {
                         try
                         {
@@ -1077,10 +1077,10 @@ namespace HotelSources
         private string GetRoomType()
         {
             string response = string.Empty;
-            string roomType = HotelActionURL + "GetRoomTypes?userName=" + _userName +
+            string roomTypesUrl = HotelActionURL + "GetRoomTypes?userName=" + _userName +
                         "&password=" + _password +
                         "&language=en ";
-            if (GetSupplierRS(roomType, string.Empty, ref response))
+            if (GetSupplierRS(roomTypesUrl, string.Empty, ref response))
             {
                 return response;
             }
@@ -1094,8 +1094,8 @@ namespace HotelSources
         /// <returns></returns>
         private bool getCredentials(List<AgentSupplierMapping> AgentSupplierMapping)
         {
-            string ServiceURL = string.Empty;
-            return Credentials.getCredentials(AgentSupplierMapping, ref _userName, ref _password, ref ServiceURL, traceid, "WBS", true);
+            string miscellaneousField = string.Empty;
+            return Credentials.getCredentials(AgentSupplierMapping, ref _userName, ref _password, ref miscellaneousField, traceid, "WBS", true);
         }
 
         /// <summary>
@@ -1130,15 +1130,15 @@ namespace HotelSources
         private string GetInfo(string total, string currency, XmlNodeList cancellation)
         {
             string roomInfo = string.Empty;
-            bool twentyFourHours = false;
+            bool deadlineAhead = false;
             if (cancellation.Count > 0)
             {
                 if (cancellation[0]["deadline"].InnerText != "")
                 {
-                    twentyFourHours = ((_searchRequest.Request.StayDateRange.Start.AddHours(Convert.ToDouble("-" + cancellation[0]["deadline"].InnerText)) > DateTime.Now) ? true : false);
+                    deadlineAhead = ((_searchRequest.Request.StayDateRange.Start.AddHours(Convert.ToDouble("-" + cancellation[0]["deadline"].InnerText)) > DateTime.Now) ? true : false);
                 }
             }
-            if (twentyFourHours)
+            if (deadlineAhead)
             {
                 roomInfo = total + "|" + currency + "|" + _searchRequest.Request.StayDateRange.Start.AddHours(Convert.ToDouble("-" + cancellation[0]["deadline"].InnerText)).ToString("yyyy-MM-dd");
             }
