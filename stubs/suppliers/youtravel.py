@@ -1,4 +1,4 @@
-"""Stand-in for the YouTravel (code UTR) XML API, read by 019_HotelSources/src/YouTravel.cs.
+"""Stand-in for the YouTravel (code UTR) XML API, read by HotelSources/YouTravel/src/YouTravel.cs.
 
 GET query strings answered in XML (root HtSearchRq): /youtravel/webservices/index.asp (search) and
 /get_canx_policy.asp (YouTravelUrl), /youtravel/book/webservices/bookings.asp and /cancel.asp
