@@ -161,9 +161,7 @@ namespace HotelSources
             request.Append("YTS=1&");
             request.Append("CanxPol=1");
 
-            string postString = request.ToString();
-
-            return postString;
+            return request.ToString();
         }
 
         // parsing search response method
@@ -196,7 +194,7 @@ namespace HotelSources
                         HotelStay hotelres = new HotelStay();
                         hotelres.SourceId = Convert.ToInt32(HotelSource.YouTravel);
                         hotelres.BasicPropertyInfo = new BasicPropertyInfoType();
-                        hotelres.BasicPropertyInfo.HotelCode = HotelNode.Attributes["ID"].InnerText.ToString();
+                        hotelres.BasicPropertyInfo.HotelCode = HotelNode.Attributes["ID"].InnerText;
                         HotelProperty.GetCommonHotelInfo(_searchRequest.dsHotelData, HotelSource.YouTravel.ToString(), ref response, ref hotelres);
 
                         searchRes = HotelNode.SelectSingleNode("Hotel_Name");
@@ -451,7 +449,7 @@ namespace HotelSources
         #endregion
 
         #region Cancel Details
-        private List<CancelPenaltyType> GetCancellationPolicy(string pHotelId,ref RoomsType roomtype,ref List<CancelPenaltyType> listPanelity, ref string supplierdeadline )
+        private List<CancelPenaltyType> GetCancellationPolicy(string cancelTokens,ref RoomsType roomtype,ref List<CancelPenaltyType> listPanelity, ref string supplierdeadline )
         { 
             string canRS = string.Empty;
             try
@@ -459,13 +457,13 @@ namespace HotelSources
 
 
                 int dirnum = 1;
-                for (int i = 0; i < pHotelId.Split('|').Length; i++)
+                for (int i = 0; i < cancelTokens.Split('|').Length; i++)
                 {
-                    string url = HotelActionURL + "get_canx_policy.asp?token=" + pHotelId.Split('|')[i];
-                    Audit.SaveXml("YouTravel/Search/CancelRQ_Room" + dirnum + "_" + pHotelId.Split('|')[i] + "_" + traceid, url);
+                    string url = HotelActionURL + "get_canx_policy.asp?token=" + cancelTokens.Split('|')[i];
+                    Audit.SaveXml("YouTravel/Search/CancelRQ_Room" + dirnum + "_" + cancelTokens.Split('|')[i] + "_" + traceid, url);
                     if (GetSupplierRS(url, out canRS))
                     {
-                        Audit.SaveXml("YouTravel/Search/CancelRS_Room" + dirnum + "_" + pHotelId.Split('|')[i] + "_" + traceid, canRS);
+                        Audit.SaveXml("YouTravel/Search/CancelRS_Room" + dirnum + "_" + cancelTokens.Split('|')[i] + "_" + traceid, canRS);
                         ParseCancellationPolicy(canRS,ref roomtype,ref listPanelity,ref supplierdeadline);
                     }
                     dirnum++;
@@ -504,7 +502,7 @@ namespace HotelSources
                             panelty.AmountPercent.BasisType = AmountPercentTypeBasisType.FirstNightRoomAndTax;
                             panelty.AmountPercent.Amount = Convert.ToDecimal(cnxPolicy.SelectSingleNode("Fees").InnerText);
 
-                            CancelPolicy.getCancelPolicyDeadLine(ref panelty,_searchRequest.Agent, Convert.ToDateTime(cnxPolicy.SelectSingleNode("FromDate").InnerText), Convert.ToDateTime(_searchRequest.Request.StayDateRange.End), traceid, "YouTravel");
+                            CancelPolicy.getCancelPolicyDeadLine(ref panelty,_searchRequest.Agent, Convert.ToDateTime(cnxPolicy.SelectSingleNode("FromDate").InnerText), _searchRequest.Request.StayDateRange.End, traceid, "YouTravel");
 
                             if (listPanelity == null || listPanelity.Count == 0 || (listPanelity != null && listPanelity.Count > 0 && !listPanelity.Exists(p => (p.Start == panelty.Start && p.End == panelty.End && p.AmountPercent.Amount == panelty.AmountPercent.Amount && p.AmountPercent.NmbrOfNights == panelty.AmountPercent.NmbrOfNights))))
                                 listPanelity.Add(panelty);
@@ -934,10 +932,7 @@ namespace HotelSources
         }
         private string GetInfo(string total, string currency)
         {
-            string encStr = string.Empty;
-            encStr = total + "|" + currency + "|" + "supplierdeadline";
-
-            return EncryptDecryptData.Encode(encStr);
+            return EncryptDecryptData.Encode(total + "|" + currency + "|" + "supplierdeadline");
         }
         #endregion
     }
