@@ -3,7 +3,7 @@
 
 One HTTP server on 127.0.0.1:8742. Each supplier answers at its own first path segment (/asa/...,
 /dotw/...) from the module of this folder that names that segment in PATH, in that supplier's own format
-(read by the adapters in 0xx_HotelSources). Answers are computed from the request and the inventory of
+(read by the adapters in HotelSources/<supplier>). Answers are computed from the request and the inventory of
 stubs/inventory.json; credentials are those of stubs/backoffice.json; bookings get generated references
 that their cancel accepts once.
 
